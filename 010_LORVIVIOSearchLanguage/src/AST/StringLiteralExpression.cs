@@ -1,0 +1,33 @@
+using LORVIVIO.Base.Language;
+
+namespace LORVIVIO.SearchLanguage.AST
+{
+    /// <summary>
+    /// A string literal joined by a logical operator to another expression.
+    /// </summary>
+    public class StringLiteralExpression : AstNodeBase
+    {
+        #region Constructor(s)
+        public StringLiteralExpression(IPosition position,
+            LiteralValue<string> a, LogicalOperatorType op, IAstNode b)
+            : base(position)
+        {
+            // None of the parts are checked for null.
+            this.Literal = a;
+            this.Operator = op;
+            this.Expression = b;
+        }
+        #endregion // Constructor(s)
+
+        #region Properties
+        /// <summary>
+        /// Holds the left operand of Operator.
+        /// </summary>
+        public LiteralValue<string> Literal { get; private set; }
+
+        public LogicalOperatorType Operator { get; private set; }
+
+        public IAstNode Expression { get; private set; }
+        #endregion // Properties
+    }
+}

@@ -1,0 +1,66 @@
+using System;
+using LORVIVIO.SearchLanguage.AST;
+
+namespace LORVIVIO.SearchLanguage.Model
+{
+	/// <summary>
+    /// Model evaluation extension methods.
+    /// </summary>
+    public static class EvaluateExtensions
+    {
+        /// <summary>
+        /// Returns false for any null operand and for every operator other than StringContains. The
+        /// comparison is ordinal and case-sensitive, so "Abc" does not contain "a".
+        /// </summary>
+        public static bool Evaluate(this string lhs, LiteralValue<string> rhs, OperatorType o)
+        {
+            if (null == lhs || null == rhs)
+                return false;
+            
+            switch (o)
+            {
+                case OperatorType.StringContains:
+                    // A null rhs.Value makes Contains throw ArgumentNullException.
+                    return lhs.Contains(rhs.Value);
+                default:
+                    return false;
+            }
+        }
+
+        /// <summary>
+        /// Returns false for a null operand or for any operator other than Matches.
+        /// </summary>
+        public static bool Evaluate(this string lhs, LiteralValue<System.Text.RegularExpressions.Regex> rhs, OperatorType o)
+        {
+            if (null == lhs || null == rhs)
+                return false;
+            
+            switch (o)
+            {
+                case OperatorType.Matches:
+                    // A null rhs.Value throws NullReferenceException here.
+                    return rhs.Value.IsMatch(lhs);
+                default:
+                    return false;
+            }
+        }
+
+        /// <summary>
+        /// lhs is a value type, so only rhs needs the null check. Only Equal is supported; any
+        /// other operator gives false.
+        /// </summary>
+        public static bool Evaluate(this Boolean lhs, LiteralValue<Boolean> rhs, OperatorType o)
+        {
+            if (null == rhs)
+                return false;
+
+            switch (o)
+            {
+                case OperatorType.Equal:
+                    return lhs.Equals(rhs.Value);
+                default:
+                    return false;
+            }
+        }
+    } // EvaluateExtensions
+}
