@@ -46,7 +46,7 @@ namespace LORVIVIO.SearchLanguage.Model
         }
 
         /// <summary>
-        /// lhs is a value type, so only rhs needs the null check. Only Equal is supported; any
+        /// lhs is a value type, so only rhs needs the null check. Only Equals is supported; any
         /// other operator gives false.
         /// </summary>
         public static bool Evaluate(this Boolean lhs, LiteralValue<Boolean> rhs, OperatorType o)
@@ -56,7 +56,7 @@ namespace LORVIVIO.SearchLanguage.Model
 
             switch (o)
             {
-                case OperatorType.Equal:
+                case OperatorType.Equals:
                     return lhs.Equals(rhs.Value);
                 default:
                     return false;
