@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Xml.Schema;
 using System.IO;
 using System.Xml;
 using System.Xml.Linq;
@@ -6,7 +7,11 @@ using System.Xml.Serialization;
 
 namespace GalvoTra
 {
-    public abstract class GenericList<T> : List<T>
+    /// <summary>
+    /// IXmlSerializable, so the XmlSerializer of each child element hands on to Load and Save
+    /// instead of refusing the element interfaces.
+    /// </summary>
+    public abstract class GenericList<T> : List<T>, IXmlSerializable
     {
 
         protected abstract void Deserialize(XElement node);
@@ -44,7 +49,16 @@ namespace GalvoTra
         public void Save(XmlWriter writer, string tag)
         {
             writer.WriteStartElement(tag);
+            WriteXml(writer);
+            writer.WriteEndElement();
+        }
 
+        public XmlSchema GetSchema() => null;
+
+        public void ReadXml(XmlReader reader) => Load((XElement)XNode.ReadFrom(reader));
+
+        public void WriteXml(XmlWriter writer)
+        {
             Serialize(writer);
 
             foreach (var element in this)
@@ -54,8 +68,6 @@ namespace GalvoTra
                 XmlSerializer Serializer = XmlSerializerLookup.GetByTypeName(element.GetType().Name);
                 Serializer.Serialize(writer, element);
             };
-
-            writer.WriteEndElement();
         }
     }
 }
