@@ -6,7 +6,6 @@ using System.Net.Mail;
 using System.Xml;
 
 using rage;
-using rage.ToolLib.IO;
 
 namespace CommitWatcher
 {

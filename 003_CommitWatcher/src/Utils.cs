@@ -1,9 +1,8 @@
 using System;
-using CommitWatcher.Data.P4ChangeList;
+using static CommitWatcher.Data.P4ChangeList;
 using System.Diagnostics;
 using System.Linq;
 using CommitWatcher.Enums;
-using CommitWatcher.Log;
 using System.IO;
 
 namespace CommitWatcher

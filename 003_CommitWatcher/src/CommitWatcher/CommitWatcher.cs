@@ -11,7 +11,7 @@ using Solvitra.AssetManager.Interfaces;
 using Solvitra.AssetManager.Main;
 using Solvitra.AssetManager.Infrastructure.Enums;
 using CommitWatcher.Reports;
-using CommitWatcher.Data.P4ChangeList;
+using static CommitWatcher.Data.P4ChangeList;
 using System.Linq;
 using System.Net.Mail;
 

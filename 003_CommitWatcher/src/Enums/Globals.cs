@@ -2,7 +2,6 @@ using CommitWatcher.Enums;
 using NLog;
 using Solvitra.AssetManager.Interfaces;
 using Solvitra.AssetManager.Main;
-using Solvitra.AssetManager.Perforce64;
 
 namespace CommitWatcher.Enums
 {

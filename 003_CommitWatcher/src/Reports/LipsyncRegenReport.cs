@@ -10,7 +10,7 @@ using System.Xml;
 using Solvitra.AssetManager.Infrastructure.Enums;
 using Solvitra.AssetManager.Interfaces;
 using Solvitra.AssetManager.Perforce;
-using CommitWatcher.Data.P4ChangeList;
+using static CommitWatcher.Data.P4ChangeList;
 using rage;
 using NLog;
 

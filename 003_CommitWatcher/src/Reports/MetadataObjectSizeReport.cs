@@ -6,7 +6,7 @@ using System.Linq;
 using System.Net.Mail;
 using System.Text;
 using System.Xml.Linq;
-using CommitWatcher.Data.P4ChangeList;
+using static CommitWatcher.Data.P4ChangeList;
 using rage;
 using MetadataLib;
 using NLog;

@@ -1,4 +1,4 @@
-using CommitWatcher.Data.P4ChangeList;
+using static CommitWatcher.Data.P4ChangeList;
 using NLog;
 using ObjectDiffLib;
 using Solvitra.AssetManager.Interfaces;

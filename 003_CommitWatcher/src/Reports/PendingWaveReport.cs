@@ -6,7 +6,7 @@ using System.Linq;
 using System.Net.Mail;
 using System.Text;
 using System.Text.RegularExpressions;
-using CommitWatcher.Data.P4ChangeList;
+using static CommitWatcher.Data.P4ChangeList;
 using NLog;
 using Solvitra.AssetManager.Infrastructure.Enums;
 using Solvitra.AssetManager.Interfaces;

@@ -7,8 +7,8 @@ using System.Net.Mail;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
-using CommitWatcher.Data.WaveSlot;
-using CommitWatcher.Data.P4ChangeList;
+using static CommitWatcher.Data.WaveSlot;
+using static CommitWatcher.Data.P4ChangeList;
 using NLog;
 using Solvitra.AssetManager.Interfaces;
 
@@ -675,7 +675,7 @@ namespace CommitWatcher.Reports
             // Big-endian is the default when no platform setting matches. If several match, the
             // last one wins.
             bool bigEndian = true;
-            foreach (var settingsPlatform in settings.ProjectSettings.GetPlatformSettings())
+            foreach (rage.PlatformSetting settingsPlatform in settings.ProjectSettings.GetPlatformSettings())
             {
                 if (settingsPlatform.PlatformTag.ToUpper().Equals(platform.ToUpper()))
                 {
