@@ -72,9 +72,9 @@ namespace rage.ToolLib
             {
                 try
                 {
-                    OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, other));
-                    OnPropertyChanged("Count");
                     _sortedSet.ExceptWith(other);
+                    OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+                    OnPropertyChanged("Count");
                 }
                 finally
                 {
@@ -152,9 +152,9 @@ namespace rage.ToolLib
             {
                 try
                 {
-                    OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, other));
-                    OnPropertyChanged("Count");
                     _sortedSet.SymmetricExceptWith(other);
+                    OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+                    OnPropertyChanged("Count");
                 }
                 finally
                 {
@@ -169,9 +169,9 @@ namespace rage.ToolLib
             {
                 try
                 {
-                    OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, other));
-                    OnPropertyChanged("Count");
                     _sortedSet.UnionWith(other);
+                    OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+                    OnPropertyChanged("Count");
                 }
                 finally
                 {
@@ -206,8 +206,6 @@ namespace rage.ToolLib
                             sRet = false;
                             continue;
                         }
-
-                        OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, items));
                     }
 
                     // Count is reported once for the whole batch rather than once per item.
@@ -360,11 +358,6 @@ namespace rage.ToolLib
 
                             nh.Invoke(this, new PropertyChangedEventArgs(property));
                         }
-                    }
-
-                    if (this.PropertyChanged != null)
-                    {
-                        this.PropertyChanged(this, new PropertyChangedEventArgs(property));
                     }
                 }
                 finally
