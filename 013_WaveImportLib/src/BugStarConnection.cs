@@ -2,7 +2,6 @@ using System;
 using LORVIVIO.Interop.Bugstar.Organisation;
 using System.Linq;
 using LORVIVIO.Interop.Bugstar;
-using LORVIVIO.Base.Extensions;
 using LORVIVIO.Interop.Bugstar.Game;
 using System.Collections.Generic;
 

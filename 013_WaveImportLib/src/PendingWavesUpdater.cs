@@ -6,7 +6,6 @@ using System.Xml.Linq;
 using GalvoTra;
 using Solvitra.AssetManager.Infrastructure;
 using Solvitra.AssetManager.Interfaces;
-using ToolLib;
 
 namespace WaveImportLib
 {
