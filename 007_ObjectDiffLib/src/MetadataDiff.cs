@@ -56,7 +56,8 @@ namespace ObjectDiffLib
                     //Check if the outer xml of the new node of that given number is not identical(changed node). Check for changed node
                     if (newNodeMatch.OuterXml != oldNodeChild.OuterXml)
                         if (newNodeMatch.ChildNodes.OfType<XmlElement>().Any() ||
-                            oldNodeChild.ChildNodes.OfType<XmlElement>().Any())
+                            oldNodeChild.ChildNodes.OfType<XmlElement>().Any() ||
+                            newNodeMatch.InnerText == oldNodeChild.InnerText)
                             //= condition to check for node depth
                             result += CompareXmlObjects(oldNodeChild, newNodeMatch, sb, fieldName + @"/");
                         else
@@ -162,10 +163,12 @@ namespace ObjectDiffLib
                     // skipping them here keeps each one from being counted twice.
                     if (oldNode.Attributes?[attrName] != null) //Skip attributes already present in the old node
                         continue;
-                    // Added attribute rows have only two cells, name and new value, unlike added
-                    // element rows.
+                    // Added attribute rows, like added element rows, show "Not Available" as the
+                    // old value.
                     sb.Append("<tr><td>");
                     sb.Append(WebUtility.HtmlEncode(attrName));
+                    sb.Append("</td><td>");
+                    sb.Append("Not Available");
                     sb.Append("</td><td>");
                     sb.Append(WebUtility.HtmlEncode(newAttribute.Value));
                     sb.Append("</td></tr>");
