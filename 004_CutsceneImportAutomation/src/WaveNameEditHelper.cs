@@ -50,7 +50,7 @@ namespace CutsceneImportAutomation
 
             if(name.EndsWith(keyWord))
             {
-                name = name.Replace(keyWord, string.Empty);
+                name = name.Substring(0, name.Length - keyWord.Length);
             }
 
             name += channelExt;
@@ -101,7 +101,7 @@ namespace CutsceneImportAutomation
             {
                 if (name.EndsWith(suffixToRemove))
                 {
-                    name = name.Replace(suffixToRemove, string.Empty);
+                    name = name.Substring(0, name.Length - suffixToRemove.Length);
                 }
                 else if (name.EndsWith(suffixToRemove + "_EDITED"))
                 {
