@@ -44,7 +44,7 @@ namespace rage.ToolLib.CmdLine
         /// <summary>
         /// One line per option: its name, a value placeholder and its description.
         /// </summary>
-        public string GetUsage()
+        private string GetUsage()
         {
             var usage = new StringBuilder("Options:");
             foreach (var property in GetOptions())
