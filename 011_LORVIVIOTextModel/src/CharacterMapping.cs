@@ -169,6 +169,7 @@ namespace LORVIVIO.Text.Model
                     {
                         _characterId = characterId;
                     }
+                    continue;
                 }
                 else if (String.Equals("SpeakerId", reader.Name))
                 {
@@ -191,6 +192,7 @@ namespace LORVIVIO.Text.Model
                     {
                         _voiceId = voiceId;
                     }
+                    continue;
                 }
 
                 reader.Skip();

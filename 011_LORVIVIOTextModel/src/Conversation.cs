@@ -714,7 +714,7 @@ namespace LORVIVIO.Text.Model
 
             if (string.Equals(name, "Description", StringComparison.OrdinalIgnoreCase))
             {
-                LiteralValue<Regex> literal = booleanTerm.Literal as LiteralValue<Regex>;
+                ILiteralValue literal = booleanTerm.Literal;
                 return this.Description.Evaluate(literal, operation);
             }
 
@@ -756,7 +756,7 @@ namespace LORVIVIO.Text.Model
 
             if (string.Equals(name, "Root", StringComparison.OrdinalIgnoreCase))
             {
-                LiteralValue<Regex> literal = booleanTerm.Literal as LiteralValue<Regex>;
+                ILiteralValue literal = booleanTerm.Literal;
                 return this.Root.Evaluate(literal, operation);
             }
 
@@ -764,7 +764,7 @@ namespace LORVIVIO.Text.Model
             {
                 // Matched against the configured subtitle type name, not the guid.
                 string subtitle = this.Configurations.GetSubtitleTypeName(this.SubtitleType);
-                LiteralValue<Regex> literal = booleanTerm.Literal as LiteralValue<Regex>;
+                ILiteralValue literal = booleanTerm.Literal;
                 return subtitle.Evaluate(literal, operation);
             }
 
@@ -1164,6 +1164,7 @@ namespace LORVIVIO.Text.Model
                 else if (string.Equals("Category", reader.Name))
                 {
                     this._category = reader.ReadElementContentAsString();
+                    continue;
                 }
                 else if (string.Equals("CutsceneSubtitles", reader.Name))
                 {
@@ -1175,6 +1176,7 @@ namespace LORVIVIO.Text.Model
                 else if (string.Equals("Description", reader.Name))
                 {
                     this._description = reader.ReadElementContentAsString();
+                    continue;
                 }
                 else if (string.Equals("Interruptible", reader.Name))
                 {
@@ -1238,6 +1240,7 @@ namespace LORVIVIO.Text.Model
                 else if (string.Equals("Root", reader.Name))
                 {
                     this._root = reader.ReadElementContentAsString();
+                    continue;
                 }
                 else if (string.Equals("SubtitleType", reader.Name))
                 {
@@ -1247,10 +1250,12 @@ namespace LORVIVIO.Text.Model
                     {
                         this._subtitleType = Configurations.DefaultSubtitleTypeId;
                     }
+                    continue;
                 }
                 else if (string.Equals("Lines", reader.Name))
                 {
                     this.DeserialiseLines(reader);
+                    continue;
                 }
                 
                 // For the attribute-only elements the reader is still on the element, so Skip

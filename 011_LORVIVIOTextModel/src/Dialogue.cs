@@ -165,7 +165,7 @@ namespace LORVIVIO.Text.Model
             {
                 // Each conversation is deep cloned, so edits to the clone never reach the source's
                 // conversations.
-                conversations.Add(conversation.DeepClone() as Conversation);
+                conversations.Add(conversation.DeepClone(this));
             }
 
             this._conversations = new ModelCollection<Conversation>(this, conversations);
@@ -852,27 +852,27 @@ namespace LORVIVIO.Text.Model
             // clones.
             if (String.Equals(property, "Filename", StringComparison.OrdinalIgnoreCase))
             {
-                // The literal is expected to be a regular expression; any other literal type
-                // reaches the comparison as null.
-                LiteralValue<Regex> regex = booleanTerm.Literal as LiteralValue<Regex>;
+                // The literal is a string (CONTAINS, ==) or a regular expression (MATCHES), and
+                // Evaluate compares by its type.
+                LORVIVIO.Base.Language.ILiteralValue regex = booleanTerm.Literal;
                 return EvaluateExtensions.Evaluate(this.BaseURI, regex, operation);
             }
 
             if (String.Equals(property, "MissionId", StringComparison.OrdinalIgnoreCase))
             {
-                LiteralValue<Regex> regex = booleanTerm.Literal as LiteralValue<Regex>;
+                LORVIVIO.Base.Language.ILiteralValue regex = booleanTerm.Literal;
                 return EvaluateExtensions.Evaluate(this.Id, regex, operation);
             }
 
             if (String.Equals(property, "SubtitleId", StringComparison.OrdinalIgnoreCase))
             {
-                LiteralValue<Regex> regex = booleanTerm.Literal as LiteralValue<Regex>;
+                LORVIVIO.Base.Language.ILiteralValue regex = booleanTerm.Literal;
                 return EvaluateExtensions.Evaluate(this.SubtitleId, regex, operation);
             }
 
             if (String.Equals(property, "MissionName", StringComparison.OrdinalIgnoreCase))
             {
-                LiteralValue<Regex> regex = booleanTerm.Literal as LiteralValue<Regex>;
+                LORVIVIO.Base.Language.ILiteralValue regex = booleanTerm.Literal;
                 return EvaluateExtensions.Evaluate(this.Name, regex, operation);
             }
 
@@ -1310,6 +1310,7 @@ namespace LORVIVIO.Text.Model
                 else if (string.Equals("Id", reader.Name))
                 {
                     this._id = reader.ReadElementContentAsString();
+                    continue;
                 }
                 else if (string.Equals("Multiplayer", reader.Name))
                 {
@@ -1321,6 +1322,7 @@ namespace LORVIVIO.Text.Model
                 else if (string.Equals("Name", reader.Name))
                 {
                     this._name = reader.ReadElementContentAsString();
+                    continue;
                 }
                 else if (string.Equals("FinalisedTime", reader.Name))
                 {
@@ -1329,27 +1331,33 @@ namespace LORVIVIO.Text.Model
                     {
                         this._finalisedTime = DateTime.MinValue;
                     }
+                    continue;
                 }
                 else if (string.Equals("SubtitleId", reader.Name))
                 {
                     this._subtitleId = reader.ReadElementContentAsString();
+                    continue;
                 }
                 else if (string.Equals("Type", reader.Name))
                 {
                     this._type = reader.ReadElementContentAsString();
+                    continue;
                 }
                 else if (string.Equals("Conversations", reader.Name))
                 {
                     this.DeserialiseConversations(reader);
+                    continue;
                 }
                 else if (string.Equals("DeletedFilenames", reader.Name))
                 {
                     this.DeserialiseDeletedFilenames(reader);
+                    continue;
                 }
                 else if (string.Equals("CharacterMappings", reader.Name))
                 {
                     // A second CharacterMappings element replaces the first.
                     this.DeserialiseCharacterMappings(reader);
+                    continue;
                 }
 
                 // AmbientFile and Multiplayer only read an attribute, so this is what moves the

@@ -209,6 +209,7 @@ namespace LORVIVIO.Text.Model
                 if (String.Equals("Name", reader.Name))
                 {
                     _name = reader.ReadElementContentAsString();
+                    continue;
                 }
                 else if (String.Equals("Id", reader.Name))
                 {
@@ -222,6 +223,7 @@ namespace LORVIVIO.Text.Model
                     {
                         _id = id;
                     }
+                    continue;
                 }
                 else if (String.Equals("ExportIndex", reader.Name))
                 {
@@ -234,6 +236,7 @@ namespace LORVIVIO.Text.Model
                 else if (String.Equals("ExportString", reader.Name))
                 {
                     _exportString = reader.ReadElementContentAsString();
+                    continue;
                 }
 
                 reader.Skip();

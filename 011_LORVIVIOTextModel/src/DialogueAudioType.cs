@@ -210,6 +210,7 @@ namespace LORVIVIO.Text.Model
                 if (String.Equals("Name", reader.Name))
                 {
                     _name = reader.ReadElementContentAsString();
+                    continue;
                 }
                 else if (String.Equals("Id", reader.Name))
                 {
@@ -223,6 +224,7 @@ namespace LORVIVIO.Text.Model
                     {
                         _id = id;
                     }
+                    continue;
                 }
                 else if (String.Equals("ExportIndex", reader.Name))
                 {
@@ -235,6 +237,7 @@ namespace LORVIVIO.Text.Model
                 else if (String.Equals("ExportString", reader.Name))
                 {
                     _exportString = reader.ReadElementContentAsString();
+                    continue;
                 }
 
                 reader.Skip();

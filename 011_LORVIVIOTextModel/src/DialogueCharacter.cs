@@ -208,6 +208,7 @@ namespace LORVIVIO.Text.Model
                 if (String.Equals("Name", reader.Name))
                 {
                     _name = reader.ReadElementContentAsString();
+                    continue;
                 }
                 else if (String.Equals("Id", reader.Name))
                 {
@@ -217,6 +218,7 @@ namespace LORVIVIO.Text.Model
                     {
                         _id = Guid.Empty;
                     }
+                    continue;
                 }
                 else if (String.Equals("Voice", reader.Name))
                 {
@@ -224,6 +226,7 @@ namespace LORVIVIO.Text.Model
                     {
                         _voice = Guid.Empty;
                     }
+                    continue;
                 }
                 else if (String.Equals("DefaultVoice", reader.Name))
                 {
@@ -231,6 +234,7 @@ namespace LORVIVIO.Text.Model
                     {
                         _defaultVoice = Guid.Empty;
                     }
+                    continue;
                 }
                 else if (String.Equals("DontExport", reader.Name))
                 {
@@ -251,6 +255,7 @@ namespace LORVIVIO.Text.Model
                 else if (String.Equals("DisplayName", reader.Name))
                 {
                     _displayName = reader.ReadElementContentAsString();
+                    continue;
                 }
                 else if (String.Equals("Multiplayer", reader.Name))
                 {

@@ -171,6 +171,7 @@ namespace LORVIVIO.Text.Model
                 if (string.Equals("Name", reader.Name))
                 {
                     _name = reader.ReadElementContentAsString();
+                    continue;
                 }
                 else if (string.Equals("Id", reader.Name))
                 {
@@ -185,10 +186,12 @@ namespace LORVIVIO.Text.Model
                     {
                         _id = Guid.Empty;
                     }
+                    continue;
                 }
                 else if (string.Equals("ExportString", reader.Name))
                 {
                     _exportString = reader.ReadElementContentAsString();
+                    continue;
                 }
                 else if (string.Equals("DefaultAudioType", reader.Name))
                 {
@@ -203,14 +206,16 @@ namespace LORVIVIO.Text.Model
                     {
                         _defaultAudioType = Guid.Empty;
                     }
+                    continue;
                 }
                 else if (string.Equals("SubtitlePostfix", reader.Name))
                 {
                     _subtitlePostfix = reader.ReadElementContentAsString();
+                    continue;
                 }
 
-                // Runs on every pass. For an element not matched above it passes over the whole
-                // element, so unknown children are ignored.
+                // Runs for the elements not read above. It passes over an unmatched element
+                // whole, so unknown children are ignored.
                 reader.Skip();
             }
 

@@ -138,6 +138,7 @@ namespace LORVIVIO.Text.Model
                 if (string.Equals("Name", reader.Name))
                 {
                     _name = reader.ReadElementContentAsString();
+                    continue;
                 }
                 else if (string.Equals("Id", reader.Name))
                 {
@@ -151,10 +152,11 @@ namespace LORVIVIO.Text.Model
                     {
                         _id = Guid.Empty;
                     }
+                    continue;
                 }
 
-                // Runs on every pass. For an element not matched above it passes over the whole
-                // element, so unknown children are ignored.
+                // Runs for the elements not read above. It passes over an unmatched element
+                // whole, so unknown children are ignored.
                 reader.Skip();
             }
 

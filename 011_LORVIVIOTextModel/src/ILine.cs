@@ -46,7 +46,12 @@ namespace LORVIVIO.Text.Model
         /// <summary>
         /// Jump to the next line.
         /// </summary>
-        Next
+        Next,
+
+        /// <summary>
+        /// No restart line.
+        /// </summary>
+        None
     }
 
     /// <summary>

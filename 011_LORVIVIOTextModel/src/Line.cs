@@ -5,6 +5,7 @@ using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Xml;
+using LORVIVIO.Base.Language;
 using LORVIVIO.Editor;
 using LORVIVIO.Editor.Model;
 using LORVIVIO.SearchLanguage;
@@ -980,13 +981,13 @@ namespace LORVIVIO.Text.Model
             if (string.Equals(propertyName, "Audibility", StringComparison.OrdinalIgnoreCase))
             {
                 string audibilityName = this.Configurations.GetAudibilityName(this.Audibility);
-                LiteralValue<Regex> test = booleanTerm.Literal as LiteralValue<Regex>;
+                ILiteralValue test = booleanTerm.Literal;
                 return audibilityName.Evaluate(test, op);
             }
 
             if (string.Equals(propertyName, "AudioFilepath", StringComparison.OrdinalIgnoreCase))
             {
-                LiteralValue<Regex> literal = booleanTerm.Literal as LiteralValue<Regex>;
+                ILiteralValue literal = booleanTerm.Literal;
                 // AudioFilepath and NeedsRerecording match if any projection matches, not just the
                 // main one.
                 return _projections.Any(p => p.AudioFilepath.Evaluate(literal, op));
@@ -995,20 +996,20 @@ namespace LORVIVIO.Text.Model
             if (string.Equals(propertyName, "AudioType", StringComparison.OrdinalIgnoreCase))
             {
                 string typeName = this.Configurations.GetAudioTypeName(this.AudioType);
-                LiteralValue<Regex> test = booleanTerm.Literal as LiteralValue<Regex>;
+                ILiteralValue test = booleanTerm.Literal;
                 return typeName.Evaluate(test, op);
             }
 
             if (string.Equals(propertyName, "Speaker", StringComparison.OrdinalIgnoreCase))
             {
                 string characterName = this.Configurations.GetCharacterName(this.CharacterId);
-                LiteralValue<Regex> test = booleanTerm.Literal as LiteralValue<Regex>;
+                ILiteralValue test = booleanTerm.Literal;
                 return characterName.Evaluate(test, op);
             }
 
             if (string.Equals(propertyName, "Dialogue", StringComparison.OrdinalIgnoreCase))
             {
-                LiteralValue<Regex> test = booleanTerm.Literal as LiteralValue<Regex>;
+                ILiteralValue test = booleanTerm.Literal;
                 return this.Dialogue.Evaluate(test, op);
             }
 
@@ -1087,7 +1088,7 @@ namespace LORVIVIO.Text.Model
             if (string.Equals(propertyName, "Listener", StringComparison.OrdinalIgnoreCase))
             {
                 string characterName = this.Configurations.GetCharacterName(this.ListenerId);
-                LiteralValue<Regex> test = booleanTerm.Literal as LiteralValue<Regex>;
+                ILiteralValue test = booleanTerm.Literal;
                 return characterName.Evaluate(test, op);
             }
 
@@ -1118,7 +1119,7 @@ namespace LORVIVIO.Text.Model
             if (string.Equals(propertyName, "Special", StringComparison.OrdinalIgnoreCase))
             {
                 string specialName = this.Configurations.GetSpecialName(this.Special);
-                LiteralValue<Regex> test = booleanTerm.Literal as LiteralValue<Regex>;
+                ILiteralValue test = booleanTerm.Literal;
                 return specialName.Evaluate(test, op);
             }
 
@@ -1607,10 +1608,12 @@ namespace LORVIVIO.Text.Model
                     {
                         _audibility = Configurations.DefaultAudibilityId;
                     }
+                    continue;
                 }
                 else if (string.Equals("AudioFilepath", reader.Name))
                 {
                     _audioFilepath = reader.ReadElementContentAsString();
+                    continue;
                 }
                 else if (string.Equals("AudioType", reader.Name))
                 {
@@ -1618,6 +1621,7 @@ namespace LORVIVIO.Text.Model
                     {
                         _audioType = Configurations.DefaultAudioTypeId;
                     }
+                    continue;
                 }
                 else if (string.Equals("CharacterId", reader.Name))
                 {
@@ -1625,6 +1629,7 @@ namespace LORVIVIO.Text.Model
                     {
                         _characterId = Guid.Empty;
                     }
+                    continue;
                 }
                 else if (string.Equals("CreationTime", reader.Name))
                 {
@@ -1634,10 +1639,12 @@ namespace LORVIVIO.Text.Model
                     {
                         _creationTime = DateTime.MinValue;
                     }
+                    continue;
                 }
                 else if (string.Equals("Dialogue", reader.Name))
                 {
                     _dialogue = reader.ReadElementContentAsString();
+                    continue;
                 }
                 else if (string.Equals("DontInterruptForSpecialAbility", reader.Name))
                 {
@@ -1755,6 +1762,7 @@ namespace LORVIVIO.Text.Model
                     {
                         _listenerId = LORVIVIO.Text.Model.Dialogue.GetDefaultListenerId();
                     }
+                    continue;
                 }
                 else if (string.Equals("ManualFilename", reader.Name))
                 {
@@ -1797,6 +1805,7 @@ namespace LORVIVIO.Text.Model
                     {
                         _special = Configurations.DefaultSpecialId;
                     }
+                    continue;
                 }
                 else if (string.Equals("Cut", reader.Name))
                 {
@@ -1813,6 +1822,7 @@ namespace LORVIVIO.Text.Model
                     {
                         _segueRestartLineMode = SegueRestartLineMode.Current;
                     }
+                    continue;
                 }
                 else if (string.Equals("Projections", reader.Name))
                 {
@@ -1828,11 +1838,12 @@ namespace LORVIVIO.Text.Model
                     {
                         _projections[0].Export = true;
                     }
+                    continue;
                 }
 
-                // Skip is called after every element, including ones whose handler already
-                // consumed the element with ReadElementContentAsString or DeserialiseProjections.
-                // Unknown elements are skipped here as well.
+                // Skip passes the elements still under the reader: attribute-only and unknown ones.
+                // Handlers that consumed their element with ReadElementContentAsString or
+                // DeserialiseProjections continue the loop instead.
                 reader.Skip();
             }
 

@@ -404,10 +404,12 @@ namespace LORVIVIO.Text.Model
                     {
                         this._projectionType = Guid.Empty;
                     }
+                    continue;
                 }
                 else if (String.Equals("AudioFilepath", reader.Name))
                 {
                     this._audioFilepath = reader.ReadElementContentAsString();
+                    continue;
                 }
                 else if (String.Equals("AudioType", reader.Name))
                 {
@@ -416,10 +418,12 @@ namespace LORVIVIO.Text.Model
                     {
                         this._audioType = Configurations.DefaultAudioTypeId;
                     }
+                    continue;
                 }
                 else if (String.Equals("Dialogue", reader.Name))
                 {
                     this._dialogue = reader.ReadElementContentAsString();
+                    continue;
                 }
                 else if (String.Equals("Export", reader.Name))
                 {

@@ -9,8 +9,18 @@ namespace LORVIVIO.SearchLanguage.Model
     public static class EvaluateExtensions
     {
         /// <summary>
-        /// Returns false for any null operand and for every operator other than StringContains. The
-        /// comparison is ordinal and case-sensitive, so "Abc" does not contain "a".
+        /// Compares with the overload for the literal's type: a string literal (CONTAINS, ==) or a
+        /// regular expression (MATCHES). Any other literal gives false.
+        /// </summary>
+        public static bool Evaluate(this string lhs, LORVIVIO.Base.Language.ILiteralValue rhs, OperatorType o)
+        {
+            LiteralValue<string> text = rhs as LiteralValue<string>;
+            return text != null ? lhs.Evaluate(text, o) : lhs.Evaluate(rhs as LiteralValue<System.Text.RegularExpressions.Regex>, o);
+        }
+
+        /// <summary>
+        /// Returns false for any null operand and for every operator other than StringContains and
+        /// Equals. The comparison is ordinal and case-sensitive, so "Abc" does not contain "a".
         /// </summary>
         public static bool Evaluate(this string lhs, LiteralValue<string> rhs, OperatorType o)
         {
@@ -19,6 +29,8 @@ namespace LORVIVIO.SearchLanguage.Model
             
             switch (o)
             {
+                case OperatorType.Equals:
+                    return lhs.Equals(rhs.Value);
                 case OperatorType.StringContains:
                     // A null rhs.Value makes Contains throw ArgumentNullException.
                     return lhs.Contains(rhs.Value);
