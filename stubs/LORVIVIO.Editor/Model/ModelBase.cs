@@ -13,6 +13,8 @@ namespace LORVIVIO.Editor.Model
     public interface IModel
     {
         void NotifyPropertyChanged(string propertyName);
+
+        ValidationResult Validate(bool recursive);
     }
 
     /// <summary>
