@@ -32,10 +32,9 @@ namespace WaveImportLib
                 throw new System.Exception("Settings XML is empty");
             }
 
-            // Only direct children of the first child node are read. If the document starts with
-            // an XML declaration or a comment, that node is read instead of the root element, and
-            // its settings are silently missed. Unknown element names are ignored.
-            foreach (XmlNode node in SettingsXml.FirstChild.ChildNodes)
+            // Only direct children of the root element are read. Unknown element names are
+            // ignored.
+            foreach (XmlNode node in SettingsXml.DocumentElement.ChildNodes)
             {
                 switch (node.Name)
                 {
