@@ -25,9 +25,7 @@ namespace DstarExtensions
         }
         public static string GetAudioTypeName(this ILine line)
         {
-            // Audio type is resolved with the audibility lookup, so the names it returns come from
-            // the audibility table.
-            return line.Configurations.GetAudibilityName(line.AudioType);
+            return line.Configurations.GetAudioTypeName(line.AudioType);
         }
 
         public static IEnumerable<ILine> GetLinesWithSpecial(this IEnumerable<Conversation> conversations, string specialType)
