@@ -667,7 +667,7 @@ namespace P4Stub
         private bool PendingChange(string value, out int number)
         {
             number = 0;
-            if (value == null || value == "default")
+            if (value == null || value == "default" || value == "0")
                 return true;
             ChangeRec change;
             if (!int.TryParse(value, out number) || !db.Changes.TryGetValue(number, out change))
@@ -1262,7 +1262,7 @@ namespace P4Stub
                 var candidates = new List<string>();
                 if (arg.Wild)
                 {
-                    var dir = DepotToLocal(arg.Pattern.Substring(0, arg.Pattern.IndexOf("...")).TrimEnd('/'));
+                    var dir = DepotToLocal(arg.Pattern.Substring(0, arg.Pattern.IndexOf("...")));
                     if (dir != null && Directory.Exists(dir))
                         candidates.AddRange(Directory.GetFiles(dir, "*", SearchOption.AllDirectories).Select(LocalToDepot).Where(f => f != null && arg.Regex.IsMatch(f)));
                     candidates.AddRange(Match(arg, true).Where(f => HaveRev(f) > 0));
