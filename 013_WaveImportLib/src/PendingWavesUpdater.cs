@@ -99,7 +99,7 @@ namespace WaveImportLib
                 packElement = SetPendingAction(packElement, waveFolder, "WaveFolder");
             if (wave != null)
                 packElement = SetPendingAction(packElement, wave, "Wave");
-            return SetPendingAction(packElement, tag, "Tag", !delete, delete, value);
+            return SetPendingAction(packElement, tag, "Tag", false, delete, value);
         }
         #endregion
         
@@ -274,8 +274,9 @@ namespace WaveImportLib
         public static void ApplyFromChangelist(IChangeList changelist, string briraLiaDirectory)
         {
             // Only .wav files under assets\waves\ are handled. Banks and folders come in only
-            // through their waves.
-            foreach (var localPath in changelist.AssetLocalPaths)
+            // through their waves. Local paths are taken with backslashes, as the token and the
+            // split below are written.
+            foreach (var localPath in changelist.AssetLocalPaths.Select(path => path.Replace('/', '\\')))
             {
                 const string token = "assets\\waves\\";
                 var index = localPath.ToLower().IndexOf(token, StringComparison.Ordinal);
