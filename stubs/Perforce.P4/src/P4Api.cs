@@ -54,12 +54,6 @@ namespace Perforce.P4
         public string UserName { get; set; }
         public Client Client { get; set; }
 
-        /// <summary>True when the server's depot folder can be reached.</summary>
-        public bool Connect(Options options)
-        {
-            return new Engine(Settings()).Run("info", new string[0]).Errors.Count == 0;
-        }
-
         internal P4Settings Settings()
         {
             var settings = P4Settings.Load();

@@ -13,7 +13,8 @@ namespace Solvitra.AssetManager.P4API
     /// <summary>
     /// An asset manager over one workspace of a depot. The depot is the folder named by port (or
     /// by server when port is empty, or by the P4PORT setting when both are); client and user fall
-    /// back to P4CLIENT and P4USER. The stand-in checks no password.
+    /// back to P4CLIENT and P4USER. The workspace's view maps depot and local paths, so the
+    /// depot root is not needed; the stand-in checks no password.
     /// </summary>
     public class P4AssetManager : IAssetManager
     {
@@ -31,12 +32,9 @@ namespace Solvitra.AssetManager.P4API
             if (!string.IsNullOrEmpty(user))
                 settings.User = user;
             settings.Password = password;
-            DepotRoot = depotRoot;
             engine = new Engine(settings);
             RequestHandler = new RequestHandler(engine);
         }
-
-        public string DepotRoot { get; private set; }
 
         public string Root
         {

@@ -286,11 +286,12 @@ namespace P4Stub
                     new FileStream(lockPath, FileMode.CreateNew, FileAccess.Write).Dispose();
                     break;
                 }
-                catch (IOException) when (File.Exists(lockPath))
+                catch (IOException) when (attempt < 6000)
                 {
-                    if (DateTime.UtcNow - File.GetLastWriteTimeUtc(lockPath) > TimeSpan.FromMinutes(1))
+                    var written = File.GetLastWriteTimeUtc(lockPath);
+                    if (written.Year > 1601 && DateTime.UtcNow - written > TimeSpan.FromMinutes(1))
                         File.Delete(lockPath);
-                    Thread.Sleep(20);
+                    Thread.Sleep(10);
                 }
             }
             try

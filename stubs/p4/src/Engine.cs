@@ -63,7 +63,7 @@ namespace P4Stub
     public class Engine
     {
         private static readonly StringComparison Ic = StringComparison.OrdinalIgnoreCase;
-        private static readonly string[] ReadOnlyCommands = { "describe", "sizes", "diff2", "print", "files", "fstat", "changes", "opened", "have", "clients", "users" };
+        private static readonly string[] ReadOnlyCommands = { "describe", "sizes", "diff2", "print", "files", "fstat", "changes", "opened" };
 
         private readonly P4Settings settings;
         private DepotDb db;
@@ -137,6 +137,12 @@ namespace P4Stub
         /// <summary>Runs one command (as "p4 cmd args" would) with the given standard input.</summary>
         public P4Result Run(string command, IEnumerable<string> args, string input = null)
         {
+            lock (this)
+                return RunLocked(command, args, input);
+        }
+
+        private P4Result RunLocked(string command, IEnumerable<string> args, string input)
+        {
             result = new P4Result();
             var folder = Folder;
             if (folder == null || !Directory.Exists(folder))
@@ -159,21 +165,25 @@ namespace P4Stub
 
         private T Read<T>(Func<T> func)
         {
-            var folder = Folder;
-            if (folder == null || !Directory.Exists(folder))
-                return default(T);
-            db = DepotDb.Load(folder);
-            ClientRec c;
-            client = db.Clients.TryGetValue(settings.Client ?? string.Empty, out c) ? c : null;
-            return func();
+            lock (this)
+            {
+                var folder = Folder;
+                if (folder == null || !Directory.Exists(folder))
+                    return default(T);
+                return DepotDb.Locked(folder, () =>
+                {
+                    db = DepotDb.Load(folder);
+                    ClientRec c;
+                    client = db.Clients.TryGetValue(settings.Client ?? string.Empty, out c) ? c : null;
+                    return func();
+                });
+            }
         }
 
         private void Dispatch(string command, List<string> args, string input)
         {
             switch (command)
             {
-                case "info": Info("User name: " + settings.User); Info("Client name: " + settings.Client); Info("Client root: " + (client == null ? "*unknown*" : client.Root)); Info("Server address: " + Folder); break;
-                case "login": Info("User " + settings.User + " logged in."); break;
                 case "fstat": Fstat(Opts.Parse(args, "T F m")); break;
                 case "files": Files(Opts.Parse(args, "m")); break;
                 case "sizes": Sizes(Opts.Parse(args, "m")); break;
@@ -184,12 +194,10 @@ namespace P4Stub
                 case "change": case "changelist": Change(Opts.Parse(args, "d t"), input); break;
                 case "user": User(Opts.Parse(args, ""), input); break;
                 case "client": case "workspace": Client(Opts.Parse(args, "d t"), input); break;
-                case "clients": case "workspaces": foreach (var c in db.Clients.Values) Info("Client " + c.Name + " root " + c.Root + " '' ", Rec("client", c.Name, "Root", c.Root, "Owner", c.Owner)); break;
-                case "users": foreach (var u in db.Users.Values) Info(u.Name + " <" + u.Email + "> (" + u.FullName + ")", Rec("User", u.Name, "Email", u.Email, "FullName", u.FullName)); break;
                 default:
                     if (client == null)
                     {
-                        if (new[] { "sync", "have", "opened", "edit", "add", "delete", "lock", "revert", "submit", "integrate", "integ", "resolve", "reconcile" }.Contains(command))
+                        if (new[] { "sync", "opened", "edit", "add", "delete", "lock", "revert", "submit", "integrate", "integ", "resolve", "reconcile" }.Contains(command))
                             Error("Client '" + settings.Client + "' unknown - use 'client' command to create it.");
                         else
                             Error("Unknown command.  Try 'p4 help' for info.");
@@ -198,7 +206,6 @@ namespace P4Stub
                     switch (command)
                     {
                         case "sync": Sync(Opts.Parse(args, "m")); break;
-                        case "have": Have(Opts.Parse(args, "")); break;
                         case "opened": Opened(Opts.Parse(args, "c m u")); break;
                         case "edit": Edit(Opts.Parse(args, "c t")); break;
                         case "add": Add(Opts.Parse(args, "c t")); break;
@@ -605,15 +612,6 @@ namespace P4Stub
                 var desc = opts.Has("l") ? "\n\n\t" + c.Description.TrimEnd('\n').Replace("\n", "\n\t") + "\n" : " '" + new string(c.Description.Replace('\n', ' ').Take(31).ToArray()) + "'";
                 Info("Change " + c.Number + " on " + Date(c.Time) + " by " + c.User + "@" + c.Client + (c.Status == "pending" ? " *pending*" : "") + desc,
                     Rec("change", c.Number, "time", c.Time, "user", c.User, "client", c.Client, "status", c.Status, "desc", c.Description));
-            }
-        }
-
-        private void Have(Opts opts)
-        {
-            foreach (var arg in Args(opts, true))
-            {
-                foreach (var file in Match(arg, true).Where(f => HaveRev(f) > 0))
-                    Info(file + "#" + HaveRev(file) + " - " + DepotToLocal(file), Rec("depotFile", file, "clientFile", DepotToLocal(file), "haveRev", HaveRev(file)));
             }
         }
 
@@ -1060,7 +1058,7 @@ namespace P4Stub
                     return;
                 }
                 number = ++db.Counter;
-                change = db.Changes[number] = new ChangeRec { Number = number, Status = "pending", User = settings.User, Client = client.Name, Description = opts.Value("d") + "\n" };
+                change = db.Changes[number] = new ChangeRec { Number = number, Status = "pending", User = settings.User, Client = client.Name, Time = Now(), Description = opts.Value("d") + "\n" };
                 foreach (var o in db.Opened.Where(o => o.Client == client.Name && o.Change == 0 && (args.Count == 0 || args.Any(a => a.Regex.IsMatch(o.DepotFile)))))
                     o.Change = number;
             }
