@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net.Mail;
 using System.Text;
@@ -22,7 +23,8 @@ namespace CommitWatcher.Reports
         protected readonly Settings settings;
         protected readonly IAssetManager assetManager;
 
-        private IList<CommitReport> reports;
+        private CommitReport runtimeCommitReport;
+        private CommitReport objectCommitReport;
 
         public CommitReport(Settings settings, IAssetManager assetManager)
         {
@@ -40,19 +42,21 @@ namespace CommitWatcher.Reports
         {
             // The reports are made here, not in the constructor, because each of them is itself a
             // CommitReport.
-            if (reports == null)
+            if (runtimeCommitReport == null)
             {
-                reports = new List<CommitReport>
-                {
-                    new RuntimeCommitReport(settings, assetManager),
-                    new ObjectCommitReport(settings, assetManager)
-                };
+                runtimeCommitReport = new RuntimeCommitReport(settings, assetManager);
+                objectCommitReport = new ObjectCommitReport(settings, assetManager);
             }
 
-            foreach (var report in reports)
-            {
-                report.Run(changeList, mailAddresses);
-            }
+            // XML files are the object store's and go to the object commit report, the other files
+            // to the runtime commit report, so that no file is mailed twice.
+            var objectChange = changeList;
+            objectChange.Files = changeList.Files.Where(f => Path.GetExtension(f.File).Equals(".XML", StringComparison.OrdinalIgnoreCase)).ToArray();
+            var runtimeChange = changeList;
+            runtimeChange.Files = changeList.Files.Except(objectChange.Files).ToArray();
+
+            runtimeCommitReport.Run(runtimeChange, mailAddresses);
+            objectCommitReport.Run(objectChange, mailAddresses);
         }
 
         /// <summary>
@@ -96,7 +100,8 @@ namespace CommitWatcher.Reports
 
         /// <summary>
         /// One type definitions manager per metadata type of the project settings, loaded from the
-        /// definition files the type names.
+        /// definition files the type names (relative to the project's sound XML path), each synced
+        /// first; a file the depot doesn't hold is left out.
         /// </summary>
         protected Dictionary<audMetadataType, TypeDefinitionsManager> GetTypeDefinitionsManagers()
         {
@@ -104,12 +109,18 @@ namespace CommitWatcher.Reports
             if (settings.MetadataTypes == null)
                 return managers;
 
+            var soundXmlPath = assetManager.GetLocalPath(settings.ProjectSettings.GetSoundXmlPath());
             foreach (var metadataType in settings.MetadataTypes)
             {
                 var manager = new TypeDefinitionsManager();
-                foreach (var objectDefinition in metadataType.ObjectDefinitions)
+                foreach (var objectDefinition in metadataType.ObjectDefinitions.Where(d => !string.IsNullOrEmpty(d.DefinitionsFile)))
                 {
-                    manager.Load(assetManager.GetLocalPath(objectDefinition.DefinitionsFile));
+                    var definitionsPath = Path.Combine(soundXmlPath, objectDefinition.DefinitionsFile);
+                    assetManager.GetLatest(definitionsPath, false);
+                    if (File.Exists(definitionsPath))
+                        manager.Load(definitionsPath);
+                    else
+                        logger.Warn("Type definitions not found: " + definitionsPath);
                 }
                 managers[metadataType] = manager;
             }

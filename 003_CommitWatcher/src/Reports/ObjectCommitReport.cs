@@ -371,7 +371,7 @@ namespace CommitWatcher.Reports
 
                     if (newField.OuterXml != oldField.OuterXml)
                     {
-                        if (newField.ChildNodes.Count > 0 || oldField.ChildNodes.Count > 0)
+                        if (newField.SelectNodes("*").Count > 0 || oldField.SelectNodes("*").Count > 0)
                         {
                             CompareXmlObjects(typeDefinitionsManagers, oldField, newField, sb, fieldType + "/", oldFieldDef as ICompositeFieldDefinition);
                         }
