@@ -1,0 +1,231 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using DstarExtensions;
+using LORVIVIO.Text.Model;
+using P4Stub;
+using Tests.LORVIVIOTextModel;
+using Xunit;
+
+namespace Tests.DstarRecordedCheckboxAutomation
+{
+    public class RecordedUpdateProgramTests : IDisposable
+    {
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "RecordedUpdate" + Guid.NewGuid().ToString("N"));
+
+        public RecordedUpdateProgramTests()
+        {
+            Directory.CreateDirectory(folder);
+        }
+
+        public void Dispose()
+        {
+            foreach (string file in Directory.GetFiles(folder, "*", SearchOption.AllDirectories))
+            {
+                File.SetAttributes(file, FileAttributes.Normal);
+            }
+
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public void DepotRunMarksProjectionsWithWavesRecordedSubmitsAndMailsTheReport()
+        {
+            string depot = Path.Combine(folder, "depot");
+            string seed = Path.Combine(folder, "seed");
+            Directory.CreateDirectory(depot);
+            Engine p4 = new Engine(new P4Settings { Port = depot, Client = "seed", User = "alice", Cwd = seed });
+            Run(p4, "client", new[] { "-i" }, "Client: seed\nRoot: " + seed + "\nView:\n\t//depot/... //seed/...\n");
+            var files = new Dictionary<string, string>
+            {
+                { "dialogue/DLG1.dstar2", TextModelTests.DialogueXml },
+                { "dialogue/DLG2.dstar2", TextModelTests.DialogueXml.Replace("DLG1", "DLG2") },
+                { "audio/dialogue/DLG1/DLG1_AAAB_01.wav", "RIFF" },
+                { "audio/dialogue/DLG1/DLG1_ABAA_01.wav", "RIFF" },
+                { "audio/dialogue/DLG1/DLG1_ABAZ_01.wav", "RIFF" },
+                { "audio/dialogue/DLG2/DLG2_AAAB_01.wav", "RIFF" },
+            };
+            foreach (var file in files)
+            {
+                string local = Path.Combine(seed, file.Key);
+                Directory.CreateDirectory(Path.GetDirectoryName(local));
+                File.WriteAllText(local, file.Value);
+                Run(p4, "add", new[] { local });
+            }
+
+            Run(p4, "submit", new[] { "-d", "seed" });
+            string workspace = Path.Combine(folder, "ws");
+            Run(p4, "client", new[] { "-i" }, "Client: ws\nRoot: " + workspace + "\nView:\n\t//depot/... //ws/...\n");
+
+            using (MailSink sink = new MailSink())
+            {
+                string output = RunProgram(sink.Port, "-P4Port", depot, "-P4Client", "ws", "-UserName", "alice", "-P4DepotRoot", "//depot");
+                string mail = sink.Mails.Single();
+
+                DialogueStarParser parser = new DialogueStarParser(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DialogueConfigurations.xml"));
+                Dictionary<string, Dialogue> dialogues = parser.ParseToDictionary(Path.Combine(workspace, "dialogue"));
+                Assert.Equal(new[] { "DLG1_AAAA_01", "DLG1_AAAB_01", "DLG1_ABAA_01", "DLG2_AAAA_01", "DLG2_AAAB_01" },
+                    dialogues.Values.SelectMany(d => d.Conversations).SelectMany(c => c.Lines).SelectMany(l => l.Projections)
+                        .Where(p => p.Recorded).Select(p => p.AudioFilepath).OrderBy(n => n));
+                P4Result submitted = Run(p4, "changes", new[] { "-s", "submitted", "-l" });
+                Assert.Equal(2, submitted.Records.Count);
+                Assert.Contains("Updated recorded property", submitted.Records[0]["desc"]);
+                Assert.Equal(new[] { "//depot/dialogue/DLG1.dstar2", "//depot/dialogue/DLG2.dstar2" },
+                    Run(p4, "files", new[] { "//depot/..." }).Records.Where(r => r["change"] == submitted.Records[0]["change"]).Select(r => r["depotFile"]).OrderBy(f => f));
+
+                Assert.Contains("Subject: Processed Mastered Dialogue Files", mail);
+                Assert.Contains("RCPT TO:<audio@localhost>", mail);
+                foreach (string wave in new[] { "DLG1/DLG1_AAAB_01.wav", "DLG1/DLG1_ABAA_01.wav", "DLG2/DLG2_AAAB_01.wav" })
+                {
+                    Assert.Contains("<td> " + wave + "</td>", mail);
+                }
+
+                // The misnamed wave is listed under the failed matches of its dialogue's folder.
+                Assert.True(mail.IndexOf("Projection Missing (Dialogue Wave Folder Matched)") < mail.IndexOf("<td> DLG1/DLG1_ABAZ_01.wav</td>"), output + mail);
+            }
+        }
+
+        [Fact]
+        public void UnknownOptionPrintsTheMessageAndUsage()
+        {
+            using (MailSink sink = new MailSink())
+            {
+                string output = RunProgram(sink.Port, "-P4Port");
+
+                Assert.Contains("Missing value for option: -P4Port", output);
+                Assert.Contains("-P4DepotRoot <value>\tPerforce Depot Root", output);
+                Assert.Empty(sink.Mails);
+            }
+        }
+
+        private static P4Result Run(Engine p4, string command, string[] args, string input = null)
+        {
+            P4Result result = p4.Run(command, args, input);
+            Assert.True(result.Errors.Count == 0, string.Join("\n", result.Errors));
+            return result;
+        }
+
+        /// <summary>
+        /// Runs the program from a copy of the test's output folder whose .exe.config points the
+        /// mail at the sink, in a working folder holding settings.xml.
+        /// </summary>
+        private string RunProgram(int smtpPort, params string[] args)
+        {
+            string bin = Path.Combine(folder, "bin");
+            Directory.CreateDirectory(bin);
+            string source = AppDomain.CurrentDomain.BaseDirectory;
+            foreach (string file in Directory.GetFiles(source).Where(f => f.EndsWith(".dll") || f.EndsWith(".exe")))
+            {
+                File.Copy(file, Path.Combine(bin, Path.GetFileName(file)), true);
+            }
+
+            File.WriteAllText(Path.Combine(bin, "DstarRecordedCheckboxAutomation.exe.config"),
+                "<configuration><system.net><mailSettings><smtp><network host=\"127.0.0.1\" port=\"" + smtpPort + "\" /></smtp></mailSettings></system.net></configuration>");
+            string settings = File.ReadAllText(Path.Combine(source, "settings.xml"))
+                .Replace("<DStarConfigPath>DialogueConfigurations.xml", "<DStarConfigPath>" + Path.Combine(source, "DialogueConfigurations.xml"));
+            File.WriteAllText(Path.Combine(folder, "settings.xml"), settings);
+
+            ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(bin, "DstarRecordedCheckboxAutomation.exe") + "\" " + string.Join(" ", args.Select(a => "\"" + a + "\"")))
+            {
+                UseShellExecute = false,
+                WorkingDirectory = folder,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
+            };
+            using (Process process = Process.Start(info))
+            {
+                process.StandardInput.Close();
+                string error = null;
+                Thread errors = new Thread(() => error = process.StandardError.ReadToEnd());
+                errors.Start();
+                string output = process.StandardOutput.ReadToEnd();
+                errors.Join();
+                Assert.True(process.WaitForExit(120000));
+                Assert.True(process.ExitCode == 0, output + error);
+                return output + error;
+            }
+        }
+
+        /// <summary>
+        /// A minimal SMTP server on 127.0.0.1 that keeps each mail's envelope and data as text.
+        /// </summary>
+        private sealed class MailSink : IDisposable
+        {
+            private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            private readonly List<string> mails = new List<string>();
+
+            public MailSink()
+            {
+                listener.Start();
+                new Thread(Serve) { IsBackground = true }.Start();
+            }
+
+            public int Port
+            {
+                get { return ((IPEndPoint)listener.LocalEndpoint).Port; }
+            }
+
+            public List<string> Mails
+            {
+                get { lock (mails) { return mails.ToList(); } }
+            }
+
+            public void Dispose()
+            {
+                listener.Stop();
+            }
+
+            private void Serve()
+            {
+                try
+                {
+                    while (true)
+                    {
+                        using (TcpClient client = listener.AcceptTcpClient())
+                        using (StreamReader reader = new StreamReader(client.GetStream(), Encoding.ASCII))
+                        using (StreamWriter writer = new StreamWriter(client.GetStream(), Encoding.ASCII) { AutoFlush = true, NewLine = "\r\n" })
+                        {
+                            StringBuilder mail = new StringBuilder();
+                            writer.WriteLine("220 sink");
+                            string line;
+                            while ((line = reader.ReadLine()) != null && !line.StartsWith("QUIT"))
+                            {
+                                mail.AppendLine(line);
+                                if (line.StartsWith("DATA"))
+                                {
+                                    writer.WriteLine("354 go on");
+                                    while ((line = reader.ReadLine()) != null && line != ".")
+                                    {
+                                        mail.AppendLine(line);
+                                    }
+                                }
+
+                                writer.WriteLine("250 ok");
+                            }
+
+                            lock (mails)
+                            {
+                                mails.Add(mail.ToString());
+                            }
+
+                            writer.WriteLine("221 bye");
+                        }
+                    }
+                }
+                catch (SocketException)
+                {
+                }
+                catch (ObjectDisposedException)
+                {
+                }
+            }
+        }
+    }
+}
