@@ -133,7 +133,7 @@ namespace WaveImportLib
 		{
 			// Added XML files are collected before the revert, because a revert of an add leaves
 			// the local file and the asset list is no longer needed.
-			var xmlAssets = importedAudioCL.Assets.Where(asset => asset.DepotPath.ToUpper().EndsWith(".xml")).ToList();
+			var xmlAssets = importedAudioCL.Assets.Where(asset => asset.DepotPath.ToUpper().EndsWith(".XML")).ToList();
 			var xmlFilesToBeDeleted = new List<string>();
 			foreach (var asset in xmlAssets)
 			{
