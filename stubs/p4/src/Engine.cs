@@ -525,7 +525,11 @@ namespace P4Stub
                     var text = Encoding.UTF8.GetString(content);
                     content = Encoding.UTF8.GetBytes(Regex.Replace(text, "\r\n|\n|\r", "\r\n"));
                 }
-                result.Output.Add(new KeyValuePair<OutputKind, object>(OutputKind.Data, content));
+                // "-o localFile" writes the content to that file instead of printing it.
+                if (opts.Value("o") != null)
+                    File.WriteAllBytes(Path.Combine(settings.Cwd ?? string.Empty, opts.Value("o")), content);
+                else
+                    result.Output.Add(new KeyValuePair<OutputKind, object>(OutputKind.Data, content));
             }
         }
 
