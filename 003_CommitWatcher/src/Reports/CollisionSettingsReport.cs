@@ -176,6 +176,7 @@ namespace CommitWatcher.Reports
                     // would fail on them without this.
                     info.IsReadOnly = false;
                 }
+                Directory.CreateDirectory(Path.GetDirectoryName(localPath));
                 var stream = new FileStream(localPath, FileMode.Create); 
                 StreamWriter writer = new StreamWriter(stream);
     
