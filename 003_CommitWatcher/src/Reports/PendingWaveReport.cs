@@ -92,9 +92,9 @@ public class PendingWaveReport
                 if (request1.Status != RequestStatus.Failed)
                 {
                     // Records[0] is read without checking the count, so a successful fstat must
-                    // return at least one record. An "edit" head action, or any action other than
-                    // add, modify or delete, places the file in neither list.
-                    if (request1.RecordSet.Records[0].Fields["headAction"] == "add" || request1.RecordSet.Records[0].Fields["headAction"] == "modify")
+                    // return at least one record. Any action other than add, edit or delete places
+                    // the file in neither list.
+                    if (request1.RecordSet.Records[0].Fields["headAction"] == "add" || request1.RecordSet.Records[0].Fields["headAction"] == "edit")
                     {
                         allRelevantAddedFiles[platformCount].Add(Path.GetFileName(clFile.File).ToUpper());
                     }
