@@ -58,7 +58,7 @@ namespace Tests.CommitWatcher
                                 writer.WriteLine("354 end with .");
                                 var mail = new StringBuilder();
                                 while ((line = reader.ReadLine()) != null && line != ".")
-                                    mail.AppendLine(line);
+                                    mail.Append(line).Append('\n');
                                 Mails.Add(mail.ToString());
                                 writer.WriteLine("250 queued");
                             }

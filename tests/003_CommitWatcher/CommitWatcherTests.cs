@@ -1,0 +1,74 @@
+using System;
+using System.IO;
+using System.Xml.Linq;
+using Xunit;
+
+namespace Tests.CommitWatcher
+{
+    /// <summary>
+    /// The program's own path: started in the console mode from a folder holding the shipped
+    /// settings, it takes a change file dropped into its watched folder, describes the change with
+    /// the Perforce stand-in, mails the commit report to the watch's recipients and deletes the file.
+    /// </summary>
+    public class CommitWatcherTests
+    {
+        [Fact]
+        public void RuntimeChangeInTheWatchedDepotPathIsMailedAndOthersAreNot()
+        {
+            using (var host = new CommitWatcherHost())
+            {
+                var outside = host.Submit("Docs", "docs/readme.txt", "read me");
+                var runtime = host.Submit("New speech config", "audio/runtime/speech.dat", "data");
+                host.StartProgram();
+
+                var outsideFile = host.DropChangeFile(outside);
+                var runtimeFile = host.DropChangeFile(runtime);
+
+                var mail = host.Mail.Next(60);
+                Assert.True(mail != null, host.Output);
+                Assert.Contains("Subject: [Audio] Runtime data changes commited by alice", mail);
+                Assert.Contains("To: audio@localhost", mail);
+                Assert.Contains("Change " + runtime + " by alice@alice-ws", mail);
+                Assert.Contains("<td>speech.dat</td>", mail);
+                Assert.Contains("<td>Added</td>", mail);
+                Assert.True(CommitWatcherHost.WaitUntil(() => !File.Exists(outsideFile) && !File.Exists(runtimeFile), 30));
+                Assert.Null(host.Mail.Next(1));
+            }
+        }
+
+        [Fact]
+        public void ObjectChangeIsMailedFieldByFieldInTheUnitsOfItsTypeDefinitions()
+        {
+            using (var host = new CommitWatcherHost())
+            {
+                var projectSettings = XDocument.Load(Path.Combine(host.Root, "ProjectSettings.xml"));
+                projectSettings.Root.Add(XElement.Parse(
+                    "<MetadataSettings><MetadataType><Type>SOUNDS</Type>" +
+                    "<ObjectDefinition><DefinitionsFile>Definitions/Sounds.xml</DefinitionsFile></ObjectDefinition></MetadataType></MetadataSettings>"));
+                projectSettings.Save(Path.Combine(host.Root, "ProjectSettings.xml"));
+                host.Submit("Sounds",
+                    "audio/assets/Objects/Definitions/Sounds.xml",
+                    "<TypeDefinitions version=\"1\"><TypeDefinition name=\"Sound\"><Field name=\"Volume\" units=\"decibels\"/></TypeDefinition>" +
+                    "<TypeDefinition name=\"SimpleSound\" inheritsFrom=\"Sound\"><Field name=\"Delay\" units=\"milliseconds\"/></TypeDefinition></TypeDefinitions>",
+                    "audio/assets/Objects/Sounds.xml",
+                    "<Objects>\n<SimpleSound name=\"GUN\"><Volume>-300</Volume><Delay>20</Delay></SimpleSound>\n<SimpleSound name=\"OLD\"/>\n</Objects>\n");
+                var change = host.Submit("Louder gun", "audio/assets/Objects/Sounds.xml",
+                    "<Objects>\n<SimpleSound name=\"GUN\"><Volume>-150</Volume><Delay>2500</Delay></SimpleSound>\n<SimpleSound name=\"CAR\"/>\n</Objects>\n");
+                host.StartProgram();
+
+                var changeFile = host.DropChangeFile(change);
+
+                var mail = host.Mail.Next(60);
+                Assert.True(mail != null, host.Output);
+                Assert.Contains("Subject: [Audio] Objectstore change committed by alice", mail);
+                Assert.Contains("Changed SimpleSound object <strong>GUN</strong>", mail);
+                Assert.Contains("<td>Volume</td>\n<td>Modified</td>\n<td>-3dB</td>\n<td>-1.5dB</td>\n<td>+1.5dB</td>", mail);
+                Assert.Contains("<td>Delay</td>\n<td>Modified</td>\n<td>20ms</td>\n<td>2.5s</td>", mail);
+                Assert.Contains("Added SimpleSound object <strong>CAR</strong>", mail);
+                Assert.Contains("Deleted SimpleSound object <strong>OLD</strong>", mail);
+                Assert.True(CommitWatcherHost.WaitUntil(() => !File.Exists(changeFile), 30));
+                Assert.Null(host.Mail.Next(1));
+            }
+        }
+    }
+}
