@@ -9,7 +9,7 @@ using Xunit;
 namespace Tests.WaveImportLib
 {
     /// <summary>
-    /// WaveImportSettings always loads the project settings from x:/rdr3/audio/dev/projectSettings.xml,
+    /// WaveImportSettings always loads the project settings from the fixed path its code names,
     /// which on this platform is a path below the current folder: the file is made there for the test.
     /// </summary>
     public sealed class FixedProjectSettings : IDisposable
@@ -20,7 +20,7 @@ namespace Tests.WaveImportLib
         {
             var path = Path.GetFullPath("x:/rdr3/audio/dev/projectSettings.xml");
             Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.WriteAllText(path, "<ProjectSettings name=\"rdr3\"><PlatformSettings><Platform name=\"PC\"><Tag>PC</Tag><BigEndian>no</BigEndian>" +
+            File.WriteAllText(path, "<ProjectSettings name=\"game\"><PlatformSettings><Platform name=\"PC\"><Tag>PC</Tag><BigEndian>no</BigEndian>" +
                 "<BuildOutput>build/pc/</BuildOutput><IsActive>yes</IsActive></Platform></PlatformSettings></ProjectSettings>");
         }
 
@@ -70,7 +70,7 @@ namespace Tests.WaveImportLib
                 Assert.Equal("127.0.0.1", settings.SmtpHost);
                 Assert.Equal(7u, settings.Bugstar.Project);
                 Assert.Equal(new[] { "//depot/audio/build/ps4", "//depot/audio/build/pc" }, settings.PlatformBuildPaths);
-                Assert.Equal("rdr3", settings.ProjectSettings.GetProjectName());
+                Assert.Equal("game", settings.ProjectSettings.GetProjectName());
             }
         }
 
