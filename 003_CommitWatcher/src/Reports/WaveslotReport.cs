@@ -620,6 +620,7 @@ namespace CommitWatcher.Reports
                                                          FileName = localPath,
                                                          WorkingDirectory = Path.GetDirectoryName(localPath),
                                                          RedirectStandardOutput = true,
+                                                         RedirectStandardError = true,
                                                          UseShellExecute = false,
                                                          Arguments = arguments
                                                      };
