@@ -226,9 +226,9 @@ namespace CommitWatcher.Reports
 
             foreach (string directory in Directory.GetDirectories(path))
             {
-                // The name is taken after the last backslash only, which relies on the asset path
-                // being normalised to backslashes.
-                string name = directory.Substring(directory.LastIndexOf("\\", StringComparison.Ordinal) + 1);
+                // The name is taken after the last separator: the listing joins the backslashed
+                // asset path and the folder name with the platform's separator.
+                string name = directory.Substring(directory.LastIndexOfAny(new[] { '\\', '/' }) + 1);
 
                 var node = new TreeNode<ObjectSizeInfo>(parent);
                 parent.Children.Add(node);
