@@ -15,7 +15,7 @@ namespace CommitWatcher
     public class BankRebuilder
     {
         /// <summary>
-        /// Each bank name is a backslash path whose first segment is the pack, e.g.
+        /// Each bank name is a path (either separator) whose first segment is the pack, e.g.
         /// "PACK\\FOLDER\\BANK" gives pack "PACK" and path [FOLDER, BANK]. Any failure throws and
         /// stops the remaining packs and platforms.
         /// </summary>
@@ -30,7 +30,7 @@ namespace CommitWatcher
                 // RemoveEmptyEntries drops leading, trailing and doubled separators, so
                 // "\\PACK\\BANK" still yields "PACK" first. An empty name leaves no entries, and
                 // First() then throws.
-                var splitPath = new List<string>(bankName.Split(new[] {"\\"}, StringSplitOptions.RemoveEmptyEntries));
+                var splitPath = new List<string>(bankName.Split(new[] {"\\", "/"}, StringSplitOptions.RemoveEmptyEntries));
                 var packName = splitPath.First();
 
                 // The rest of the path is matched level by level under the root of the briralia

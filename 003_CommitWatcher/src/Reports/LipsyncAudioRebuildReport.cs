@@ -64,7 +64,7 @@ namespace CommitWatcher.Reports
                 wavePath = wavePath.Replace(wavesLocalPath, "");
 
                 //Build list of all directories
-                List<string> waveFragmentsList = new List<string>(wavePath.Split(new string[] { "\\" }, StringSplitOptions.RemoveEmptyEntries)); 
+                List<string> waveFragmentsList = new List<string>(wavePath.Split(new string[] { "\\", "/" }, StringSplitOptions.RemoveEmptyEntries)); 
                 //Get pack name
                 string packName = waveFragmentsList.First();
                 waveFragmentsList.RemoveAt(0);
