@@ -1,6 +1,6 @@
 // Stand-in for LORVIVIO.Editor.UndoEngine, IUndoEngineProvider and UndoRedoBatch (maker's editor
 // framework, not available): only the members the models call. No undo history is kept; the engine
-// holds the suspensions (SuspendUndoEngine) and open batches (UndoRedoBatch) set on it.
+// holds the suspensions (SuspendUndoEngine) set on it.
 using System.Collections.Generic;
 using LORVIVIO.Editor.Model;
 
@@ -21,12 +21,7 @@ namespace LORVIVIO.Editor
         /// <summary>
         /// True while the engine replays an undo or redo; this stand-in never replays.
         /// </summary>
-        public bool PerformingEvent { get; internal set; }
-
-        /// <summary>
-        /// Number of UndoRedoBatch scopes open on the engine.
-        /// </summary>
-        internal int OpenBatches { get; set; }
+        public bool PerformingEvent { get; }
 
         internal void Suspend(SuspendUndoEngineMode mode)
         {
@@ -48,27 +43,13 @@ namespace LORVIVIO.Editor
     }
 
     /// <summary>
-    /// Groups the changes made while it is open into one step; a null engine is allowed.
+    /// Groups the changes made while it is open into one undo step; with no history kept there is
+    /// nothing to group. A null engine is allowed.
     /// </summary>
     public class UndoRedoBatch : DisposableObject
     {
-        private readonly UndoEngine _engine;
-
         public UndoRedoBatch(UndoEngine engine)
         {
-            _engine = engine;
-            if (_engine != null)
-            {
-                _engine.OpenBatches++;
-            }
-        }
-
-        protected override void DisposeManagedResources()
-        {
-            if (_engine != null)
-            {
-                _engine.OpenBatches--;
-            }
         }
     }
 }

@@ -36,10 +36,5 @@ namespace LORVIVIO.Interop.Antlr
         public int Line { get; private set; }
 
         public int Column { get; private set; }
-
-        public override string ToString()
-        {
-            return string.Format("{0}:{1}", Line, Column);
-        }
     }
 }

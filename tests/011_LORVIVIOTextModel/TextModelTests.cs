@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Xml;
 using LORVIVIO.Editor;
+using LORVIVIO.Editor.Model;
 using LORVIVIO.SearchLanguage.Model;
 using LORVIVIO.Text.Model;
 using Xunit;
@@ -183,23 +184,24 @@ namespace Tests.LORVIVIOTextModel
             other.CharacterId = Lamar;
             other.AudioFilepath = "dlg_aaaa_01";
 
-            Assert.Equal(new[] { "Root field missing." }, Messages(missing.Validate(true)));
-            Assert.Equal(new[] { "Root field too long. Cannot exceed a maximum of 16 characters.", "Root field can not contain spaces." }, Messages(spaced.Validate(true)));
-            Assert.Equal(new[] { "Root field is not unique." }, Messages(twin.Validate(true)));
-            Assert.Equal(new[] { "Character not set." }, Messages(line.Validate(true)));
-            Assert.Empty(Messages(other.Validate(true)));
-            Assert.Equal(new[] { "Audio filename is not unique." }, Messages(line.Projections[0].Validate(true)));
+            Assert.Equal(new[] { "Root field missing." }, Messages(missing));
+            Assert.Equal(new[] { "Root field too long. Cannot exceed a maximum of 16 characters.", "Root field can not contain spaces." }, Messages(spaced));
+            Assert.Equal(new[] { "Root field is not unique." }, Messages(twin));
+            Assert.Equal(new[] { "Character not set." }, Messages(line));
+            Assert.Empty(Messages(other));
+            Assert.Equal(new[] { "Audio filename is not unique." }, Messages(line.Projections[0]));
             line.AudioFilepath = " ";
-            Assert.Equal(new[] { "Filename not set." }, Messages(line.Projections[0].Validate(true)));
+            Assert.Equal(new[] { "Filename not set." }, Messages(line.Projections[0]));
 
             // Cut lines are not validated.
             line.Cut = true;
-            Assert.Empty(Messages(line.Validate(true)));
+            Assert.Empty(Messages(line));
         }
 
-        private static IEnumerable<string> Messages(ValidationResult result)
+        // Line is internal: a line is validated through its ModelBase.
+        private static IEnumerable<string> Messages(object model)
         {
-            return result.Errors.Select(e => e.Value);
+            return ((ModelBase)model).Validate(true).Errors.Select(e => e.Value);
         }
 
         [Fact]

@@ -40,14 +40,5 @@ namespace LORVIVIO.Base.Extensions
             foreach (KeyValuePair<TKey, TValue> pair in other)
                 dictionary.Add(pair.Key, pair.Value);
         }
-
-        /// <summary>
-        /// Adds every item to the collection.
-        /// </summary>
-        public static void AddRange<T>(this ICollection<T> collection, IEnumerable<T> items)
-        {
-            foreach (T item in items)
-                collection.Add(item);
-        }
     }
 }

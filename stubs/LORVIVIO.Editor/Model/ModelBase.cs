@@ -13,8 +13,6 @@ namespace LORVIVIO.Editor.Model
     public interface IModel
     {
         void NotifyPropertyChanged(string propertyName);
-
-        ValidationResult Validate(bool recursive);
     }
 
     /// <summary>

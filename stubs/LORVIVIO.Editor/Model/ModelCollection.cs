@@ -1,5 +1,6 @@
 // Stand-in for LORVIVIO.Editor.Model.ModelCollection<T> and ReadOnlyModelCollection<T> (maker's
-// editor framework, not available): observable lists of a model's children.
+// editor framework, not available): observable lists of a model's children. The owner names the undo
+// engine of the collection's changes; with no undo history kept it is not held.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 
@@ -7,29 +8,21 @@ namespace LORVIVIO.Editor.Model
 {
     public class ModelCollection<T> : ObservableCollection<T>
     {
-        private IUndoEngineProvider _undoEngineProvider;
-
         public ModelCollection()
         {
         }
 
         public ModelCollection(IUndoEngineProvider owner)
         {
-            _undoEngineProvider = owner;
         }
 
         public ModelCollection(IUndoEngineProvider owner, IEnumerable<T> items)
             : base(items)
         {
-            _undoEngineProvider = owner;
         }
 
-        /// <summary>
-        /// Names the model whose undo engine the collection's changes belong to.
-        /// </summary>
         public void SetUndoEngineProvider(IUndoEngineProvider provider)
         {
-            _undoEngineProvider = provider;
         }
     }
 
