@@ -3,13 +3,11 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Threading;
 using DstarExtensions;
 using LORVIVIO.Text.Model;
 using P4Stub;
+using Tests.CommitWatcher;
 using Tests.LORVIVIOTextModel;
 using Xunit;
 
@@ -63,7 +61,7 @@ namespace Tests.DstarRecordedCheckboxAutomation
             string workspace = Path.Combine(folder, "ws");
             Run(p4, "client", new[] { "-i" }, "Client: ws\nRoot: " + workspace + "\nView:\n\t//depot/... //ws/...\n");
 
-            using (MailSink sink = new MailSink())
+            using (SmtpSink sink = new SmtpSink())
             {
                 string output = RunProgram(sink.Port, "-P4Port", depot, "-P4Client", "ws", "-UserName", "alice", "-P4DepotRoot", "//depot");
                 string mail = sink.Mails.Single();
@@ -80,7 +78,7 @@ namespace Tests.DstarRecordedCheckboxAutomation
                     Run(p4, "files", new[] { "//depot/..." }).Records.Where(r => r["change"] == submitted.Records[0]["change"]).Select(r => r["depotFile"]).OrderBy(f => f));
 
                 Assert.Contains("Subject: Processed Mastered Dialogue Files", mail);
-                Assert.Contains("RCPT TO:<audio@localhost>", mail);
+                Assert.Contains("To: audio@localhost\n", mail);
                 foreach (string wave in new[] { "DLG1/DLG1_AAAB_01.wav", "DLG1/DLG1_ABAA_01.wav", "DLG2/DLG2_AAAB_01.wav" })
                 {
                     Assert.Contains("<td> " + wave + "</td>", mail);
@@ -94,7 +92,7 @@ namespace Tests.DstarRecordedCheckboxAutomation
         [Fact]
         public void UnknownOptionPrintsTheMessageAndUsage()
         {
-            using (MailSink sink = new MailSink())
+            using (SmtpSink sink = new SmtpSink())
             {
                 string output = RunProgram(sink.Port, "-P4Port");
 
@@ -150,81 +148,6 @@ namespace Tests.DstarRecordedCheckboxAutomation
                 Assert.True(process.WaitForExit(120000));
                 Assert.True(process.ExitCode == 0, output + error);
                 return output + error;
-            }
-        }
-
-        /// <summary>
-        /// A minimal SMTP server on 127.0.0.1 that keeps each mail's envelope and data as text.
-        /// </summary>
-        private sealed class MailSink : IDisposable
-        {
-            private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            private readonly List<string> mails = new List<string>();
-
-            public MailSink()
-            {
-                listener.Start();
-                new Thread(Serve) { IsBackground = true }.Start();
-            }
-
-            public int Port
-            {
-                get { return ((IPEndPoint)listener.LocalEndpoint).Port; }
-            }
-
-            public List<string> Mails
-            {
-                get { lock (mails) { return mails.ToList(); } }
-            }
-
-            public void Dispose()
-            {
-                listener.Stop();
-            }
-
-            private void Serve()
-            {
-                try
-                {
-                    while (true)
-                    {
-                        using (TcpClient client = listener.AcceptTcpClient())
-                        using (StreamReader reader = new StreamReader(client.GetStream(), Encoding.ASCII))
-                        using (StreamWriter writer = new StreamWriter(client.GetStream(), Encoding.ASCII) { AutoFlush = true, NewLine = "\r\n" })
-                        {
-                            StringBuilder mail = new StringBuilder();
-                            writer.WriteLine("220 sink");
-                            string line;
-                            while ((line = reader.ReadLine()) != null && !line.StartsWith("QUIT"))
-                            {
-                                mail.AppendLine(line);
-                                if (line.StartsWith("DATA"))
-                                {
-                                    writer.WriteLine("354 go on");
-                                    while ((line = reader.ReadLine()) != null && line != ".")
-                                    {
-                                        mail.AppendLine(line);
-                                    }
-                                }
-
-                                writer.WriteLine("250 ok");
-                            }
-
-                            lock (mails)
-                            {
-                                mails.Add(mail.ToString());
-                            }
-
-                            writer.WriteLine("221 bye");
-                        }
-                    }
-                }
-                catch (SocketException)
-                {
-                }
-                catch (ObjectDisposedException)
-                {
-                }
             }
         }
     }

@@ -6,6 +6,7 @@ using System.Xml;
 using LORVIVIO.Interop.Bugstar;
 using Solvitra.AssetManager.Interfaces;
 using Solvitra.AssetManager.P4API;
+using Tests.CommitWatcher;
 using WaveImportLib;
 using Xunit;
 
@@ -163,9 +164,10 @@ namespace Tests.WaveImportLib
         [Fact]
         public void ImportsFromASubmittedChangelistAndFromTheDepotRevertingUnsupportedWaves()
         {
-            using (var sink = new MailSink())
+            using (var sink = new SmtpSink())
+            using (var mailDomain = new MailDomain(sink))
             {
-                var runner = sink.Create<Runner>();
+                var runner = mailDomain.Create<Runner>();
                 try
                 {
                     var fromChangeList = runner.ImportFromChangeList().Split('\n');
@@ -178,10 +180,11 @@ namespace Tests.WaveImportLib
                     Assert.Equal("//depot/AUDIO/assets/waves/SS_AB/AB_CONV/NEW.WAV#1,//depot/AUDIO/BRIRALIA/SS_AB_PACK_FILE.XML#1,//depot/AUDIO/PendingWaves/placeholder.txt#1,//depot/AUDIO/PendingWaves/SS_AB.XML#1", fromChangeList[9]);
                     Assert.Contains("<Bank name=\"AB_CONV\" operation=\"modify\">\n      <Wave name=\"NEW.WAV\" operation=\"add\" />", string.Join("\n", fromChangeList.Skip(10)));
                     Assert.DoesNotContain("STEREO", string.Join("\n", fromChangeList.Skip(10)));
-                    Assert.Single(sink.Mails);
-                    Assert.Contains("To: lists@x.com, bob@x.com\r\n", sink.Mails[0]);
-                    Assert.Contains("<td>//depot/AUDIO/assets/waves/SS_AB/AB_CONV/STEREO.WAV<br>has too many channels</td>", sink.Mails[0]);
-                    Assert.Contains("<td>//depot/AUDIO/assets/waves/SS_AB/AB_CONV/WIDE.WAV<br>is over 32 bit</td>", sink.Mails[0]);
+                    var mail = sink.Next(0);
+                    Assert.Empty(sink.Mails);
+                    Assert.Contains("To: lists@x.com, bob@x.com\n", mail);
+                    Assert.Contains("<td>//depot/AUDIO/assets/waves/SS_AB/AB_CONV/STEREO.WAV<br>has too many channels</td>", mail);
+                    Assert.Contains("<td>//depot/AUDIO/assets/waves/SS_AB/AB_CONV/WIDE.WAV<br>is over 32 bit</td>", mail);
 
                     var fromDepot = runner.ImportFromDepot().Split('\n');
                     Assert.Equal("[Speech Audio Import] Automated Speech Audio Import From Depot", fromDepot[0]);
@@ -189,7 +192,7 @@ namespace Tests.WaveImportLib
                     Assert.Equal("No audio imported as all new/updated waves had errors. A list of these waves has been emailed to you.|No new waves to import. Bug waived.", fromDepot[4]);
                     Assert.Equal("no changelist", fromDepot[5]);
                     Assert.Equal(fromChangeList[9], fromDepot[6]);
-                    Assert.Equal(2, sink.Mails.Count);
+                    Assert.Single(sink.Mails);
                 }
                 finally
                 {
@@ -201,9 +204,10 @@ namespace Tests.WaveImportLib
         [Fact]
         public void DeletingTheChangelistRemovesItsAddedXmlFiles()
         {
-            using (var sink = new MailSink())
+            using (var sink = new SmtpSink())
+            using (var mailDomain = new MailDomain(sink))
             {
-                var runner = sink.Create<Runner>();
+                var runner = mailDomain.Create<Runner>();
                 try
                 {
                     var result = runner.DeleteChangelistWithAddedXml().Split('\n');

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Tests.CommitWatcher;
 using WaveImportLib;
 using Xunit;
 
@@ -23,17 +24,18 @@ namespace Tests.WaveImportLib
         [Fact]
         public void SendsTheExceptionMailAndTheWaveListMail()
         {
-            using (var sink = new MailSink())
+            using (var sink = new SmtpSink())
+            using (var mailDomain = new MailDomain(sink))
             {
-                sink.Create<Sender>().Send();
+                mailDomain.Create<Sender>().Send();
 
                 Assert.Equal(2, sink.Mails.Count);
-                var exceptionMail = sink.Mails[0];
-                Assert.Contains("To: errors@x.com\r\n", exceptionMail);
+                var exceptionMail = sink.Next(0);
+                Assert.Contains("To: errors@x.com\n", exceptionMail);
                 Assert.Contains("Subject: Failed to import audio to RAVE", exceptionMail);
-                Assert.Contains("resulted in the following exception: \ndisk full", exceptionMail.Replace("\r\n", "\n"));
-                var listMail = sink.Mails[1];
-                Assert.Contains("To: lists@x.com, user@x.com\r\n", listMail);
+                Assert.Contains("resulted in the following exception: \ndisk full", exceptionMail);
+                var listMail = sink.Next(0);
+                Assert.Contains("To: lists@x.com, user@x.com\n", listMail);
                 Assert.Contains("Subject: List of waves with errors.", listMail);
                 Assert.Contains("text/html", listMail);
                 Assert.Contains("<td>AB/ONE.WAV<br>has too many channels</td>", listMail);
