@@ -1,7 +1,7 @@
 // Stand-in for the maker's metadata compiler (not available). Started as WaveslotReport starts it:
 //   MetadataCompiler.exe -project <settings, relative to -workingpath> -metadata <type> -platform <tag>
-//     -workingpath <folder> [-logformat XML] [-cl N] [-runtimemode dev]   (-cl and -runtimemode are
-//   accepted and not used: the caller has already synced the files.)
+//     -workingpath <folder> [-logformat XML] [-cl N] [-runtimemode dev]   (the last three are
+//   accepted and not used: the log is always XML and the caller has already synced the files.)
 // From the project settings (rage.audProjectSettings): the MetadataType whose Type is -metadata
 // gives the type definitions (its first ObjectDefinition with a DefinitionsFile) and every MetadataFile
 // of that Type is compiled: all *.xml under its DataPath (files in ordinal order, each root's child
@@ -13,23 +13,8 @@
 // exit code 1 when either is not 0. An object with an unknown type or an unreadable value is an
 // error and is left out.
 //
-// .dat layout (the same text is at the top of stubs/MetadataLib/MetadataFile.cs):
-//   Every integer is unsigned 32 bits, big-endian when compiled for a big-endian platform, else
-//   little-endian.
-//     u32 version       version attribute of the type definitions (schema) compiled with
-//     u32 objectCount
-//     objectCount times:
-//       u32 nameLength, then the object's name in ASCII (nameLength bytes)
-//       u32 dataSize,   then the object's data (dataSize bytes)
-//   An object's data: u32 index of its TypeDefinition among the schema's TypeDefinition elements
-//   (document order, from 0), u32 0 (reserved), then its fields in the order its TypeDefinition
-//   lists them, each value aligned to its own size from the start of the data (zero padding):
-//   u8/s8 1 byte, u16/s16 2, u32/s32/f32 4, hash 4 (rage.ToolLib Hash key of the text, 0 when
-//   empty). A field with repeat="true" is a u32 count, then one value per element of that name.
-//   A field missing from the object is 0.
-//   Schema: <TypeDefinitions version="N"><TypeDefinition name="T"><Field name="F" type="u8"
-//   [enum="A,B,C"] [repeat="true"]/>...</TypeDefinition>...</TypeDefinitions>; an enum field's text
-//   is its index in the enum list, or else a number.
+// The .dat layout it writes, and the type definitions (schema) it reads, are stated at the top of
+// stubs/MetadataLib/MetadataFile.cs.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -168,7 +153,7 @@ namespace MetadataCompiler
             {
                 var fieldName = (string)field.Attribute("name");
                 var fieldType = (string)field.Attribute("type");
-                int size = fieldType.EndsWith("8") ? 1 : fieldType.EndsWith("16") ? 2 : 4;
+                int size = fieldType == "u8" ? 1 : 4;
                 var values = element.Elements(fieldName).Select(e => e.Value.Trim()).ToList();
                 if ((string)field.Attribute("repeat") == "true")
                 {
@@ -185,32 +170,19 @@ namespace MetadataCompiler
                     {
                         data.WriteByte(0);
                     }
-                    Write(data, ToBits(value, fieldType, (string)field.Attribute("enum")), size, bigEndian);
+                    Write(data, ToBits(value, fieldType), size, bigEndian);
                 }
             }
             return data.ToArray();
         }
 
-        private static uint ToBits(string value, string fieldType, string enumValues)
+        private static uint ToBits(string value, string fieldType)
         {
             if (value.Length == 0)
             {
                 return 0;
             }
-            if (fieldType == "hash")
-            {
-                return new Hash { Value = value }.Key;
-            }
-            if (fieldType == "f32")
-            {
-                return BitConverter.ToUInt32(BitConverter.GetBytes(float.Parse(value, CultureInfo.InvariantCulture)), 0);
-            }
-            int index = enumValues == null ? -1 : Array.IndexOf(enumValues.Split(','), value);
-            if (index >= 0)
-            {
-                return (uint)index;
-            }
-            return fieldType.StartsWith("s") ? (uint)int.Parse(value, CultureInfo.InvariantCulture) : uint.Parse(value, CultureInfo.InvariantCulture);
+            return fieldType == "hash" ? new Hash { Value = value }.Key : uint.Parse(value, CultureInfo.InvariantCulture);
         }
 
         private static void Write(Stream stream, uint value, int size, bool bigEndian)

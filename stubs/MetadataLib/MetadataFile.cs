@@ -11,18 +11,18 @@
 //   An object's data: u32 index of its TypeDefinition among the schema's TypeDefinition elements
 //   (document order, from 0), u32 0 (reserved), then its fields in the order its TypeDefinition
 //   lists them, each value aligned to its own size from the start of the data (zero padding):
-//   u8/s8 1 byte, u16/s16 2, u32/s32/f32 4, hash 4 (rage.ToolLib Hash key of the text, 0 when
-//   empty). A field with repeat="true" is a u32 count, then one value per element of that name.
-//   A field missing from the object is 0.
+//   u8 1 byte, u32 4, hash 4 (rage.ToolLib Hash key of the text, 0 when empty). A field with
+//   repeat="true" is a u32 count, then one value per element of that name. A field missing from
+//   the object is 0.
 //   Schema: <TypeDefinitions version="N"><TypeDefinition name="T"><Field name="F" type="u8"
-//   [enum="A,B,C"] [repeat="true"]/>...</TypeDefinition>...</TypeDefinitions>; an enum field's text
-//   is its index in the enum list, or else a number.
+//   [repeat="true"]/>...</TypeDefinition>...</TypeDefinitions>.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
 using System.Xml.Linq;
+using BinaryReader = rage.ToolLib.Reader.BinaryReader;
 
 namespace MetadataLib
 {
@@ -36,26 +36,22 @@ namespace MetadataLib
 
             var objects = new List<MetadataObject>();
             var lookup = new Dictionary<string, MetadataObject>();
-            using (var reader = new BinaryReader(File.OpenRead(datPath)))
+            using (var stream = File.OpenRead(datPath))
             {
-                uint version = ReadUInt(reader, bigEndian);
+                var reader = new BinaryReader(stream, bigEndian);
+                uint version = reader.ReadUInt();
                 if (version != schemaVersion)
                 {
                     throw new Exception(string.Format("Metadata file {0} has version {1}, schema {2} has version {3}",
                         datPath, version, schemaPath, schemaVersion));
                 }
 
-                uint count = ReadUInt(reader, bigEndian);
+                uint count = reader.ReadUInt();
                 for (uint i = 0; i < count; i++)
                 {
-                    var name = Encoding.ASCII.GetString(ReadBlock(reader, bigEndian));
-                    var data = ReadBlock(reader, bigEndian);
-                    if (data.Length < 8)
-                    {
-                        throw new Exception("Object " + name + " has no header in " + datPath);
-                    }
-
-                    uint typeIndex = bigEndian ? (uint)(data[0] << 24 | data[1] << 16 | data[2] << 8 | data[3]) : BitConverter.ToUInt32(data, 0);
+                    var name = Encoding.ASCII.GetString(ReadBlock(reader));
+                    var data = ReadBlock(reader);
+                    uint typeIndex = new BinaryReader(new MemoryStream(data), bigEndian).ReadUInt();
                     if (typeIndex >= typeNames.Count)
                     {
                         throw new Exception("Object " + name + " has unknown type index " + typeIndex);
@@ -75,29 +71,12 @@ namespace MetadataLib
 
         public IDictionary<string, MetadataObject> ObjectLookup { get; private set; }
 
-        private static byte[] ReadBlock(BinaryReader reader, bool bigEndian)
+        /// <summary>
+        /// A u32 length, then that many bytes as they are stored.
+        /// </summary>
+        private static byte[] ReadBlock(BinaryReader reader)
         {
-            int length = (int)ReadUInt(reader, bigEndian);
-            var bytes = reader.ReadBytes(length);
-            if (bytes.Length != length)
-            {
-                throw new EndOfStreamException();
-            }
-            return bytes;
-        }
-
-        private static uint ReadUInt(BinaryReader reader, bool bigEndian)
-        {
-            var bytes = reader.ReadBytes(4);
-            if (bytes.Length != 4)
-            {
-                throw new EndOfStreamException();
-            }
-            if (bigEndian)
-            {
-                Array.Reverse(bytes);
-            }
-            return BitConverter.ToUInt32(bytes, 0);
+            return reader.ReadBytes((int)reader.ReadUInt(), !BitConverter.IsLittleEndian);
         }
     }
 }

@@ -46,14 +46,14 @@ namespace Tests.WaveSlotDataLib
             Write("assets/types.xml",
                 "<TypeDefinitions version=\"7\">" +
                 "<TypeDefinition name=\"WaveSlotsList\"><Field name=\"SlotRef\" type=\"hash\" repeat=\"true\"/></TypeDefinition>" +
-                "<TypeDefinition name=\"Slot\"><Field name=\"LoadType\" type=\"u8\" enum=\"BANK,WAVE,STREAM\"/>" +
+                "<TypeDefinition name=\"Slot\"><Field name=\"LoadType\" type=\"u8\"/>" +
                 "<Field name=\"MaxHeaderSize\" type=\"u32\"/><Field name=\"Size\" type=\"u32\"/><Field name=\"StaticBank\" type=\"hash\"/>" +
                 "<Field name=\"MaxMetadataSize\" type=\"u32\"/><Field name=\"MaxDataSize\" type=\"u32\"/></TypeDefinition>" +
                 "</TypeDefinitions>");
             Write("assets/config/slots.xml",
                 "<Objects>" +
-                "<Slot name=\"WEAPONS\"><LoadType>BANK</LoadType><MaxHeaderSize>2048</MaxHeaderSize><Size>409600</Size><StaticBank>SFX\\GUNS</StaticBank><MaxMetadataSize>16</MaxMetadataSize><MaxDataSize>8192</MaxDataSize></Slot>" +
-                "<Slot name=\"MUSIC_01\"><LoadType>STREAM</LoadType><MaxHeaderSize>512</MaxHeaderSize><Size>65536</Size><StaticBank>0</StaticBank></Slot>" +
+                "<Slot name=\"WEAPONS\"><LoadType>0</LoadType><MaxHeaderSize>2048</MaxHeaderSize><Size>409600</Size><StaticBank>SFX\\GUNS</StaticBank><MaxMetadataSize>16</MaxMetadataSize><MaxDataSize>8192</MaxDataSize></Slot>" +
+                "<Slot name=\"MUSIC_01\"><LoadType>2</LoadType><MaxHeaderSize>512</MaxHeaderSize><Size>65536</Size><StaticBank>0</StaticBank></Slot>" +
                 "<WaveSlotsList name=\"WAVESLOTSLIST\"><SlotRef>MUSIC_01</SlotRef><SlotRef>WEAPONS</SlotRef></WaveSlotsList>" +
                 "</Objects>");
             Write("packs/PS3/packlist.xml", "<PackFiles><PackFile>" + packName + ".xml</PackFile></PackFiles>");
