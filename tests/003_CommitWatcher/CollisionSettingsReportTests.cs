@@ -21,12 +21,6 @@ namespace Tests.CommitWatcher
             return host;
         }
 
-        private static void Run(CommitWatcherHost host, string change)
-        {
-            var changeFile = host.DropChangeFile(change);
-            Assert.True(CommitWatcherHost.WaitUntil(() => !File.Exists(changeFile), 60));
-        }
-
         [Fact]
         public void CollisionListIsWrittenAsCsvAndSubmitted()
         {
@@ -37,7 +31,7 @@ namespace Tests.CommitWatcher
                     "audio/assets/Objects/Game/More/tools.xml", "<Objects><Group><ModelAudioCollisionSettings name=\"mod_Anvil\"/></Group></Objects>");
                 host.StartProgram();
 
-                Run(host, change);
+                host.RunChange(change);
 
                 Assert.Equal("Game Name,RAVE Name\r\nBarrel,Barrel\r\nAnvil,mod_Anvil\r\nCrate,MOD_Crate\r\n", host.P4("print -q " + List));
                 Assert.Contains("add change " + (int.Parse(change) + 1), host.P4("files " + List));
@@ -55,8 +49,8 @@ namespace Tests.CommitWatcher
                 var change = host.Submit("More", "audio/assets/Objects/Game/props.xml", "<Objects><ModelAudioCollisionSettings name=\"Barrel\"/></Objects>");
                 host.StartProgram();
 
-                Run(host, change);
-                Run(host, change);
+                host.RunChange(change);
+                host.RunChange(change);
 
                 Assert.Equal("Game Name,RAVE Name\r\nBarrel,Barrel\r\n", host.P4("print -q " + List));
                 Assert.StartsWith(List + "#2 - edit", host.P4("files " + List));
@@ -72,7 +66,7 @@ namespace Tests.CommitWatcher
                 var change = host.Submit("Collisions", "audio/assets/Objects/Game/props.xml", "<Objects><ModelAudioCollisionSettings/></Objects>");
                 host.StartProgram();
 
-                host.DropChangeFile(change);
+                host.RunChange(change);
 
                 var mail = host.Mail.Next(60);
                 Assert.NotNull(mail);

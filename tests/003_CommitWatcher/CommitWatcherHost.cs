@@ -117,24 +117,21 @@ namespace Tests.CommitWatcher
             Thread.Sleep(2000);
         }
 
-        /// <summary>Drops a change file (as the submit trigger writes it) into the watched folder.</summary>
-        public string DropChangeFile(string change)
+        /// <summary>
+        /// Drops a change file (as the submit trigger writes it) into the watched folder and waits
+        /// until the program has processed and deleted it.
+        /// </summary>
+        public void RunChange(string change)
         {
             var path = Path.Combine(Root, "changes", change);
             File.WriteAllText(path, "alice:" + change);
-            return path;
-        }
-
-        public static bool WaitUntil(Func<bool> condition, int seconds)
-        {
             var stopwatch = Stopwatch.StartNew();
-            while (!condition())
+            while (File.Exists(path))
             {
-                if (stopwatch.Elapsed.TotalSeconds > seconds)
-                    return false;
+                if (stopwatch.Elapsed.TotalSeconds > 60)
+                    throw new Exception("Change " + change + " was not processed: " + Output);
                 Thread.Sleep(100);
             }
-            return true;
         }
 
         private Process Start(string fileName, string arguments)

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Xml.Linq;
 using Xunit;
@@ -21,8 +20,8 @@ namespace Tests.CommitWatcher
                 var runtime = host.Submit("New speech config", "audio/runtime/speech.dat", "data");
                 host.StartProgram();
 
-                var outsideFile = host.DropChangeFile(outside);
-                var runtimeFile = host.DropChangeFile(runtime);
+                host.RunChange(outside);
+                host.RunChange(runtime);
 
                 var mail = host.Mail.Next(60);
                 Assert.True(mail != null, host.Output);
@@ -31,7 +30,6 @@ namespace Tests.CommitWatcher
                 Assert.Contains("Change " + runtime + " by alice@alice-ws", mail);
                 Assert.Contains("<td>speech.dat</td>", mail);
                 Assert.Contains("<td>Added</td>", mail);
-                Assert.True(CommitWatcherHost.WaitUntil(() => !File.Exists(outsideFile) && !File.Exists(runtimeFile), 30));
                 Assert.Null(host.Mail.Next(1));
             }
         }
@@ -56,7 +54,7 @@ namespace Tests.CommitWatcher
                     "<Objects>\n<SimpleSound name=\"GUN\"><Volume>-150</Volume><Delay>2500</Delay></SimpleSound>\n<SimpleSound name=\"CAR\"/>\n</Objects>\n");
                 host.StartProgram();
 
-                var changeFile = host.DropChangeFile(change);
+                host.RunChange(change);
 
                 var mail = host.Mail.Next(60);
                 Assert.True(mail != null, host.Output);
@@ -66,7 +64,6 @@ namespace Tests.CommitWatcher
                 Assert.Contains("<td>Delay</td>\n<td>Modified</td>\n<td>20ms</td>\n<td>2.5s</td>", mail);
                 Assert.Contains("Added SimpleSound object <strong>CAR</strong>", mail);
                 Assert.Contains("Deleted SimpleSound object <strong>OLD</strong>", mail);
-                Assert.True(CommitWatcherHost.WaitUntil(() => !File.Exists(changeFile), 30));
                 Assert.Null(host.Mail.Next(1));
             }
         }

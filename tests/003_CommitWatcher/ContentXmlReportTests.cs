@@ -29,7 +29,7 @@ namespace Tests.CommitWatcher
                     "game/dlc3/content.xml", Content("dlc:/data/longer_name.meta", "DLC_ITEM"));
                 host.StartProgram();
 
-                host.DropChangeFile(change);
+                host.RunChange(change);
 
                 var mail = host.Mail.Next(60);
                 Assert.NotNull(mail);

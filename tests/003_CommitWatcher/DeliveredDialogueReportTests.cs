@@ -28,7 +28,7 @@ namespace Tests.CommitWatcher
                     "dialogue/scripts/guard.txt", "script");
                 host.StartProgram();
 
-                host.DropChangeFile(change);
+                host.RunChange(change);
 
                 var mail = host.Mail.Next(60);
                 Assert.NotNull(mail);

@@ -1,4 +1,3 @@
-using System.IO;
 using Xunit;
 
 namespace Tests.CommitWatcher
@@ -21,9 +20,7 @@ namespace Tests.CommitWatcher
                 var change = host.Submit("Gestures", "audio/assets/Waves/SFX/SPEECH/DA/LINE_01.gesture", "gesture");
                 host.StartProgram();
 
-                var changeFile = host.DropChangeFile(change);
-
-                Assert.True(CommitWatcherHost.WaitUntil(() => !File.Exists(changeFile), 60), host.Output);
+                host.RunChange(change);
                 Assert.Equal(GuardPending.Replace("</Bank></BankFolder>", "</Bank><Bank name=\"DA\"><Tag name=\"rebuild\" operation=\"add\" /></Bank></BankFolder>"),
                     LipsyncAudioRebuildReportTests.PendingWaves(host));
                 Assert.StartsWith(Pending + "#2 - edit change " + (int.Parse(change) + 1), host.P4("files " + Pending));
@@ -38,9 +35,7 @@ namespace Tests.CommitWatcher
                 var change = host.Submit("Gestures", "audio/assets/Waves/SFX/SPEECH/NEW/LINE_09.gesture", "gesture");
                 host.StartProgram();
 
-                var changeFile = host.DropChangeFile(change);
-
-                Assert.True(CommitWatcherHost.WaitUntil(() => !File.Exists(changeFile), 60), host.Output);
+                host.RunChange(change);
                 Assert.Contains("Failed to mark banks for rebuild: SFX", host.Output);
                 Assert.Equal(GuardPending, LipsyncAudioRebuildReportTests.PendingWaves(host));
                 Assert.StartsWith(Pending + "#1 - add", host.P4("files " + Pending));

@@ -62,9 +62,7 @@ namespace Tests.CommitWatcher
                 host.Submit("GUARD rebuilt", "audio/build/PC/SFX/SFX/GUARD.AWC", "built again");
                 host.StartProgram();
 
-                var changeFile = host.DropChangeFile(change);
-
-                Assert.True(CommitWatcherHost.WaitUntil(() => !File.Exists(changeFile), 60), host.Output);
+                host.RunChange(change);
                 Assert.Equal("<PendingWaves><Pack name=\"SFX\"><BankFolder name=\"SPEECH\"><Bank name=\"DA\"><Tag name=\"rebuild\" operation=\"add\" /></Bank></BankFolder></Pack></PendingWaves>",
                     PendingWaves(host));
                 Assert.StartsWith(Pending + "#1 - add change " + (int.Parse(change) + 2), host.P4("files " + Pending));

@@ -61,7 +61,7 @@ namespace Tests.CommitWatcher
                     Waves + "AMBIENT_SPEECH/GUARD/G_1/HELLO_01.WAV", "hullo");
                 host.StartProgram();
 
-                host.DropChangeFile(change);
+                host.RunChange(change);
 
                 var mail = host.Mail.Next(60);
                 Assert.True(mail != null, host.Output);
@@ -85,9 +85,7 @@ namespace Tests.CommitWatcher
                     "dialogue/MB.dstar", Script("Hello there"));
                 host.StartProgram();
 
-                var changeFile = host.DropChangeFile(change);
-
-                Assert.True(CommitWatcherHost.WaitUntil(() => !File.Exists(changeFile), 60), host.Output);
+                host.RunChange(change);
                 Assert.Equal(new[] { "SCRIPTED_SPEECH/DA\r\nSCRIPTED_SPEECH/MB\r\nSCRIPTED_SPEECH/TR\r\n" }, RegenFiles(host));
                 Assert.Null(host.Mail.Next(1));
             }

@@ -62,9 +62,7 @@ namespace Tests.CommitWatcher
                 var change = host.Submit("Sounds built", "audio/build/PC/config/sounds.dat3", DatFile("GUN_A", 16, "GUN_B", 12, "AMB", 24));
                 host.StartProgram();
 
-                var changeFile = host.DropChangeFile(change);
-
-                Assert.True(CommitWatcherHost.WaitUntil(() => !File.Exists(changeFile), 60), host.Output);
+                host.RunChange(change);
                 var csv = host.P4("print -q " + Csv);
                 Assert.Matches(new Regex(@"^Timestamp,Weapons,Ambience\r\n21-01-01 00:00:00,10,20,\r\n\d\d-\d\d-\d\d \d\d:\d\d:\d\d,28,24,\r\n$"), csv);
                 Assert.StartsWith(Csv + "#2 - edit change " + (int.Parse(change) + 1), host.P4("files " + Csv));
@@ -84,7 +82,7 @@ namespace Tests.CommitWatcher
                     "audio/build/PC/config/audioconfig.dat7", DatFile("SLOT", 8));
                 host.StartProgram();
 
-                host.DropChangeFile(change);
+                host.RunChange(change);
 
                 var mail = host.Mail.Next(60);
                 Assert.True(mail != null, host.Output);

@@ -37,7 +37,7 @@ namespace Tests.CommitWatcher
                     "<Bank name=\"SFX_BANK\"><Wave name=\"CLANG_03.WAV\"/></Bank></Pack>");
                 host.StartProgram();
 
-                host.DropChangeFile(change);
+                host.RunChange(change);
 
                 var mail = host.Mail.Next(60);
                 Assert.NotNull(mail);

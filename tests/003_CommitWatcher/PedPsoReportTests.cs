@@ -25,7 +25,7 @@ namespace Tests.CommitWatcher
                 var change = host.Submit("Peds again", "game/peds/guard.pso.meta", Ped("GUARD_LOUD"), "game/peds/cop.pso.meta", Ped("COP"));
                 host.StartProgram();
 
-                host.DropChangeFile(change);
+                host.RunChange(change);
 
                 var mail = host.Mail.Next(60);
                 Assert.NotNull(mail);
@@ -48,9 +48,7 @@ namespace Tests.CommitWatcher
                     "game/peds/cop.pso.meta", Ped("COP") + "<Other>longer</Other>\n");
                 host.StartProgram();
 
-                var changeFile = host.DropChangeFile(change);
-
-                Assert.True(CommitWatcherHost.WaitUntil(() => !System.IO.File.Exists(changeFile), 60));
+                host.RunChange(change);
                 Assert.Null(host.Mail.Next(1));
             }
         }

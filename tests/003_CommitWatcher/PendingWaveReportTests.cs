@@ -1,4 +1,3 @@
-using System.IO;
 using Xunit;
 
 namespace Tests.CommitWatcher
@@ -39,7 +38,7 @@ namespace Tests.CommitWatcher
                     Pending, Waves("DOOR_OPEN.WAV", "add", "DOOR_KNOCK.WAV", "add", "DOOR_CREAK.WAV", "add"));
                 host.StartProgram();
 
-                host.DropChangeFile(change);
+                host.RunChange(change);
 
                 var mail = host.Mail.Next(60);
                 Assert.NotNull(mail);
@@ -61,7 +60,7 @@ namespace Tests.CommitWatcher
                 var change = host.Submit("Slam gone", Pending, Waves("DOOR_OPEN.WAV", "add", "DOOR_SLAM.WAV", "remove"));
                 host.StartProgram();
 
-                host.DropChangeFile(change);
+                host.RunChange(change);
 
                 var mail = host.Mail.Next(60);
                 Assert.NotNull(mail);
@@ -80,9 +79,7 @@ namespace Tests.CommitWatcher
                     Pending, Waves("DOOR_KNOCK.WAV", "add"));
                 host.StartProgram();
 
-                var changeFile = host.DropChangeFile(change);
-
-                Assert.True(CommitWatcherHost.WaitUntil(() => !File.Exists(changeFile), 60));
+                host.RunChange(change);
                 Assert.Null(host.Mail.Next(1));
             }
         }

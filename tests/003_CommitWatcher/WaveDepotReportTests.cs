@@ -26,7 +26,7 @@ namespace Tests.CommitWatcher
                     "<Pack name=\"SFX\"><BankFolder name=\"DOORS\"><Wave name=\"door_open.wav\"/><Wave name=\"door_close.wav\"/><Wave name=\"door_slam.wav\"/></BankFolder></Pack>");
                 host.StartProgram();
 
-                host.DropChangeFile(change);
+                host.RunChange(change);
 
                 var body = "\n\nPC: Wave file not in perforce: SFX/DOORS/door_close.wav\n" +
                     "PC: Wave file deleted from perforce: SFX/DOORS/door_slam.wav\n" +

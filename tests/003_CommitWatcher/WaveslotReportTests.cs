@@ -85,10 +85,9 @@ namespace Tests.CommitWatcher
                     host.StartProgram();
 
                     // The first build has no earlier one to compare with and no slot over its limit.
-                    var firstFile = host.DropChangeFile(first);
-                    Assert.True(CommitWatcherHost.WaitUntil(() => !File.Exists(firstFile), 60), host.Output);
+                    host.RunChange(first);
                     var second = host.Submit("Bigger music", Slots, SlotObjects("<Slot name=\"MUSIC_01\"><Size>200000</Size></Slot>", "<Slot name=\"WEAPONS\"><MaxHeaderSize>16</MaxHeaderSize><Size>2048</Size></Slot>"));
-                    host.DropChangeFile(second);
+                    host.RunChange(second);
 
                     var limits = host.Mail.Next(60);
                     Assert.True(limits != null, host.Output);
@@ -126,9 +125,7 @@ namespace Tests.CommitWatcher
                     var change = host.Submit("Broken slot", Slots, SlotObjects("<Slot name=\"MUSIC_01\"><Size>lots</Size></Slot>"));
                     host.StartProgram();
 
-                    var changeFile = host.DropChangeFile(change);
-
-                    Assert.True(CommitWatcherHost.WaitUntil(() => !File.Exists(changeFile), 60), host.Output);
+                    host.RunChange(change);
                     Assert.Contains("Failed to run metadata build - exit code 1", host.Output);
                     Assert.Contains("Failed to describe wave slot changes", host.Output);
                     Assert.Null(host.Mail.Next(1));

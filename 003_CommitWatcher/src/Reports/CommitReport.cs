@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -13,8 +12,8 @@ namespace CommitWatcher.Reports
 {
     /// <summary>
     /// Mails a commit report on a change list. The program hands the change to Run(filePath, ...),
-    /// which runs the runtime and the object commit report; each of them mails only when the
-    /// change holds files of its kind.
+    /// which runs the runtime and the object commit report (each overrides Run) on the whole
+    /// change; each of them mails only when the change holds files it reports.
     /// </summary>
     public class CommitReport
     {
@@ -22,9 +21,6 @@ namespace CommitWatcher.Reports
 
         protected readonly Settings settings;
         protected readonly IAssetManager assetManager;
-
-        private CommitReport runtimeCommitReport;
-        private CommitReport objectCommitReport;
 
         public CommitReport(Settings settings, IAssetManager assetManager)
         {
@@ -40,23 +36,8 @@ namespace CommitWatcher.Reports
 
         public virtual void Run(Data.P4ChangeList.ChangeList changeList, IList<MailAddress> mailAddresses)
         {
-            // The reports are made here, not in the constructor, because each of them is itself a
-            // CommitReport.
-            if (runtimeCommitReport == null)
-            {
-                runtimeCommitReport = new RuntimeCommitReport(settings, assetManager);
-                objectCommitReport = new ObjectCommitReport(settings, assetManager);
-            }
-
-            // XML files are the object store's and go to the object commit report, the other files
-            // to the runtime commit report, so that no file is mailed twice.
-            var objectChange = changeList;
-            objectChange.Files = changeList.Files.Where(f => Path.GetExtension(f.File).Equals(".XML", StringComparison.OrdinalIgnoreCase)).ToArray();
-            var runtimeChange = changeList;
-            runtimeChange.Files = changeList.Files.Except(objectChange.Files).ToArray();
-
-            runtimeCommitReport.Run(runtimeChange, mailAddresses);
-            objectCommitReport.Run(objectChange, mailAddresses);
+            new RuntimeCommitReport(settings, assetManager).Run(changeList, mailAddresses);
+            new ObjectCommitReport(settings, assetManager).Run(changeList, mailAddresses);
         }
 
         /// <summary>
@@ -83,19 +64,11 @@ namespace CommitWatcher.Reports
         }
 
         /// <summary>
-        /// The user of a header "Change 123 by user@workspace on 2020/01/01 10:00:00"; the header
-        /// itself when it has no "by user@workspace".
+        /// The user of a header "Change 123 by user@workspace on 2020/01/01 10:00:00".
         /// </summary>
         protected string GetUserName(Data.P4ChangeList.ChangeList changeList)
         {
-            var tokens = (changeList.Header ?? string.Empty).Split(' ');
-            var byIndex = Array.IndexOf(tokens, "by");
-            if (byIndex < 0 || byIndex + 1 >= tokens.Length)
-                return changeList.Header;
-
-            var user = tokens[byIndex + 1];
-            var at = user.IndexOf('@');
-            return at > 0 ? user.Substring(0, at) : user;
+            return changeList.Header.Split(' ')[3].Split('@')[0];
         }
 
         /// <summary>
@@ -106,9 +79,6 @@ namespace CommitWatcher.Reports
         protected Dictionary<audMetadataType, TypeDefinitionsManager> GetTypeDefinitionsManagers()
         {
             var managers = new Dictionary<audMetadataType, TypeDefinitionsManager>();
-            if (settings.MetadataTypes == null)
-                return managers;
-
             var soundXmlPath = assetManager.GetLocalPath(settings.ProjectSettings.GetSoundXmlPath());
             foreach (var metadataType in settings.MetadataTypes)
             {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Mail;
 using System.Text;
@@ -20,12 +19,10 @@ namespace CommitWatcher.Reports
         private static Logger logger = LogManager.GetCurrentClassLogger();
 
         private readonly Settings settings;
-        private readonly IAssetManager assetManager;
 
         public DeliveredDialogueReport(Settings settings, IAssetManager assetManager)
         {
             this.settings = settings;
-            this.assetManager = assetManager;
         }
 
         public void Run(Data.P4ChangeList.ChangeList changeList, List<MailAddress> mailAddresses, string depotPathKey)
@@ -59,7 +56,7 @@ namespace CommitWatcher.Reports
                     delivered++;
                 }
 
-                if (delivered == 0 || !mailAddresses.Any())
+                if (delivered == 0)
                     return;
 
                 var sb = new StringBuilder();
