@@ -1,5 +1,6 @@
 // Stand-in for LORVIVIO.Interop.Bugstar.Bug and BugBuilder (maker's bug tracker client, not
-// available). A bug is stored as <tracker folder>/<projectId>/Bugs/<Id>.xml through XmlSerializer.
+// available). A bug is stored as <tracker folder>/<projectId>/Bugs/<Id>.xml through XmlSerializer:
+// the fields it was built with, then its id, project, comments and changelists.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -8,38 +9,30 @@ using LORVIVIO.Interop.Bugstar.Organisation;
 
 namespace LORVIVIO.Interop.Bugstar
 {
-    public class Bug
+    public class Bug : BugBuilder
     {
         public uint Id { get; set; }
         public uint ProjectId { get; set; }
-        public string Summary { get; set; }
-        public string Description { get; set; }
-        public uint DeveloperId { get; set; }
-        public uint TesterId { get; set; }
-        public uint ReviewerId { get; set; }
-        public List<uint> CCList { get; set; } = new List<uint>();
-        public BugState State { get; set; }
-        public BugCategory Category { get; set; }
-        public float EstimatedTime { get; set; }
-        public uint MissionId { get; set; }
-        public Workflow Workflow { get; set; }
-        public List<string> Tags { get; set; } = new List<string>();
         public List<string> Comments { get; set; } = new List<string>();
         public List<uint> Changelists { get; set; } = new List<uint>();
 
         private static readonly XmlSerializer Serializer = new XmlSerializer(typeof(Bug));
 
-        internal static string BugsFolder(BugstarConnection connection, Project project)
+        public Bug() : base(null)
         {
-            return Path.Combine(connection.Folder, project.Id.ToString(), "Bugs");
+        }
+
+        internal static string BugsFolder(BugstarConnection connection, uint projectId)
+        {
+            return Path.Combine(connection.Folder, projectId.ToString(), "Bugs");
         }
 
         /// <summary>
         /// Null when the project has no bug with that id.
         /// </summary>
-        public static Bug GetBugById(BugstarConnection connection, Project project, uint id)
+        internal static Bug GetBugById(BugstarConnection connection, Project project, uint id)
         {
-            var path = Path.Combine(BugsFolder(connection, project), id + ".xml");
+            var path = Path.Combine(BugsFolder(connection, project.Id), id + ".xml");
             if (!File.Exists(path))
             {
                 return null;
@@ -52,9 +45,7 @@ namespace LORVIVIO.Interop.Bugstar
 
         internal void Save(BugstarConnection connection)
         {
-            var folder = Path.Combine(connection.Folder, ProjectId.ToString(), "Bugs");
-            Directory.CreateDirectory(folder);
-            using (var stream = File.Create(Path.Combine(folder, Id + ".xml")))
+            using (var stream = File.Create(Path.Combine(BugsFolder(connection, ProjectId), Id + ".xml")))
             {
                 Serializer.Serialize(stream, this);
             }
@@ -89,16 +80,14 @@ namespace LORVIVIO.Interop.Bugstar
         /// </summary>
         public Bug ToBug(BugstarConnection connection)
         {
-            var folder = Bug.BugsFolder(connection, project);
+            var folder = Bug.BugsFolder(connection, project.Id);
             Directory.CreateDirectory(folder);
             uint id = Directory.GetFiles(folder, "*.xml").Select(f => uint.TryParse(Path.GetFileNameWithoutExtension(f), out uint n) ? n : 0).DefaultIfEmpty(0u).Max() + 1;
-            var bug = new Bug
+            var bug = new Bug { Id = id, ProjectId = project.Id };
+            foreach (var property in typeof(BugBuilder).GetProperties())
             {
-                Id = id, ProjectId = project.Id, Summary = Summary, Description = Description,
-                DeveloperId = DeveloperId, TesterId = TesterId, ReviewerId = ReviewerId, CCList = CCList.ToList(),
-                State = State, Category = Category, EstimatedTime = EstimatedTime, MissionId = MissionId,
-                Workflow = Workflow, Tags = Tags.ToList()
-            };
+                property.SetValue(bug, property.GetValue(this));
+            }
             bug.Save(connection);
             return bug;
         }

@@ -1,6 +1,7 @@
 // Stand-in for LORVIVIO.Interop.Bugstar.BugstarHelper (maker's bug tracker client, not
 // available): edits a bug file of the local tracker folder. Each call returns false when the bug
 // does not exist or the change is not allowed.
+using System;
 using System.Collections.Generic;
 using LORVIVIO.Interop.Bugstar.Organisation;
 
@@ -10,49 +11,20 @@ namespace LORVIVIO.Interop.Bugstar
     {
         public static bool AddComment(BugstarConnection connection, Project project, uint bugId, string comment)
         {
-            var bug = Bug.GetBugById(connection, project, bugId);
-            if (bug == null)
-            {
-                return false;
-            }
-            bug.Comments.Add(comment);
-            bug.Save(connection);
-            return true;
+            return Edit(connection, project, bugId, bug => { bug.Comments.Add(comment); return true; });
         }
 
         /// <summary>
-        /// Fields: developer, tester, reviewer (user ids), summary, description.
+        /// Only the developer field (a user id) is edited.
         /// </summary>
         public static bool EditBugData(BugstarConnection connection, Project project, uint bugId, string field, string value, bool sendEmail)
         {
-            var bug = Bug.GetBugById(connection, project, bugId);
-            if (bug == null)
-            {
-                return false;
-            }
-            switch (field)
-            {
-                case "developer": bug.DeveloperId = uint.Parse(value); break;
-                case "tester": bug.TesterId = uint.Parse(value); break;
-                case "reviewer": bug.ReviewerId = uint.Parse(value); break;
-                case "summary": bug.Summary = value; break;
-                case "description": bug.Description = value; break;
-                default: return false;
-            }
-            bug.Save(connection);
-            return true;
+            return field == "developer" && Edit(connection, project, bugId, bug => { bug.DeveloperId = uint.Parse(value); return true; });
         }
 
         public static bool AddChangelists(BugstarConnection connection, Project project, uint bugId, List<uint> changelists, bool sendEmail)
         {
-            var bug = Bug.GetBugById(connection, project, bugId);
-            if (bug == null)
-            {
-                return false;
-            }
-            bug.Changelists.AddRange(changelists);
-            bug.Save(connection);
-            return true;
+            return Edit(connection, project, bugId, bug => { bug.Changelists.AddRange(changelists); return true; });
         }
 
         /// <summary>
@@ -61,15 +33,28 @@ namespace LORVIVIO.Interop.Bugstar
         /// </summary>
         public static bool PerformBugAction(BugstarConnection connection, Project project, uint bugId, BugAction action)
         {
+            return Edit(connection, project, bugId, bug =>
+            {
+                if (bug.State == BugState.Closed || bug.State == BugState.Waived)
+                    return false;
+                if (action == BugAction.Waive)
+                    bug.State = BugState.Waived;
+                else
+                    bug.State = bug.Workflow == Workflow.Simple ? BugState.Closed : BugState.Resolved;
+                return true;
+            });
+        }
+
+        /// <summary>
+        /// Loads the bug, applies the change and saves the bug when the change returns true.
+        /// </summary>
+        private static bool Edit(BugstarConnection connection, Project project, uint bugId, Func<Bug, bool> change)
+        {
             var bug = Bug.GetBugById(connection, project, bugId);
-            if (bug == null || bug.State == BugState.Closed || bug.State == BugState.Waived)
+            if (bug == null || !change(bug))
             {
                 return false;
             }
-            if (action == BugAction.Waive)
-                bug.State = BugState.Waived;
-            else
-                bug.State = bug.Workflow == Workflow.Simple ? BugState.Closed : BugState.Resolved;
             bug.Save(connection);
             return true;
         }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml;
-using LORVIVIO.Interop.Bugstar;
 using Solvitra.AssetManager.Interfaces;
 using Solvitra.AssetManager.P4API;
 using Tests.CommitWatcher;
@@ -125,7 +124,7 @@ namespace Tests.WaveImportLib
                 var bug = tracker.GetBug(importer.BugId);
                 var files = depot.AssetManager.GetAssets("//depot/AUDIO/", false).Select(a => a.DepotPath + "#" + a.Revision);
                 var changeList = depot.AssetManager.GetChangeList(importer.ImportChangeList, true);
-                return string.Join("\n", new[] { bug.Summary, bug.Description, bug.State.ToString(), string.Join(",", bug.Changelists), string.Join("|", bug.Comments),
+                return string.Join("\n", new[] { bug["Summary"], bug["Description"], bug["State"], bug["Changelists"], bug["Comments"],
                     changeList == null ? "no changelist" : changeList.NumberAsString, string.Join(",", files) });
             }
 

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using LORVIVIO.Interop.Bugstar;
-using LORVIVIO.Interop.Bugstar.Organisation;
+using System.Linq;
+using System.Xml.Linq;
 using WaveImportLib;
 using Xunit;
 
@@ -28,10 +28,13 @@ namespace Tests.WaveImportLib
             get { return new WaveImportSettings.BugstarSettings { RestService = new Uri(Folder).AbsoluteUri, UserName = "bob", Password = "pw", Host = "h", Project = 7 }; }
         }
 
-        public Bug GetBug(uint id)
+        /// <summary>
+        /// The stored bug's fields, by name.
+        /// </summary>
+        public Dictionary<string, string> GetBug(uint id)
         {
-            var connection = new BugstarConnection(new Uri(Folder), new Uri(Folder));
-            return Bug.GetBugById(connection, Project.GetProjectById(connection, 7), id);
+            return XElement.Load(Path.Combine(Folder, "7", "Bugs", id + ".xml")).Elements()
+                .ToDictionary(e => e.Name.LocalName, e => e.HasElements ? string.Join("|", e.Elements().Select(i => i.Value)) : e.Value);
         }
 
         public void Dispose()
@@ -74,16 +77,9 @@ namespace Tests.WaveImportLib
                 connection.WaiveBug(other.Id);
 
                 var stored = tracker.GetBug(bug.Id);
-                Assert.Equal(new uint[] { 4, 2, 0, 9 }, new[] { stored.DeveloperId, stored.TesterId, stored.ReviewerId, stored.MissionId });
-                Assert.Equal(new uint[] { 1, 5 }, stored.CCList);
-                Assert.Equal(new[] { "summary", "description" }, new[] { stored.Summary, stored.Description });
-                Assert.Equal(new[] { "import" }, stored.Tags);
-                Assert.Equal(new[] { "a comment" }, stored.Comments);
-                Assert.Equal(new uint[] { 42 }, stored.Changelists);
-                Assert.Equal(BugCategory.B, stored.Category);
-                Assert.Equal(Workflow.RequiresBuild, stored.Workflow);
-                Assert.Equal(BugState.Resolved, stored.State);
-                Assert.Equal(BugState.Waived, tracker.GetBug(other.Id).State);
+                Assert.Equal(new[] { "4", "2", "0", "9", "1|5", "summary", "description", "import", "a comment", "42", "B", "RequiresBuild", "Resolved" },
+                    new[] { "DeveloperId", "TesterId", "ReviewerId", "MissionId", "CCList", "Summary", "Description", "Tags", "Comments", "Changelists", "Category", "Workflow", "State" }.Select(n => stored[n]));
+                Assert.Equal("Waived", tracker.GetBug(other.Id)["State"]);
             }
         }
 
