@@ -54,22 +54,17 @@ namespace Wavelib
     /// </summary>
     public class bwWaveFormat
     {
-        public ushort FormatTag { get; private set; }
         public ushort NumChannels { get; private set; }
-        public uint SampleRate { get; private set; }
-        public ushort BitsPerSample { get; private set; }
         public ushort SignificantBitsPerSample { get; private set; }
 
         internal bwWaveFormat(BinaryReader reader, uint chunkSize)
         {
-            FormatTag = reader.ReadUInt16();
+            ushort formatTag = reader.ReadUInt16();
             NumChannels = reader.ReadUInt16();
-            SampleRate = reader.ReadUInt32();
-            reader.ReadUInt32();
-            reader.ReadUInt16();
-            BitsPerSample = reader.ReadUInt16();
-            SignificantBitsPerSample = BitsPerSample;
-            if (FormatTag == 0xFFFE && chunkSize >= 20 && reader.ReadUInt16() >= 2)
+            // Sample rate, byte rate and block align.
+            reader.ReadBytes(10);
+            SignificantBitsPerSample = reader.ReadUInt16();
+            if (formatTag == 0xFFFE && chunkSize >= 20 && reader.ReadUInt16() >= 2)
             {
                 ushort validBits = reader.ReadUInt16();
                 if (validBits != 0)

@@ -25,17 +25,17 @@ namespace DstarRecordedCheckboxAutomation.Templates
         public virtual string TransformText()
         {
             Write("<html>\r\n<body style=\"font-size:13px; font-family:Arial;\">\r\n<h1>Recorded dialogue update</h1>\r\n<p>Processed waves: ");
-            Write(ToStringHelper.ToStringWithCulture(ProcessedChangelistNumber));
+            Write(ProcessedChangelistNumber);
             Write("</p>\r\n");
             if (SubmittedChangelist != null)
             {
                 Write("<p>Dialogue files submitted in changelist ");
-                Write(ToStringHelper.ToStringWithCulture(SubmittedChangelistNumber));
+                Write(SubmittedChangelistNumber);
                 Write(":</p>\r\n<ul>\r\n");
                 foreach (string depotPath in SubmittedChangelist.Assets.Select(a => a.DepotPath))
                 {
                     Write("<li>");
-                    Write(ToStringHelper.ToStringWithCulture(depotPath));
+                    Write(depotPath);
                     Write("</li>\r\n");
                 }
 

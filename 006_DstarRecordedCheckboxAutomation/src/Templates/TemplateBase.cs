@@ -9,21 +9,12 @@ namespace DstarRecordedCheckboxAutomation.Templates
     /// </summary>
     public class TemplateBase
     {
-        private StringBuilder generationEnvironment;
-        private readonly ToStringInstanceHelper toStringHelper = new ToStringInstanceHelper();
-
         /// <summary>
         /// The text written so far.
         /// </summary>
-        protected StringBuilder GenerationEnvironment
-        {
-            get { return generationEnvironment ?? (generationEnvironment = new StringBuilder()); }
-        }
+        protected StringBuilder GenerationEnvironment { get; } = new StringBuilder();
 
-        public ToStringInstanceHelper ToStringHelper
-        {
-            get { return toStringHelper; }
-        }
+        public ToStringInstanceHelper ToStringHelper { get; } = new ToStringInstanceHelper();
 
         public void Write(string textToAppend)
         {
@@ -37,11 +28,6 @@ namespace DstarRecordedCheckboxAutomation.Templates
         {
             public string ToStringWithCulture(object objectToConvert)
             {
-                if (objectToConvert == null)
-                {
-                    throw new ArgumentNullException("objectToConvert");
-                }
-
                 return Convert.ToString(objectToConvert, CultureInfo.InvariantCulture);
             }
         }

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Text;
@@ -15,7 +14,6 @@ namespace WaveImportLib.Templates
         private readonly string description;
         private readonly string subject;
         private readonly List<string> waves;
-        private readonly StringBuilder generationEnvironment = new StringBuilder();
 
         public WavesTableTemplate(string description, string subject, List<string> waves)
         {
@@ -24,24 +22,17 @@ namespace WaveImportLib.Templates
             this.waves = waves;
         }
 
-        public virtual string TransformText()
+        public string TransformText()
         {
-            generationEnvironment.Clear();
-            Write("\r\n<div style=\"font-size:13px; font-family:Arial;\">\r\n\t<h2>" + Encode(subject) + "</h2><br>\r\n\t<p>" + Encode(description) + "</p>\r\n\t<br>\r\n\t<style type= \"text/css\">\r\n\t\ttr.d0 td { background-color: #CCF0FF; color: black; }\r\n\t\ttr.d1 td { background-color: #A0D8F0; color: black; }\r\n\t</style>\r\n\t<table>\r\n\t<tbody>\r\n\t\t<tr>\r\n\t\t<td><h4>Wave name</h4></td>\r\n\t\t</tr>\r\n");
+            var text = new StringBuilder("\r\n<div style=\"font-size:13px; font-family:Arial;\">\r\n\t<h2>" + Encode(subject) + "</h2><br>\r\n\t<p>" + Encode(description) + "</p>\r\n\t<br>\r\n\t<style type= \"text/css\">\r\n\t\ttr.d0 td { background-color: #CCF0FF; color: black; }\r\n\t\ttr.d1 td { background-color: #A0D8F0; color: black; }\r\n\t</style>\r\n\t<table>\r\n\t<tbody>\r\n\t\t<tr>\r\n\t\t<td><h4>Wave name</h4></td>\r\n\t\t</tr>\r\n");
             bool alternate = false;
             foreach (string wave in waves)
             {
-                Write(alternate ? "\t\t<tr class=\"d0\">\r\n" : "\t\t<tr class=\"d1\">\r\n");
-                Write("\t\t\t<td>" + Encode(wave) + "</td>\r\n\t\t</tr>\r\n");
+                text.Append(alternate ? "\t\t<tr class=\"d0\">\r\n" : "\t\t<tr class=\"d1\">\r\n");
+                text.Append("\t\t\t<td>" + Encode(wave) + "</td>\r\n\t\t</tr>\r\n");
                 alternate = !alternate;
             }
-            Write("\t</tbody>\r\n\t</table>\r\n</div>\r\n");
-            return generationEnvironment.ToString();
-        }
-
-        private void Write(string text)
-        {
-            generationEnvironment.Append(text);
+            return text.Append("\t</tbody>\r\n\t</table>\r\n</div>\r\n").ToString();
         }
 
         private static string Encode(string text)
