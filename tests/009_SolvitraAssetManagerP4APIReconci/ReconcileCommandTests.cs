@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 using Perforce.P4;
 using Solvitra.AssetManager.P4API.ReconcileExtensions;
+using Tests.WaveImportLib;
 using Xunit;
 
 namespace Tests.SolvitraAssetManagerP4APIReconci
@@ -16,9 +19,20 @@ namespace Tests.SolvitraAssetManagerP4APIReconci
 
         public ReconcileCommandTests()
         {
-            root = depot.Workspace("ws");
-            depot.Submit("ws", "kept.xml", "edited.xml", "deleted.xml");
-            connection = new Connection(new Server(new ServerAddress(depot.Port))) { UserName = TestDepot.User, Client = client };
+            root = depot.Workspace;
+            depot.Submit(new[] { "kept.xml", "edited.xml", "deleted.xml" }.ToDictionary(f => "//depot/" + f, f => Encoding.UTF8.GetBytes("<" + f + " />")));
+            connection = new Connection(new Server(new ServerAddress(Port))) { UserName = "bob", Client = client };
+        }
+
+        private string Port
+        {
+            get { return Path.Combine(depot.Folder, "depot"); }
+        }
+
+        /// <summary>The files opened in the workspace, as "depot path action".</summary>
+        private IEnumerable<string> Opened()
+        {
+            return depot.Engine.Run("fstat", new[] { "//depot/..." }).Records.Where(r => r.ContainsKey("action")).Select(r => r["depotFile"] + " " + r["action"]);
         }
 
         public void Dispose()
@@ -40,10 +54,7 @@ namespace Tests.SolvitraAssetManagerP4APIReconci
             Assert.Equal(new[] { "//depot/added.xml", "//depot/deleted.xml", "//depot/edited.xml" }, files.Select(f => f.DepotPath.Path));
             Assert.Equal(Path.Combine(root, "added.xml"), files[0].LocalPath.Path);
             Assert.Equal(new[] { 1, 1, 1 }, files.Select(f => ((Revision)f.Version).Rev));
-            var opened = depot.P4("ws", "opened");
-            Assert.Contains("//depot/added.xml#1 - add default change", opened);
-            Assert.Contains("//depot/edited.xml#1 - edit default change", opened);
-            Assert.Contains("//depot/deleted.xml#1 - delete default change", opened);
+            Assert.Equal(new[] { "//depot/added.xml add", "//depot/deleted.xml delete", "//depot/edited.xml edit" }, Opened());
         }
 
         [Fact]
@@ -52,13 +63,13 @@ namespace Tests.SolvitraAssetManagerP4APIReconci
             File.WriteAllText(Path.Combine(root, "added.xml"), "<new />");
             File.SetAttributes(Path.Combine(root, "edited.xml"), FileAttributes.Normal);
             File.WriteAllText(Path.Combine(root, "edited.xml"), "<changed />");
-            var change = depot.P4("ws", "change -i", "Change: new\nDescription:\n\treconcile\n").Split(' ')[1];
+            var change = depot.AssetManager.CreateChangeList("reconcile").Number;
             var specs = new[] { new FileSpec(null, null, new LocalPath(root + "/..."), null) };
 
-            var files = client.ReconcileFiles(connection, specs, new ReconcileCmdOptions(ReconcileCmdFlags.Preview | ReconcileCmdFlags.Add, int.Parse(change)));
+            var files = client.ReconcileFiles(connection, specs, new ReconcileCmdOptions(ReconcileCmdFlags.Preview | ReconcileCmdFlags.Add, (int)change));
 
             Assert.Equal("//depot/added.xml", files.Single().DepotPath.Path);
-            Assert.Equal("", depot.P4("ws", "opened"));
+            Assert.Empty(Opened());
         }
 
         [Fact]
@@ -70,7 +81,7 @@ namespace Tests.SolvitraAssetManagerP4APIReconci
         [Fact]
         public void FailingReconcileThrowsP4Exception()
         {
-            var unknown = new Connection(new Server(new ServerAddress(depot.Port))) { UserName = TestDepot.User, Client = new Client { Name = "nosuchclient" } };
+            var unknown = new Connection(new Server(new ServerAddress(Port))) { UserName = "bob", Client = new Client { Name = "nosuchclient" } };
 
             var e = Assert.Throws<P4Exception>(() => client.ReconcileFiles(unknown, new ReconcileCmdOptions(ReconcileCmdFlags.None, -1)));
 

@@ -164,11 +164,8 @@ namespace Perforce.P4
     public class P4Exception : Exception
     {
         public P4Exception(P4ClientErrorList errors)
-            : base(errors == null ? "Perforce command failed." : string.Join("\n", errors.Where(e => e.SeverityLevel == ErrorSeverity.E_FAILED).Select(e => e.ErrorMessage)))
+            : base(string.Join("\n", errors.Where(e => e.SeverityLevel == ErrorSeverity.E_FAILED).Select(e => e.ErrorMessage)))
         {
-            Errors = errors;
         }
-
-        public P4ClientErrorList Errors { get; private set; }
     }
 }

@@ -31,7 +31,6 @@ namespace Solvitra.AssetManager.P4API
                 settings.Client = client;
             if (!string.IsNullOrEmpty(user))
                 settings.User = user;
-            settings.Password = password;
             engine = new Engine(settings);
             RequestHandler = new RequestHandler(engine);
         }

@@ -26,7 +26,6 @@ namespace Solvitra.AssetManager.Infrastructure
         public void ActionRequest(P4RunCmdRequest request)
         {
             var result = engine.Run(request.Command, request.Arguments);
-            request.Messages = result.Errors.Concat(result.Warnings).ToArray();
             request.RecordSet = new RecordSet(result.Records.Select(r => new Record(r)).ToArray());
             request.Status = result.Errors.Count > 0 || (result.Records.Count == 0 && result.Warnings.Count > 0)
                 ? RequestStatus.Failed
@@ -54,8 +53,6 @@ namespace Solvitra.AssetManager.Perforce
         public List<string> Arguments { get; private set; }
         public RequestStatus Status { get; internal set; }
         public RecordSet RecordSet { get; internal set; }
-        /// <summary>Errors and warnings the command printed.</summary>
-        public string[] Messages { get; internal set; }
     }
 
     public class RecordSet
@@ -89,7 +86,6 @@ namespace Solvitra.AssetManager.Perforce
         public new string this[string key]
         {
             get { string value; return TryGetValue(key, out value) ? value : string.Empty; }
-            set { base[key] = value; }
         }
     }
 }

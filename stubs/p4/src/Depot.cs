@@ -20,7 +20,6 @@ namespace P4Stub
         public string Port;
         public string Client;
         public string User;
-        public string Password;
         public string Cwd;
 
         public static string EnviroPath
@@ -82,7 +81,6 @@ namespace P4Stub
                 Port = Get("P4PORT"),
                 Client = Get("P4CLIENT") ?? Environment.MachineName,
                 User = Get("P4USER") ?? Environment.UserName,
-                Password = Get("P4PASSWD"),
                 Cwd = Environment.CurrentDirectory
             };
         }
@@ -113,7 +111,6 @@ namespace P4Stub
     public class ClientRec
     {
         public string Name;
-        public string Owner;
         public string Root;
         /// <summary>View lines as (depot prefix, path under the root), "..." taken off both.</summary>
         public List<string[]> View = new List<string[]>();
@@ -138,7 +135,6 @@ namespace P4Stub
     {
         public string Name;
         public string Email;
-        public string FullName;
     }
 
     /// <summary>
@@ -180,13 +176,13 @@ namespace P4Stub
                         db.RevsOf(f[1]).Add(new FileRev { DepotFile = f[1], Rev = int.Parse(f[2]), Action = f[3], Change = int.Parse(f[4]), Type = f[5], Time = long.Parse(f[6]), Size = long.Parse(f[7]), Digest = f[8] });
                         break;
                     case "client":
-                        db.Clients[f[1]] = new ClientRec { Name = f[1], Owner = f[2], Root = f[3] };
+                        db.Clients[f[1]] = new ClientRec { Name = f[1], Root = f[2] };
                         break;
                     case "view":
                         db.Clients[f[1]].View.Add(new[] { f[2], f[3] });
                         break;
                     case "user":
-                        db.Users[f[1]] = new UserRec { Name = f[1], Email = f[2], FullName = f[3] };
+                        db.Users[f[1]] = new UserRec { Name = f[1], Email = f[2] };
                         break;
                     case "have":
                         db.HaveOf(f[1])[f[2]] = int.Parse(f[3]);
@@ -207,10 +203,10 @@ namespace P4Stub
                 lines.AddRange(revs.Select(r => Line("rev", r.DepotFile, r.Rev, r.Action, r.Change, r.Type, r.Time, r.Size, r.Digest)));
             foreach (var c in Clients.Values)
             {
-                lines.Add(Line("client", c.Name, c.Owner, c.Root));
+                lines.Add(Line("client", c.Name, c.Root));
                 lines.AddRange(c.View.Select(v => Line("view", c.Name, v[0], v[1])));
             }
-            lines.AddRange(Users.Values.Select(u => Line("user", u.Name, u.Email, u.FullName)));
+            lines.AddRange(Users.Values.Select(u => Line("user", u.Name, u.Email)));
             foreach (var h in Have)
                 lines.AddRange(h.Value.Select(kv => Line("have", h.Key, kv.Key, kv.Value)));
             lines.AddRange(Opened.Select(o => Line("open", o.Client, o.DepotFile, o.Change, o.Action, o.Type, o.User, o.WorkRev, o.Locked ? 1 : 0, o.FromFile, o.FromRev, o.Unresolved ? 1 : 0)));

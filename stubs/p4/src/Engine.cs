@@ -49,11 +49,6 @@ namespace P4Stub
             get { return Texts(OutputKind.Warning); }
         }
 
-        public List<string> Info
-        {
-            get { return Texts(OutputKind.Info); }
-        }
-
         private List<string> Texts(OutputKind kind)
         {
             return Output.Where(o => o.Key == kind).Select(o => (string)o.Value).ToList();
@@ -63,7 +58,7 @@ namespace P4Stub
     public class Engine
     {
         private static readonly StringComparison Ic = StringComparison.OrdinalIgnoreCase;
-        private static readonly string[] ReadOnlyCommands = { "describe", "sizes", "diff2", "print", "files", "fstat", "changes", "opened" };
+        private static readonly string[] ReadOnlyCommands = { "describe", "sizes", "diff2", "print", "files", "fstat", "changes" };
 
         private readonly P4Settings settings;
         private DepotDb db;
@@ -73,11 +68,6 @@ namespace P4Stub
         public Engine(P4Settings settings)
         {
             this.settings = settings;
-        }
-
-        public P4Settings Settings
-        {
-            get { return settings; }
         }
 
         private string Folder
@@ -138,29 +128,19 @@ namespace P4Stub
         public P4Result Run(string command, IEnumerable<string> args, string input = null)
         {
             lock (this)
-                return RunLocked(command, args, input);
-        }
-
-        private P4Result RunLocked(string command, IEnumerable<string> args, string input)
-        {
-            result = new P4Result();
-            var folder = Folder;
-            if (folder == null || !Directory.Exists(folder))
             {
-                Error("Connect to server failed; check $P4PORT.");
+                result = new P4Result();
+                bool connected = Read(() =>
+                {
+                    Dispatch(command, args.ToList(), input ?? string.Empty);
+                    if (!ReadOnlyCommands.Contains(command))
+                        db.Save();
+                    return true;
+                });
+                if (!connected)
+                    Error("Connect to server failed; check $P4PORT.");
                 return result;
             }
-            DepotDb.Locked(folder, () =>
-            {
-                db = DepotDb.Load(folder);
-                ClientRec c;
-                client = db.Clients.TryGetValue(settings.Client ?? string.Empty, out c) ? c : null;
-                Dispatch(command, args.ToList(), input ?? string.Empty);
-                if (!ReadOnlyCommands.Contains(command))
-                    db.Save();
-                return 0;
-            });
-            return result;
         }
 
         private T Read<T>(Func<T> func)
@@ -184,20 +164,20 @@ namespace P4Stub
         {
             switch (command)
             {
-                case "fstat": Fstat(Opts.Parse(args, "T F m")); break;
-                case "files": Files(Opts.Parse(args, "m")); break;
-                case "sizes": Sizes(Opts.Parse(args, "m")); break;
+                case "fstat": Fstat(Opts.Parse(args, "")); break;
+                case "files": Files(Opts.Parse(args, "")); break;
+                case "sizes": Sizes(Opts.Parse(args, "")); break;
                 case "print": Print(Opts.Parse(args, "o")); break;
-                case "diff2": Diff2(Opts.Parse(args, "d")); break;
-                case "describe": Describe(Opts.Parse(args, "d")); break;
-                case "changes": case "changelists": Changes(Opts.Parse(args, "s m u c")); break;
-                case "change": case "changelist": Change(Opts.Parse(args, "d t"), input); break;
+                case "diff2": Diff2(Opts.Parse(args, "")); break;
+                case "describe": Describe(Opts.Parse(args, "")); break;
+                case "changes": Changes(Opts.Parse(args, "s m")); break;
+                case "change": Change(Opts.Parse(args, "d"), input); break;
                 case "user": User(Opts.Parse(args, ""), input); break;
-                case "client": case "workspace": Client(Opts.Parse(args, "d t"), input); break;
+                case "client": Client(Opts.Parse(args, ""), input); break;
                 default:
                     if (client == null)
                     {
-                        if (new[] { "sync", "opened", "edit", "add", "delete", "lock", "revert", "submit", "integrate", "integ", "resolve", "reconcile" }.Contains(command))
+                        if (new[] { "sync", "edit", "add", "delete", "lock", "revert", "submit", "integrate", "resolve", "reconcile" }.Contains(command))
                             Error("Client '" + settings.Client + "' unknown - use 'client' command to create it.");
                         else
                             Error("Unknown command.  Try 'p4 help' for info.");
@@ -205,15 +185,14 @@ namespace P4Stub
                     }
                     switch (command)
                     {
-                        case "sync": Sync(Opts.Parse(args, "m")); break;
-                        case "opened": Opened(Opts.Parse(args, "c m u")); break;
-                        case "edit": Edit(Opts.Parse(args, "c t")); break;
-                        case "add": Add(Opts.Parse(args, "c t")); break;
-                        case "delete": Delete(Opts.Parse(args, "c")); break;
+                        case "sync": Sync(Opts.Parse(args, "")); break;
+                        case "edit": OpenHeld(Opts.Parse(args, "c"), "edit"); break;
+                        case "add": Add(Opts.Parse(args, "c")); break;
+                        case "delete": OpenHeld(Opts.Parse(args, "c"), "delete"); break;
                         case "lock": Lock(Opts.Parse(args, "c")); break;
                         case "revert": Revert(Opts.Parse(args, "c")); break;
                         case "submit": Submit(Opts.Parse(args, "c d")); break;
-                        case "integrate": case "integ": Integrate(Opts.Parse(args, "c b")); break;
+                        case "integrate": Integrate(Opts.Parse(args, "c")); break;
                         case "resolve": Resolve(Opts.Parse(args, "c")); break;
                         case "reconcile": Reconcile(Opts.Parse(args, "c")); break;
                     }
@@ -455,25 +434,9 @@ namespace P4Stub
                     if (rev == null && open == null)
                         continue;
                     any = true;
-                    var local = DepotToLocal(file);
-                    var record = Rec("depotFile", file, "clientFile", local, "isMapped", local == null ? null : "");
-                    if (rev != null)
-                    {
-                        foreach (var kv in Rec("headAction", rev.Action, "headType", rev.Type, "headTime", rev.Time, "headRev", rev.Rev, "headChange", rev.Change, "headModTime", rev.Time))
-                            record[kv.Key] = kv.Value;
-                    }
-                    if (client != null && HaveRev(file) > 0)
-                        record["haveRev"] = HaveRev(file).ToString();
-                    if (open != null)
-                    {
-                        foreach (var kv in Rec("action", open.Action, "change", open.Change == 0 ? "default" : open.Change.ToString(), "type", open.Type, "actionOwner", open.User, "workRev", open.WorkRev, "ourLock", open.Locked ? "" : null))
-                            record[kv.Key] = kv.Value;
-                    }
-                    if (opts.Has("Ol") && rev != null && rev.Action != "delete")
-                    {
-                        record["fileSize"] = rev.Size.ToString();
-                        record["digest"] = rev.Digest;
-                    }
+                    var record = Rec("depotFile", file, "clientFile", DepotToLocal(file), "headAction", rev?.Action, "headTime", rev?.Time, "headRev", rev?.Rev,
+                        "haveRev", client != null && HaveRev(file) > 0 ? HaveRev(file) : (int?)null, "action", open?.Action, "workRev", open?.WorkRev,
+                        "fileSize", opts.Has("Ol") && rev != null && rev.Action != "delete" ? rev.Size : (long?)null);
                     foreach (var kv in record)
                         Info("... " + kv.Key + " " + kv.Value);
                     Info("", record);
@@ -513,12 +476,8 @@ namespace P4Stub
         {
             foreach (var rev in Revisions(opts, false))
             {
-                var header = rev.DepotFile + "#" + rev.Rev + " - " + rev.Action + " change " + rev.Change + " (" + rev.Type + ")";
-                var record = Rec("depotFile", rev.DepotFile, "rev", rev.Rev, "change", rev.Change, "action", rev.Action, "type", rev.Type);
-                if (opts.Has("q"))
-                    result.Records.Add(record);
-                else
-                    Info(header, record);
+                if (!opts.Has("q"))
+                    Info(rev.DepotFile + "#" + rev.Rev + " - " + rev.Action + " change " + rev.Change + " (" + rev.Type + ")");
                 var content = db.Content(rev);
                 if (rev.Type == "text")
                 {
@@ -554,8 +513,7 @@ namespace P4Stub
             var a0 = revs[0];
             var b0 = revs[1];
             var kind = a0.Digest == b0.Digest ? "identical" : a0.Type != "text" || b0.Type != "text" ? "types" : "content";
-            Info("==== " + a0.DepotFile + "#" + a0.Rev + " (" + a0.Type + ") - " + b0.DepotFile + "#" + b0.Rev + " (" + b0.Type + ") ==== " + kind,
-                Rec("depotFile", a0.DepotFile, "rev", a0.Rev, "type", a0.Type, "depotFile2", b0.DepotFile, "rev2", b0.Rev, "type2", b0.Type, "status", kind));
+            Info("==== " + a0.DepotFile + "#" + a0.Rev + " (" + a0.Type + ") - " + b0.DepotFile + "#" + b0.Rev + " (" + b0.Type + ") ==== " + kind);
             if (kind == "content")
             {
                 foreach (var line in Diff.Normal(Lines(db.Content(a0)), Lines(db.Content(b0))))
@@ -574,16 +532,15 @@ namespace P4Stub
                     Error(arg + " - no such changelist.");
                     continue;
                 }
-                var record = Rec("change", change.Number, "user", change.User, "client", change.Client, "time", change.Time, "desc", change.Description, "status", change.Status, "changeType", "public");
+                var record = Rec("change", change.Number, "user", change.User, "client", change.Client, "time", change.Time, "desc", change.Description, "status", change.Status);
                 var files = change.Status == "submitted"
-                    ? db.Files.Values.SelectMany(r => r).Where(r => r.Change == number).Select(r => new { r.DepotFile, r.Rev, r.Action, r.Type }).ToList()
-                    : db.Opened.Where(o => o.Change == number).Select(o => new { o.DepotFile, Rev = o.WorkRev, o.Action, o.Type }).ToList();
+                    ? db.Files.Values.SelectMany(r => r).Where(r => r.Change == number).Select(r => new { r.DepotFile, r.Rev, r.Action }).ToList()
+                    : db.Opened.Where(o => o.Change == number).Select(o => new { o.DepotFile, Rev = o.WorkRev, o.Action }).ToList();
                 files = files.OrderBy(f => f.DepotFile, StringComparer.OrdinalIgnoreCase).ToList();
                 for (int i = 0; i < files.Count; i++)
                 {
                     record["depotFile" + i] = files[i].DepotFile;
                     record["action" + i] = files[i].Action;
-                    record["type" + i] = files[i].Type;
                     record["rev" + i] = files[i].Rev.ToString();
                 }
                 Info("Change " + change.Number + " by " + change.User + "@" + change.Client + " on " + Date(change.Time) + (change.Status == "pending" ? " *pending*" : ""), record);
@@ -604,8 +561,6 @@ namespace P4Stub
             var args = Args(opts, false);
             var changes = db.Changes.Values
                 .Where(c => opts.Value("s") == null || c.Status == opts.Value("s"))
-                .Where(c => opts.Value("u") == null || string.Equals(c.User, opts.Value("u"), Ic))
-                .Where(c => opts.Value("c") == null || string.Equals(c.Client, opts.Value("c"), Ic))
                 .Where(c => args.Count == 0 || args.Any(a => (c.Status == "submitted"
                     ? db.Files.Values.SelectMany(r => r).Where(r => r.Change == c.Number).Select(r => r.DepotFile)
                     : db.Opened.Where(o => o.Change == c.Number).Select(o => o.DepotFile)).Any(a.Regex.IsMatch)))
@@ -616,21 +571,6 @@ namespace P4Stub
                 var desc = opts.Has("l") ? "\n\n\t" + c.Description.TrimEnd('\n').Replace("\n", "\n\t") + "\n" : " '" + new string(c.Description.Replace('\n', ' ').Take(31).ToArray()) + "'";
                 Info("Change " + c.Number + " on " + Date(c.Time) + " by " + c.User + "@" + c.Client + (c.Status == "pending" ? " *pending*" : "") + desc,
                     Rec("change", c.Number, "time", c.Time, "user", c.User, "client", c.Client, "status", c.Status, "desc", c.Description));
-            }
-        }
-
-        private void Opened(Opts opts)
-        {
-            var args = Args(opts, false);
-            var change = opts.Value("c");
-            foreach (var o in db.Opened.Where(o => (opts.Has("a") || change != null || o.Client == client.Name)
-                && (change == null || (change == "default" ? o.Change == 0 && o.Client == client.Name : o.Change.ToString() == change))
-                && (args.Count == 0 || args.Any(a => a.Regex.IsMatch(o.DepotFile)))))
-            {
-                var where = o.Change == 0 ? "default change" : "change " + o.Change;
-                Info(o.DepotFile + "#" + o.WorkRev + " - " + o.Action + " " + where + " (" + o.Type + ")" + (o.Locked ? " *locked*" : ""),
-                    Rec("depotFile", o.DepotFile, "clientFile", o.Client == client.Name ? DepotToLocal(o.DepotFile) : null, "rev", o.WorkRev, "action", o.Action,
-                        "change", o.Change == 0 ? "default" : o.Change.ToString(), "type", o.Type, "user", o.User, "client", o.Client, "ourLock", o.Locked ? "" : null));
             }
         }
 
@@ -701,28 +641,6 @@ namespace P4Stub
                 db.Changes.Remove(number);
                 Info("Change " + number + " deleted.", Rec("change", number));
             }
-            else if (opts.Has("o"))
-            {
-                ChangeRec change = null;
-                if (opts.Files.Count > 0)
-                    db.Changes.TryGetValue(int.Parse(opts.Files[0]), out change);
-                var number = change == null ? 0 : change.Number;
-                Info("Change:\t" + (change == null ? "new" : number.ToString()), Rec("Change", change == null ? "new" : number.ToString(), "Client", settings.Client, "User", settings.User, "Description", change?.Description));
-                Info("");
-                Info("Client:\t" + settings.Client);
-                Info("");
-                Info("User:\t" + settings.User);
-                Info("");
-                Info("Status:\t" + (change == null ? "new" : change.Status));
-                Info("");
-                Info("Description:");
-                foreach (var line in (change == null ? "<enter description here>" : change.Description.TrimEnd('\n')).Split('\n'))
-                    Info("\t" + line);
-                Info("");
-                Info("Files:");
-                foreach (var o in db.Opened.Where(o => o.Change == number && o.Client == settings.Client))
-                    Info("\t" + o.DepotFile + "\t# " + o.Action);
-            }
             else if (opts.Has("i"))
             {
                 var form = Form(input);
@@ -744,22 +662,10 @@ namespace P4Stub
                     db.Changes[number].Description = description;
                 else
                     return;
-                List<string> files;
-                if (form.TryGetValue("Files", out files))
-                {
-                    var listed = files.Select(f => f.Split('\t', ' ')[0]).ToList();
-                    foreach (var o in db.Opened.Where(o => o.Client == settings.Client))
-                    {
-                        if (listed.Any(f => string.Equals(f, o.DepotFile, Ic)))
-                            o.Change = number;
-                        else if (o.Change == number)
-                            o.Change = 0;
-                    }
-                }
                 Info("Change " + number + (id == "new" ? " created." : " updated."), Rec("change", number));
             }
             else
-                Error("Usage: change [ -o | -i | -d ] [ changelist# ]");
+                Error("Usage: change [ -i | -d ] [ changelist# ]");
         }
 
         private void User(Opts opts, string input)
@@ -768,73 +674,45 @@ namespace P4Stub
             {
                 var form = Form(input);
                 var name = First(form, "User") ?? settings.User;
-                db.Users[name] = new UserRec { Name = name, Email = First(form, "Email") ?? name + "@" + Environment.MachineName, FullName = First(form, "FullName") ?? name };
+                db.Users[name] = new UserRec { Name = name, Email = First(form, "Email") ?? name + "@" + Environment.MachineName };
                 Info("User " + name + " saved.", Rec("User", name));
                 return;
             }
             var user = opts.Files.Count > 0 ? opts.Files[0] : settings.User;
             UserRec rec;
             if (!db.Users.TryGetValue(user, out rec))
-                rec = new UserRec { Name = user, Email = user + "@" + Environment.MachineName, FullName = user };
-            Info("User:\t" + rec.Name, Rec("User", rec.Name, "Email", rec.Email, "FullName", rec.FullName));
+                rec = new UserRec { Name = user, Email = user + "@" + Environment.MachineName };
+            Info("User:\t" + rec.Name, Rec("User", rec.Name, "Email", rec.Email));
             Info("");
             Info("Email:\t" + rec.Email);
-            Info("");
-            Info("FullName:\t" + rec.FullName);
         }
 
         private void Client(Opts opts, string input)
         {
-            if (opts.Value("d") != null)
+            if (!opts.Has("i"))
             {
-                var name = opts.Value("d");
-                if (db.Opened.Any(o => string.Equals(o.Client, name, Ic)))
+                Error("Usage: client -i");
+                return;
+            }
+            var form = Form(input);
+            var name = First(form, "Client") ?? settings.Client;
+            var rec = new ClientRec { Name = name, Root = First(form, "Root") ?? settings.Cwd };
+            List<string> view;
+            foreach (var line in form.TryGetValue("View", out view) ? view : new List<string>())
+            {
+                var parts = line.Trim().Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+                if (parts.Length != 2 || parts[0].StartsWith("-"))
+                    continue;
+                var clientPrefix = "//" + name + "/";
+                if (!parts[1].StartsWith(clientPrefix, Ic))
                 {
-                    Error("Client '" + name + "' has files opened.");
+                    Error("Mapping '" + parts[1] + "' is not under '" + clientPrefix + "...'.");
                     return;
                 }
-                db.Clients.Remove(name);
-                db.Have.Remove(name);
-                Info("Client " + name + " deleted.");
+                rec.View.Add(new[] { parts[0].Replace("...", ""), parts[1].Substring(clientPrefix.Length).Replace("...", "") });
             }
-            else if (opts.Has("i"))
-            {
-                var form = Form(input);
-                var name = First(form, "Client") ?? settings.Client;
-                var rec = new ClientRec { Name = name, Owner = First(form, "Owner") ?? settings.User, Root = First(form, "Root") ?? settings.Cwd };
-                List<string> view;
-                foreach (var line in form.TryGetValue("View", out view) ? view : new List<string>())
-                {
-                    var parts = line.Trim().Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
-                    if (parts.Length != 2 || parts[0].StartsWith("-"))
-                        continue;
-                    var clientPrefix = "//" + name + "/";
-                    if (!parts[1].StartsWith(clientPrefix, Ic))
-                    {
-                        Error("Mapping '" + parts[1] + "' is not under '" + clientPrefix + "...'.");
-                        return;
-                    }
-                    rec.View.Add(new[] { parts[0].Replace("...", ""), parts[1].Substring(clientPrefix.Length).Replace("...", "") });
-                }
-                db.Clients[name] = rec;
-                Info("Client " + name + " saved.", Rec("Client", name));
-            }
-            else
-            {
-                var name = opts.Files.Count > 0 ? opts.Files[0] : settings.Client;
-                ClientRec rec;
-                if (!db.Clients.TryGetValue(name, out rec))
-                    rec = new ClientRec { Name = name, Owner = settings.User, Root = settings.Cwd, View = { new[] { "//depot/", "" } } };
-                Info("Client:\t" + rec.Name, Rec("Client", rec.Name, "Owner", rec.Owner, "Root", rec.Root));
-                Info("");
-                Info("Owner:\t" + rec.Owner);
-                Info("");
-                Info("Root:\t" + rec.Root);
-                Info("");
-                Info("View:");
-                foreach (var v in rec.View)
-                    Info("\t" + v[0] + "... //" + rec.Name + "/" + v[1] + "...");
-            }
+            db.Clients[name] = rec;
+            Info("Client " + name + " saved.", Rec("Client", name));
         }
 
         #endregion
@@ -855,7 +733,7 @@ namespace P4Stub
                 bool changed = false;
                 foreach (var file in files)
                 {
-                    var target = At(file, arg.Rev == "#none" ? "#0" : arg.Rev);
+                    var target = At(file, arg.Rev);
                     if (target != null && target.Action == "delete")
                         target = null;
                     int haveRev = HaveRev(file);
@@ -872,18 +750,14 @@ namespace P4Stub
                     string how = target == null ? "deleted as " : haveRev == 0 ? "added as " : target.Rev == haveRev ? "refreshing " : "updating ";
                     Info(file + "#" + (target == null ? "none" : target.Rev.ToString()) + " - " + how + local,
                         Rec("depotFile", file, "clientFile", local, "rev", target?.Rev, "action", how.Split(' ')[0], "fileSize", target?.Size));
-                    if (opts.Has("n"))
-                        continue;
                     if (target == null)
                     {
-                        if (!opts.Has("k"))
-                            DeleteLocal(local);
+                        DeleteLocal(local);
                         have.Remove(file);
                     }
                     else
                     {
-                        if (!opts.Has("k"))
-                            WriteLocal(local, db.Content(target), false);
+                        WriteLocal(local, db.Content(target), false);
                         have[file] = target.Rev;
                     }
                 }
@@ -909,7 +783,8 @@ namespace P4Stub
             return open != null;
         }
 
-        private void Edit(Opts opts)
+        /// <summary>Opens the workspace's files for edit or delete (a deleted file leaves the workspace).</summary>
+        private void OpenHeld(Opts opts, string action)
         {
             int change;
             if (!PendingChange(opts.Value("c"), out change))
@@ -922,9 +797,12 @@ namespace P4Stub
                 foreach (var file in files.Where(f => !AlreadyOpened(f)))
                 {
                     var head = db.Head(file);
-                    Open(file, "edit", change, HaveRev(file), opts.Value("t") ?? head.Type);
-                    MakeWritable(DepotToLocal(file));
-                    if (HaveRev(file) < head.Rev)
+                    Open(file, action, change, HaveRev(file), head.Type);
+                    if (action == "delete")
+                        DeleteLocal(DepotToLocal(file));
+                    else
+                        MakeWritable(DepotToLocal(file));
+                    if (action == "edit" && HaveRev(file) < head.Rev)
                         Info("... " + file + " - must sync/resolve #" + head.Rev + " before submitting");
                 }
             }
@@ -948,27 +826,8 @@ namespace P4Stub
                 else
                 {
                     var local = DepotToLocal(file);
-                    Open(file, "add", change, head == null ? 1 : head.Rev + 1, opts.Value("t") ?? (File.Exists(local) ? TypeOf(File.ReadAllBytes(local)) : "text"));
+                    Open(file, "add", change, head == null ? 1 : head.Rev + 1, File.Exists(local) ? TypeOf(File.ReadAllBytes(local)) : "text");
                     MakeWritable(local);
-                }
-            }
-        }
-
-        private void Delete(Opts opts)
-        {
-            int change;
-            if (!PendingChange(opts.Value("c"), out change))
-                return;
-            foreach (var arg in Args(opts, false))
-            {
-                var files = Match(arg, true).Where(f => HaveRev(f) > 0).ToList();
-                if (files.Count == 0)
-                    Warn(arg.Original + " - file(s) not on client.");
-                foreach (var file in files.Where(f => !AlreadyOpened(f)))
-                {
-                    Open(file, "delete", change, HaveRev(file), db.Head(file).Type);
-                    if (!opts.Has("k"))
-                        DeleteLocal(DepotToLocal(file));
                 }
             }
         }
@@ -1006,7 +865,7 @@ namespace P4Stub
         {
             if (opts.Files.Count == 0 && opts.Value("c") == null && !opts.Has("a"))
             {
-                Error("Usage: revert [ -a -n -k -c changelist# ] files...");
+                Error("Usage: revert [ -a -k -c changelist# ] files...");
                 return;
             }
             bool ok;
@@ -1022,8 +881,6 @@ namespace P4Stub
                 string how = open.Action == "add" ? "abandoned" : open.Action == "branch" ? "deleted" : "reverted";
                 Info(open.DepotFile + "#" + open.WorkRev + " - was " + open.Action + ", " + how,
                     Rec("depotFile", open.DepotFile, "clientFile", local, "oldAction", open.Action, "action", how, "haveRev", open.WorkRev));
-                if (opts.Has("n"))
-                    continue;
                 db.Opened.Remove(open);
                 if (opts.Has("k"))
                     continue;
@@ -1056,15 +913,15 @@ namespace P4Stub
             else if (opts.Value("d") != null)
             {
                 var args = Args(opts, false);
-                if (!db.Opened.Any(o => o.Client == client.Name && o.Change == 0 && (args.Count == 0 || args.Any(a => a.Regex.IsMatch(o.DepotFile)))))
+                var opened = db.Opened.Where(o => o.Client == client.Name && o.Change == 0 && (args.Count == 0 || args.Any(a => a.Regex.IsMatch(o.DepotFile)))).ToList();
+                if (opened.Count == 0)
                 {
                     Error("No files to submit from the default changelist.");
                     return;
                 }
                 number = ++db.Counter;
                 change = db.Changes[number] = new ChangeRec { Number = number, Status = "pending", User = settings.User, Client = client.Name, Time = Now(), Description = opts.Value("d") + "\n" };
-                foreach (var o in db.Opened.Where(o => o.Client == client.Name && o.Change == 0 && (args.Count == 0 || args.Any(a => a.Regex.IsMatch(o.DepotFile)))))
-                    o.Change = number;
+                opened.ForEach(o => o.Change = number);
             }
             else
             {
@@ -1152,7 +1009,7 @@ namespace P4Stub
                 return;
             if (opts.Files.Count != 2)
             {
-                Error("Usage: integrate [ -c changelist# -f -n ] fromFile[revRange] toFile");
+                Error("Usage: integrate [ -c changelist# ] fromFile[revRange] toFile");
                 return;
             }
             var from = Arg(opts.Files[0]);
@@ -1184,7 +1041,7 @@ namespace P4Stub
                     Warn(target + " - can't integrate (already opened for " + open.Action + ")");
                     continue;
                 }
-                if (head != null && head.Action != "delete" && head.Digest == source.Digest && !opts.Has("f"))
+                if (head != null && head.Action != "delete" && head.Digest == source.Digest)
                 {
                     Warn(target + " - all revision(s) already integrated.");
                     continue;
@@ -1193,8 +1050,6 @@ namespace P4Stub
                 int workRev = branch ? (head == null ? 1 : head.Rev + 1) : head.Rev;
                 Info(target + "#" + workRev + " - " + (branch ? "branch/sync" : "integrate") + " from " + source.DepotFile + "#" + source.Rev,
                     Rec("depotFile", target, "clientFile", local, "workRev", workRev, "action", branch ? "branch" : "integrate", "fromFile", source.DepotFile, "startFromRev", source.Rev - 1, "endFromRev", source.Rev));
-                if (opts.Has("n"))
-                    continue;
                 if (branch)
                     WriteLocal(local, db.Content(source), true);
                 else if (HaveRev(target) != head.Rev)
@@ -1223,8 +1078,7 @@ namespace P4Stub
                 var local = DepotToLocal(open.DepotFile);
                 var theirs = At(open.FromFile, "#" + open.FromRev);
                 var yoursUnchanged = LocalDigest(local) == At(open.DepotFile, "#" + open.WorkRev)?.Digest;
-                string how = opts.Has("at") || opts.Has("af") ? "copy from" : opts.Has("ay") ? "ignored"
-                    : yoursUnchanged ? "copy from" : LocalDigest(local) == theirs.Digest ? "ignored" : null;
+                string how = opts.Has("at") || yoursUnchanged ? "copy from" : LocalDigest(local) == theirs.Digest ? "ignored" : null;
                 Info(local + " - merging " + open.FromFile + "#" + open.FromRev);
                 if (how == null)
                 {
@@ -1233,8 +1087,6 @@ namespace P4Stub
                 }
                 Info(local + " - " + how + " " + open.FromFile + "#" + open.FromRev,
                     Rec("clientFile", local, "fromFile", open.FromFile, "startFromRev", open.FromRev - 1, "endFromRev", open.FromRev, "how", how, "resolveType", "content"));
-                if (opts.Has("n"))
-                    continue;
                 if (how == "copy from")
                     WriteLocal(local, db.Content(theirs), true);
                 open.Unresolved = false;
@@ -1329,8 +1181,6 @@ namespace P4Stub
                 var name = args[i].Substring(1);
                 if (takesValue.Contains(name) && i + 1 < args.Count)
                     opts.Flags[name] = args[++i];
-                else if (name.Length > 1 && takesValue.Contains(name.Substring(0, 1)) && char.IsDigit(name[1]))
-                    opts.Flags[name.Substring(0, 1)] = name.Substring(1);
                 else
                     opts.Flags[name] = null;
             }

@@ -1,5 +1,5 @@
 // Stand-in for the Perforce command-line client "p4": global options (-p port, -c client, -u user,
-// -P password, -d directory, -ztag), "p4 set", and every other command answered by the depot engine.
+// -d directory), "p4 set", and every other command answered by the depot engine.
 // Text goes to standard output with CRLF line ends; warnings and errors go to standard error, and
 // errors make the exit code 1.
 using System;
@@ -12,12 +12,11 @@ namespace P4Stub
 {
     public static class Program
     {
-        private static readonly string[] SettingNames = { "P4CLIENT", "P4ENVIRO", "P4PASSWD", "P4PORT", "P4USER" };
+        private static readonly string[] SettingNames = { "P4CLIENT", "P4PORT", "P4USER" };
 
         public static int Main(string[] args)
         {
             var settings = P4Settings.Load();
-            bool tagged = false;
             int i = 0;
             for (; i < args.Length && args[i].StartsWith("-"); i++)
             {
@@ -26,17 +25,13 @@ namespace P4Stub
                     case "-p": settings.Port = args[++i]; break;
                     case "-c": settings.Client = args[++i]; break;
                     case "-u": settings.User = args[++i]; break;
-                    case "-P": settings.Password = args[++i]; break;
                     case "-d": settings.Cwd = Path.GetFullPath(args[++i]); break;
-                    case "-ztag": tagged = true; break;
-                    case "-z": tagged |= args[++i] == "tag"; break;
-                    case "-s": case "-q": break;
                     default: Console.Error.WriteLine("Invalid option: " + args[i]); return 1;
                 }
             }
             if (i >= args.Length)
             {
-                Console.WriteLine("Usage: p4 [-p port -c client -u user -d dir -ztag] command [args...]");
+                Console.WriteLine("Usage: p4 [-p port -c client -u user -d dir] command [args...]");
                 return 0;
             }
 
@@ -50,18 +45,13 @@ namespace P4Stub
             if (commandArgs.Contains("-i"))
                 input = Console.In.ReadToEnd();
             var result = new Engine(settings).Run(command, commandArgs, input);
-            if (tagged)
-            {
-                foreach (var record in result.Records)
-                    Write(stdout, string.Concat(record.Select(kv => "... " + kv.Key + " " + kv.Value + "\r\n")) + "\r\n");
-            }
             foreach (var output in result.Output)
             {
                 if (output.Key == OutputKind.Data)
                     stdout.Write((byte[])output.Value, 0, ((byte[])output.Value).Length);
                 else if (output.Key != OutputKind.Info)
                     Console.Error.Write(output.Value + "\r\n");
-                else if (!tagged)
+                else
                     Write(stdout, output.Value + "\r\n");
             }
             stdout.Flush();
@@ -85,9 +75,9 @@ namespace P4Stub
             foreach (var name in SettingNames)
             {
                 string origin;
-                var value = name == "P4ENVIRO" ? P4Settings.EnviroPath : P4Settings.Get(name, out origin);
+                var value = P4Settings.Get(name, out origin);
                 if (value != null)
-                    Write(stdout, name + "=" + value + (name == "P4ENVIRO" ? "" : " (" + (P4Settings.Get(name, out origin) != null ? origin : "") + ")") + "\r\n");
+                    Write(stdout, name + "=" + value + " (" + origin + ")\r\n");
             }
             stdout.Flush();
             return 0;
