@@ -3,16 +3,12 @@ using System.Xml;
 namespace rage
 {
 	/// <summary>
-	/// A BuildSet element of the BatchBuilds section. Nothing in these tools reads it further, so the
-	/// element is kept whole for callers to read, as BuildModules and RAVEPlugins are.
+	/// A BuildSet element of the BatchBuilds section. Nothing in these tools reads it, so it keeps nothing.
 	/// </summary>
 	public class audBuildSet
 	{
 		public audBuildSet( XmlNode node )
 		{
-			this.Node = node;
 		}
-
-		public XmlNode Node { get; private set; }
 	}
 }

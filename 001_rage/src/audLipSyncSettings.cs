@@ -4,14 +4,13 @@ namespace rage
 {
 	/// <summary>
 	/// The LipsyncSettings section of the project settings, as audProjectSettings.ParseLipsyncSetting
-	/// reads it; paths the section leaves out are null, the config lists are never null.
+	/// reads it (the text and build XML paths are read by no tool here); paths the section leaves out are
+	/// null, the config lists are never null.
 	/// </summary>
 	public class audLipSyncSettings
 	{
 		public audLipSyncSettings( string lipsyncTextPath, string lipsyncBuildXMLPath, string customAnimationDir, string wavesBaseDir, string lipsyncAnimsBaseDir, List<audScriptedSpeechConfig> scriptedSpeechConfigs, List<audAmbientSpeechConfig> ambientSpeechConfigs )
 		{
-			this.LipsyncTextPath = lipsyncTextPath;
-			this.LipsyncBuildXMLPath = lipsyncBuildXMLPath;
 			this.CustomAnimationDir = customAnimationDir;
 			this.WavesBaseDir = wavesBaseDir;
 			this.LipsyncAnimsBaseDir = lipsyncAnimsBaseDir;
@@ -19,8 +18,6 @@ namespace rage
 			this.AmbientSpeechConfigs = ambientSpeechConfigs;
 		}
 
-		public string LipsyncTextPath { get; private set; }
-		public string LipsyncBuildXMLPath { get; private set; }
 		public string CustomAnimationDir { get; private set; }
 		public string WavesBaseDir { get; private set; }
 		public string LipsyncAnimsBaseDir { get; private set; }

@@ -36,16 +36,14 @@ namespace rage
 
 		/// <summary>
 		/// A metadata file of an episode; audEpisode has already put the episode name in place of
-		/// {EpisodeName} in the element.
+		/// {EpisodeName} in the element, so the name is not kept.
 		/// </summary>
 		public audMetadataFile( XmlNode node, string episodeName ) : this( node )
 		{
-			Episode = episodeName;
 		}
 
 		public string Type { get; private set; }
 		public string DataPath { get; private set; }
 		public string OutputFile { get; private set; }
-		public string Episode { get; private set; }
 	}
 }

@@ -3,7 +3,7 @@ using System.Xml;
 namespace rage
 {
 	/// <summary>
-	/// One project of the project list: a Project element of the list's document, whose name,
+	/// One project of the project list: a Project element of the list's document, whose
 	/// depotRoot and projectSettings attributes hold its values. The setters write into the
 	/// element, so audProjectList.Save stores them; an attribute not set reads as null.
 	/// </summary>
@@ -15,11 +15,6 @@ namespace rage
 		}
 
 		public XmlNode Node { get; private set; }
-
-		public string Name
-		{
-			get { return GetAttribute( "name" ); }
-		}
 
 		public string DepotRoot
 		{

@@ -129,7 +129,6 @@ namespace Tests.Rage
             var envelope = Assert.IsAssignableFrom<ICompositeFieldDefinition>(simple.AllFields.Single());
             Assert.Equal(Units.cMilliseconds, envelope.AllFields.Single().Unit);
             Assert.Equal("Attack", envelope.TypeDefinition.AllFields.Single().Name);
-            Assert.Equal("Sound", simple.InheritsFrom.Name);
             Assert.Equal(new[] { Units.cDecibels, Units.cNone }, simple.InheritsFrom.AllFields.Select(f => f.Unit).ToArray());
             Assert.Null(manager.FindTypeDefinition("Unknown"));
         }

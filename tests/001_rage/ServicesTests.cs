@@ -21,6 +21,11 @@ namespace Tests.Rage
             return doc.DocumentElement;
         }
 
+        private static string Name(audProjectEntry entry)
+        {
+            return entry.Node.Attributes["name"].Value;
+        }
+
         [Fact]
         public void KeepsAProjectList()
         {
@@ -31,13 +36,13 @@ namespace Tests.Rage
                 // A missing file (and folder) gives a list holding one default project.
                 var list = new audProjectList(path);
                 var first = list.Projects.Single();
-                Assert.Equal("New Project", first.Name);
+                Assert.Equal("New Project", Name(first));
                 first.DepotRoot = "//depot/game";
                 first.ProjectSettings = "x:/game/projectSettings.xml";
 
-                Assert.Equal("New Project2", list.CreateProject().Name);
+                Assert.Equal("New Project2", Name(list.CreateProject()));
                 var copy = list.DuplicateProject(first);
-                Assert.Equal("New Project3", copy.Name);
+                Assert.Equal("New Project3", Name(copy));
                 Assert.Equal(string.Empty, copy.DepotRoot);
                 Assert.Equal(string.Empty, copy.ProjectSettings);
 
@@ -45,7 +50,7 @@ namespace Tests.Rage
                 list.Save();
 
                 var loaded = new audProjectList(path);
-                Assert.Equal(new[] { "New Project3", "New Project", "New Project2" }, loaded.Projects.Select(p => p.Name).ToArray());
+                Assert.Equal(new[] { "New Project3", "New Project", "New Project2" }, loaded.Projects.Select(Name).ToArray());
                 Assert.Equal("//depot/game", loaded.Projects[1].DepotRoot);
                 Assert.Equal("x:/game/projectSettings.xml", loaded.Projects[1].ProjectSettings);
             }

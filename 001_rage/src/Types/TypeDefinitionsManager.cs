@@ -29,7 +29,6 @@ namespace rage.Types
 	/// </summary>
 	public interface ITypeDefinition
 	{
-		string Name { get; }
 		IEnumerable<ICommonFieldDefinition> AllFields { get; }
 		ITypeDefinition InheritsFrom { get; }
 	}
