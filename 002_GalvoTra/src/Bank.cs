@@ -1,55 +1,13 @@
-using System;
 using System.Collections.Generic;
-using System.Xml;
-using System.Xml.Linq;
 
 namespace GalvoTra
 {
     /// <summary>
-    /// A bank of waves, wave folders and tags inside a pack or bank folder.
+    /// A bank of waves, wave folders and tags inside a pack or bank folder; it is read, written and
+    /// searched (GetWave) as a wave folder is.
     /// </summary>
-    public class Bank : TaggableGenericList<BankElement>, PackElement
+    public class Bank : WaveFolder, PackElement
     {
-        public string name { get; private set; }
-
-        protected override void Deserialize(XElement node)
-        {
-            if (node.Attribute("name") == null)
-            {
-                throw new Exception("Bank element must have a name");
-            }
-
-            name = node.Attribute("name").Value;
-        }
-
-        protected override void Serialize(XmlWriter writer)
-        {
-            writer.WriteAttributeString("name", name);
-        }
-
-        /// <summary>
-        /// Retrieves a wave by name, ignoring case, from the bank or its wave folders.
-        /// </summary>
-        public Wave GetWave(string name)
-        {
-            foreach (BankElement o in this)
-            {
-                if (o is WaveFolder)
-                {
-                    var inner = ((WaveFolder)o).GetWave(name);
-                    if (inner != null)
-                    {
-                        return inner;
-                    }
-                }
-
-                if (o is Wave && ((Wave)o).name.Equals(name, StringComparison.InvariantCultureIgnoreCase))
-                    return (Wave)o;
-            }
-
-            return null;
-        }
-
         /// <summary>
         /// The waves of the bank and of all its wave folders.
         /// </summary>

@@ -1,29 +1,10 @@
-using System;
-using System.Xml;
-using System.Xml.Linq;
-
 namespace GalvoTra
 {
     /// <summary>
-    /// A folder of banks, bank folders and tags inside a pack.
+    /// A folder of banks, bank folders and tags inside a pack; it is read, written and searched as a
+    /// pack is.
     /// </summary>
-    public class BankFolder : TaggableGenericList<PackElement>, PackElement
+    public class BankFolder : Pack, PackElement
     {
-        public string name { get; private set; }
-
-        protected override void Deserialize(XElement node)
-        {
-            if (node.Attribute("name") == null)
-            {
-                throw new Exception("BankFolder element must have a name");
-            }
-
-            name = node.Attribute("name").Value;
-        }
-
-        protected override void Serialize(XmlWriter writer)
-        {
-            writer.WriteAttributeString("name", name);
-        }
     }
 }

@@ -17,7 +17,7 @@ namespace GalvoTra
         {
             if (node.Attribute("name") == null)
             {
-                throw new Exception("Pack element must have a name");
+                throw new Exception(GetType().Name + " element must have a name");
             }
 
             name = node.Attribute("name").Value;
