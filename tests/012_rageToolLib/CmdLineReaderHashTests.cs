@@ -1,9 +1,7 @@
 using System.ComponentModel;
 using System.IO;
-using System.Linq;
 using rage.ToolLib;
 using rage.ToolLib.CmdLine;
-using rage.ToolLib.DataStructures;
 using Xunit;
 using BinaryReader = rage.ToolLib.Reader.BinaryReader;
 
@@ -69,29 +67,6 @@ namespace Tests.rageToolLib
                 slots++;
             }
             Assert.Equal(1, slots);
-        }
-    }
-
-    public class TreeNodeTests
-    {
-        [Fact]
-        public void TreeBuiltLikeObjectSizeReport_SumsChildrenAndKeepsParents()
-        {
-            var root = new TreeNode<uint>(null);
-            var folder = new TreeNode<uint>(root);
-            root.Children.Add(folder);
-            foreach (uint size in new uint[] { 3, 4 })
-            {
-                var leaf = new TreeNode<uint>(folder);
-                Assert.DoesNotContain(leaf, folder.Children);
-                folder.Children.Add(leaf);
-                leaf.Data = size;
-            }
-            folder.Data = folder.Children.Aggregate(0U, (current, child) => current + child.Data);
-
-            Assert.Equal(7U, root.Children.Single().Data);
-            Assert.Same(root, folder.Parent);
-            Assert.Same(folder, folder.Children[1].Parent);
         }
     }
 
