@@ -1,7 +1,7 @@
 // Stand-in for LORVIVIO.Interop.Bugstar.BugstarConnection (maker's bug tracker client, not
 // available). The tracker is a local folder, named by the REST service Uri, which must be a file:
 // URI (e.g. file:///srv/bugstar); network addresses are refused. Layout:
-//   <folder>/<projectId>/Project.xml   <Project id name><Team id name/><Group id name/>
+//   <folder>/<projectId>/Project.xml   <Project><Team id name/><Group id name/>
 //                                      <User id username/><Mission id missionId/></Project>
 //   <folder>/<projectId>/Bugs/<bugId>.xml   one serialized Bug each (see Bug.cs)
 using System;

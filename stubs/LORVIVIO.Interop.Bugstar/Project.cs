@@ -32,7 +32,6 @@ namespace LORVIVIO.Interop.Bugstar.Organisation
         private XElement root;
 
         public uint Id { get; private set; }
-        public string Name { get; private set; }
         public Mission[] Missions { get; private set; }
 
         /// <summary>
@@ -45,7 +44,6 @@ namespace LORVIVIO.Interop.Bugstar.Organisation
             {
                 root = root,
                 Id = id,
-                Name = (string)root.Attribute("name"),
                 Missions = root.Elements("Mission").Select(m => new Mission { Id = (uint)m.Attribute("id"), MissionId = (string)m.Attribute("missionId") }).ToArray()
             };
         }

@@ -18,7 +18,7 @@ namespace Tests.WaveImportLib
         public TrackerFolder()
         {
             Directory.CreateDirectory(Path.Combine(Folder, "7"));
-            File.WriteAllText(Path.Combine(Folder, "7", "Project.xml"), "<Project id=\"7\" name=\"game\">" +
+            File.WriteAllText(Path.Combine(Folder, "7", "Project.xml"), "<Project>" +
                 "<Team id=\"1\" name=\"Audio\" /><Group id=\"2\" name=\"Audio Defaults\" /><User id=\"3\" username=\"bob\" />" +
                 "<User id=\"4\" username=\"ann\" /><User id=\"5\" username=\"cid\" /><Mission id=\"9\" missionId=\"AUD01\" /></Project>");
         }
