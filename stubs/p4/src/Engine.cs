@@ -304,7 +304,7 @@ namespace P4Stub
 
             public bool Wild
             {
-                get { return Pattern.Contains("...") || Pattern.Contains("*"); }
+                get { return Pattern.Contains("..."); }
             }
         }
 
@@ -316,7 +316,7 @@ namespace P4Stub
             var fileArg = new FileArg { Original = arg, Rev = mark >= 0 ? arg.Substring(mark) : null };
             fileArg.Pattern = path.Length == 0 ? "//..." : ToDepot(path);
             if (fileArg.Pattern != null)
-                fileArg.Regex = new Regex("^" + Regex.Escape(fileArg.Pattern).Replace(@"\.\.\.", ".*").Replace(@"\*", "[^/]*") + "$", RegexOptions.IgnoreCase);
+                fileArg.Regex = new Regex("^" + Regex.Escape(fileArg.Pattern).Replace(@"\.\.\.", ".*") + "$", RegexOptions.IgnoreCase);
             return fileArg;
         }
 
@@ -351,13 +351,8 @@ namespace P4Stub
             List<FileRev> revs;
             if (!db.Files.TryGetValue(file, out revs) || revs.Count == 0)
                 return null;
-            if (rev == null || rev == "#head" || rev == "@now")
+            if (rev == null)
                 return revs.Last();
-            if (rev == "#have")
-            {
-                int have;
-                return client != null && db.HaveOf(client.Name).TryGetValue(file, out have) ? revs.FirstOrDefault(r => r.Rev == have) : null;
-            }
             int n;
             if (!int.TryParse(rev.Substring(1), out n))
                 return null;
