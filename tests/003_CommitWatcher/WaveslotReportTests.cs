@@ -45,7 +45,7 @@ namespace Tests.CommitWatcher
             host.Submit("Audio config",
                 "audio/assets/Objects/Definitions/AudioConfig.xml",
                 "<TypeDefinitions version=\"7\"><TypeDefinition name=\"WaveSlotsList\"><Field name=\"SlotRef\" type=\"hash\" repeat=\"true\"/></TypeDefinition>" +
-                "<TypeDefinition name=\"Slot\"><Field name=\"LoadType\" type=\"u8\" enum=\"BANK,WAVE,STREAM\"/><Field name=\"MaxHeaderSize\" type=\"u32\"/>" +
+                "<TypeDefinition name=\"Slot\"><Field name=\"LoadType\" type=\"u8\"/><Field name=\"MaxHeaderSize\" type=\"u32\"/>" +
                 "<Field name=\"Size\" type=\"u32\"/><Field name=\"StaticBank\" type=\"hash\"/><Field name=\"MaxMetadataSize\" type=\"u32\"/><Field name=\"MaxDataSize\" type=\"u32\"/>" +
                 "</TypeDefinition></TypeDefinitions>",
                 Slots, SlotObjects("<Slot name=\"MUSIC_01\"><Size>65536</Size></Slot>", "<Slot name=\"SPEECH\"><MaxHeaderSize>1024</MaxHeaderSize><Size>4096</Size></Slot>"),

@@ -90,6 +90,8 @@ namespace Tests.LORVIVIOSearchLanguage
         [InlineData("NOT NOT Line.Take == FALSE", OperatorType.Equals, true, false)]
         public void Parse_Comparison_SetsOperatorAndTypedLiteral(string condition, OperatorType op, bool invert, object value)
         {
+            // The parser reads numbers in the current culture.
+            System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
             BooleanTerm term = ParseTerm(condition);
 
             Assert.Equal(op, term.Operation);
