@@ -67,12 +67,18 @@ namespace Tests.CommitWatcher
                 host.StartProgram();
 
                 host.RunChange(change);
+                host.RunChange(change);
 
+                // Each run's failure mail holds that run's error alone.
+                var error = "Failed to load data from " + Path.Combine(host.Root, "ws", "audio/assets/Objects/Game/") + "\nSystem.Exception: Failed to find name attribute in element: ModelAudioCollisionSettings";
                 var mail = host.Mail.Next(60);
                 Assert.NotNull(mail);
                 Assert.Contains("To: collisions@localhost", mail);
                 Assert.Contains("Subject: Audio Collision Settings Failure", mail);
-                Assert.Contains("Failed to load data from " + Path.Combine(host.Root, "ws", "audio/assets/Objects/Game/") + "\nSystem.Exception: Failed to find name attribute in element: ModelAudioCollisionSettings", mail);
+                Assert.Contains(error, mail);
+                mail = host.Mail.Next(60);
+                Assert.NotNull(mail);
+                Assert.Equal(mail.IndexOf(error), mail.LastIndexOf(error));
                 Assert.Equal(string.Empty, host.P4("files " + List));
             }
         }

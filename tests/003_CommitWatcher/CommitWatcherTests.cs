@@ -1,5 +1,3 @@
-using System.IO;
-using System.Xml.Linq;
 using Xunit;
 
 namespace Tests.CommitWatcher
@@ -12,12 +10,13 @@ namespace Tests.CommitWatcher
     public class CommitWatcherTests
     {
         [Fact]
-        public void RuntimeChangeInTheWatchedDepotPathIsMailedAndOthersAreNot()
+        public void RuntimeAndObjectChangeInTheWatchedDepotPathIsMailedAndOthersAreNot()
         {
             using (var host = new CommitWatcherHost())
             {
                 var outside = host.Submit("Docs", "docs/readme.txt", "read me");
-                var runtime = host.Submit("New speech config", "audio/runtime/speech.dat", "data");
+                var runtime = host.Submit("New speech config", "audio/runtime/speech.dat", "data",
+                    "audio/assets/Objects/Sounds/Doors.xml", "<Objects><SimpleSound name=\"DOOR\"><Volume>-3</Volume></SimpleSound></Objects>");
                 host.StartProgram();
 
                 host.RunChange(outside);
@@ -30,6 +29,10 @@ namespace Tests.CommitWatcher
                 Assert.Contains("Change " + runtime + " by alice@alice-ws", mail);
                 Assert.Contains("<td>speech.dat</td>", mail);
                 Assert.Contains("<td>Added</td>", mail);
+                // The shipped project settings name the metadata type the object report reads.
+                mail = host.Mail.Next(60);
+                Assert.True(mail != null, host.Output);
+                Assert.Contains("Subject: [Audio] Objectstore creation committed by alice", mail);
                 Assert.Null(host.Mail.Next(1));
             }
         }
@@ -39,11 +42,6 @@ namespace Tests.CommitWatcher
         {
             using (var host = new CommitWatcherHost())
             {
-                var projectSettings = XDocument.Load(Path.Combine(host.Root, "ProjectSettings.xml"));
-                projectSettings.Root.Add(XElement.Parse(
-                    "<MetadataSettings><MetadataType><Type>SOUNDS</Type>" +
-                    "<ObjectDefinition><DefinitionsFile>Definitions/Sounds.xml</DefinitionsFile></ObjectDefinition></MetadataType></MetadataSettings>"));
-                projectSettings.Save(Path.Combine(host.Root, "ProjectSettings.xml"));
                 host.Submit("Sounds",
                     "audio/assets/Objects/Definitions/Sounds.xml",
                     "<TypeDefinitions version=\"1\"><TypeDefinition name=\"Sound\"><Field name=\"Volume\" units=\"decibels\"/></TypeDefinition>" +

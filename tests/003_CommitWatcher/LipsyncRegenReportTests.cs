@@ -22,7 +22,8 @@ namespace Tests.CommitWatcher
                 "<AssetPaths><SoundXml>//depot/audio/assets/Objects/</SoundXml><WaveInput>//depot/" + Waves + "</WaveInput></AssetPaths>" +
                 "<LipsyncSettings><WavesBaseDir>//depot/" + Waves + "</WavesBaseDir><LipsyncAnimsBaseDir>//depot/anim/lipsync/</LipsyncAnimsBaseDir>" +
                 "<CustomAnimationDir>//depot/anim/custom/</CustomAnimationDir>" +
-                "<ScriptedSpeechConfig Path=\"SCRIPTED_SPEECH\" DialogueFilesFile=\"files.txt\" DialogueFile=\"dialogue.txt\"/><AmbientSpeechConfig Path=\"AMBIENT_SPEECH\"/>" +
+                "<ScriptedSpeechConfig Path=\"SCRIPTED_SPEECH\" DialogueFilesFile=\"files.txt\" DialogueFile=\"dialogue.txt\"/>" +
+                "<ScriptedSpeechConfig Path=\"DLC_SPEECH\" DialogueFilesFile=\"files.txt\" DialogueFile=\"dialogue.txt\"/><AmbientSpeechConfig Path=\"AMBIENT_SPEECH\"/>" +
                 "</LipsyncSettings></ProjectSettings>");
             host.UseSettings(
                 "<LipsyncUpdateFilePath>//depot/audio/lipsync/regen_</LipsyncUpdateFilePath>",
@@ -33,6 +34,8 @@ namespace Tests.CommitWatcher
                 "anim/custom/SCRIPTED_SPEECH/DA/DA_1/DA_LINE_01.ANIM", "custom anim",
                 "anim/custom/SCRIPTED_SPEECH/TR/TR_1/TR_LINE_01.ANIM", "custom anim",
                 "anim/lipsync/SCRIPTED_SPEECH/MB/MB_1/MB_1_01.anim", "generated anim",
+                "anim/lipsync/DLC_SPEECH/DX/DX_1/DX_1_01.anim", "generated anim",
+                "anim/lipsync/DLC_SPEECH/DY/DY_1/DY_1_01.anim", "generated anim",
                 "dialogue/MB.dstar", Script("Hello"));
             return host;
         }
@@ -41,6 +44,7 @@ namespace Tests.CommitWatcher
         {
             return "<MissionDialogue><Conversations><Conversation><Lines>\n" +
                 "<Line filename=\"MB_1_01\" dialogue=\"" + dialogue + "\"/>\n<Line filename=\"SFX_BANG\" dialogue=\"\"/>\n" +
+                "<Line filename=\"DX_1_01\" dialogue=\"Hey\"/>\n<Line filename=\"DY_1_01\" dialogue=\"Yo\"/>\n" +
                 "</Lines></Conversation></Conversations></MissionDialogue>\n";
         }
 
@@ -74,7 +78,7 @@ namespace Tests.CommitWatcher
         }
 
         [Fact]
-        public void ChangedDialogueAndCustomAnimationsNameTheirBanksAndASameSizeTakeIsNotMailed()
+        public void ChangedDialogueInEachSpeechConfigAndCustomAnimationsNameTheirBanksAndASameSizeTakeIsNotMailed()
         {
             using (var host = Host())
             {
@@ -86,7 +90,7 @@ namespace Tests.CommitWatcher
                 host.StartProgram();
 
                 host.RunChange(change);
-                Assert.Equal(new[] { "SCRIPTED_SPEECH/DA\r\nSCRIPTED_SPEECH/MB\r\nSCRIPTED_SPEECH/TR\r\n" }, RegenFiles(host));
+                Assert.Equal(new[] { "SCRIPTED_SPEECH/DA\r\nSCRIPTED_SPEECH/MB\r\nDLC_SPEECH/DX\r\nDLC_SPEECH/DY\r\nSCRIPTED_SPEECH/TR\r\n" }, RegenFiles(host));
                 Assert.Null(host.Mail.Next(1));
             }
         }

@@ -59,12 +59,14 @@ namespace Tests.CommitWatcher
         {
             using (var host = Host())
             {
-                var change = host.Submit("Sounds built", "audio/build/PC/config/sounds.dat3", DatFile("GUN_A", 16, "GUN_B", 12, "AMB", 24));
+                // A top folder new to the CSV gets a column whose earlier rows stay empty.
+                var change = host.Submit("Sounds built", "audio/assets/Objects/Sounds/Music/Score.xml", "<Objects><Sound name=\"SCORE\"/></Objects>",
+                    "audio/build/PC/config/sounds.dat3", DatFile("GUN_A", 16, "GUN_B", 12, "AMB", 24, "SCORE", 32));
                 host.StartProgram();
 
                 host.RunChange(change);
                 var csv = host.P4("print -q " + Csv);
-                Assert.Matches(new Regex(@"^Timestamp,Weapons,Ambience\r\n21-01-01 00:00:00,10,20,\r\n\d\d-\d\d-\d\d \d\d:\d\d:\d\d,28,24,\r\n$"), csv);
+                Assert.Matches(new Regex(@"^Timestamp,Weapons,Ambience,Music\r\n21-01-01 00:00:00,10,20,,\r\n\d\d-\d\d-\d\d \d\d:\d\d:\d\d,28,24,32,\r\n$"), csv);
                 Assert.StartsWith(Csv + "#2 - edit change " + (int.Parse(change) + 1), host.P4("files " + Csv));
                 Assert.Equal(string.Empty, host.P4("changes -s pending"));
                 Assert.Null(host.Mail.Next(1));

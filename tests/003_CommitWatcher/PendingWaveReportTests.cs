@@ -75,8 +75,9 @@ namespace Tests.CommitWatcher
         {
             using (var host = Host())
             {
-                var change = host.Submit("Knock", Doors + "door_knock.wav", "RIFF", Doors + "door_knock.gesture", "GESTURE",
-                    Pending, Waves("DOOR_KNOCK.WAV", "add"));
+                host.Submit("Waves", Doors + "door_open.wav", "RIFF");
+                var change = host.Submit("Knock", Doors + "door_knock.wav", "RIFF", Doors + "door_knock.gesture", "GESTURE", Doors + "door_open.wav", "RIFF2",
+                    Pending, Waves("DOOR_KNOCK.WAV", "add", "DOOR_OPEN.WAV", "modify"));
                 host.StartProgram();
 
                 host.RunChange(change);

@@ -26,12 +26,12 @@ namespace CommitWatcher.Reports
         }
 
         /// <summary>
-        /// Each failure below logs, emails every error gathered so far and stops; errors build up
-        /// across runs on the same instance.
+        /// Each failure below logs, emails the errors of this run and stops.
         /// </summary>
         public void Run(IList<MailAddress> mailAddresses)
         {
             logger.Info("Running collision settings report");
+            errors.Clear();
             ICollection<string> gameObjectsPaths = settings.GameObjectsPaths;
             string outputPath = settings.ModelAudioCollisionListPath;
             // With no game object paths configured the report does nothing, not even writing an

@@ -442,7 +442,6 @@ namespace CommitWatcher.Reports
 
                     if (foundChange)
                     {
-                        bool foundSpeechConfig = false;
                         doc.Load(assetManager.GetLocalPath(file));
                         XmlNodeList lineNodes = doc.SelectNodes("/MissionDialogue/Conversations/Conversation/Lines/Line");
                         foreach (XmlElement line in lineNodes)
@@ -463,6 +462,7 @@ namespace CommitWatcher.Reports
                             // always returns at least one element, so filenameParts[0] always
                             // exists, even when there is no underscore.
                             string lineVoice = filenameParts[0];
+                            bool foundSpeechConfig = false;
 
                             // Determine bank by starting at LipsyncAnimsBaseDir and locate directories with lineVoice name
                             foreach (audScriptedSpeechConfig speechConfig in settings.ProjectSettings.LipsyncDialogueSettings.ScriptedSpeechConfigs)

@@ -196,14 +196,14 @@ namespace CommitWatcher.Reports
             // Parse the asset folder to get directory structure
             var rootNode = BuildDataTree(metadataFile, assetPath);
             // Only the top-level folders under the asset path become CSV columns; a folder seen
-            // for the first time gets a new list holding just this run's value.
+            // for the first time gets a new list with an empty value for each earlier row.
             foreach(TreeNode<ObjectSizeInfo> child in rootNode.Children)
             {
                 var folderName = child.Data.Name;
                 var folderSize = child.Data.Size;
                 if (!folderSizes.ContainsKey(folderName))
                 {
-                    folderSizes[folderName] = new List<string>();
+                    folderSizes[folderName] = Enumerable.Repeat(string.Empty, rowTimestamps.Count).ToList();
                 }
                 folderSizes[folderName].Add(folderSize.ToString(CultureInfo.InvariantCulture));
             }
@@ -334,13 +334,10 @@ namespace CommitWatcher.Reports
                             }
                             else
                             {
-                                // Empty cells are skipped rather than stored, so a folder that
-                                // appeared after earlier rows gets a shorter list; its values then
-                                // realign from row 0 when saved.
-                                if (!string.IsNullOrEmpty(token))
+                                // Empty cells are stored too, so each value keeps its row; the
+                                // empty cell after a row's trailing comma has no column.
+                                if (column <= folderNames.Count)
                                 {
-                                    // Assumes no data row has more columns than the header; an
-                                    // extra token would index past folderNames and throw.
                                     string folder = folderNames[column - 1];
                                     folderSizes[folder].Add(token);
                                 }

@@ -679,7 +679,7 @@ public class PendingWaveReport
         foreach (string input in strList)
         {
             // We need to identify the operation performed
-            Match match = Regex.Match(input, @"Wave name=""(.*?)"".*?operation=""add""");
+            Match match = Regex.Match(input, @"Wave name=""(.*?)"".*?operation=""(add|modify)""");
 
             if (match.Success)
             {
