@@ -20,12 +20,11 @@ namespace Rave.SpeechWaves
                     foreach (BankElement bankElement in bank)
                     {
                         Tag tag = bankElement as Tag;
-                        // The first voice tag wins, and the break also stops this scan, so wave
-                        // folders after the tag are not visited.
-                        if (tag != null && tag.name.Equals("voice", System.StringComparison.CurrentCultureIgnoreCase))
+                        // The first voice tag wins; wave folders after it are still visited.
+                        if (voiceName == string.Empty && tag != null && tag.name.Equals("voice", System.StringComparison.CurrentCultureIgnoreCase))
                         {
                             voiceName = tag.value;
-                            break;
+                            continue;
                         }
 
                         WaveFolder waveFolder = bankElement as WaveFolder;

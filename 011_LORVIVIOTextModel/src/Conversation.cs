@@ -1734,7 +1734,7 @@ namespace LORVIVIO.Text.Model
             private void CreateAudioFilePathCode(ProjectionSet set, string conversationIndex)
             {
                 // Tries type codes "AA", "AB" and so on until Dialogue.Id + "_" + conversation
-                // code + type code is not in the used set. With Id "DLG1" and conversation code
+                // code + type code is neither in the used set nor the code of a name in it. With Id "DLG1" and conversation code
                 // "AB", the first try is "DLG1_ABAA".
                 for (int typeIndex = 0; !AttemptToSetAudioFilePathCodeWithIndex(set, conversationIndex, typeIndex); typeIndex++)
                 {
@@ -1749,7 +1749,7 @@ namespace LORVIVIO.Text.Model
                 string fixedString = _conversation.Dialogue.Id + "_" + conversationIndex + "{0}";
                 string inGameName = AudioFilenameHelper.CodeFromIndex(index);
                 set.AudioFilePathCode = string.Format(fixedString, inGameName);
-                return !_allAudioFilePaths.Contains(string.Format(fixedString, inGameName));
+                return !_allAudioFilePaths.Any(p => p == set.AudioFilePathCode || p.StartsWith(set.AudioFilePathCode + "_"));
             }
         }
 

@@ -129,7 +129,7 @@ namespace WaveImportLib
 			return bankName;
 		}
 
-		protected virtual void DeleteChangelistAndWaiveBug(IChangeList importedAudioCL, string clNumber, uint bugId, string comment = "No new waves to import")
+		protected virtual void DeleteChangelistAndWaiveBug(IChangeList importedAudioCL, string clNumber, uint bugId, string comment = "No new waves to import. ")
 		{
 			// Added XML files are collected before the revert, because a revert of an add leaves
 			// the local file and the asset list is no longer needed.
@@ -162,7 +162,7 @@ namespace WaveImportLib
 			}
 
 			// Only this exact text, with its trailing space and full stop, marks the run as having
-			// imported nothing; the default argument lacks them.
+			// imported nothing.
 			if (comment == "No new waves to import. ")
 			{
 				ReportWavesWithErrors(bugId, clNumber, true);

@@ -138,6 +138,23 @@ namespace Tests.LORVIVIOTextModel
             Assert.NotSame(dialogue.Conversations[0], copy.Conversations[0]);
         }
 
+        [Fact]
+        public void ARandomConversationsNewProjectionTypeGetsACodeOfItsOwn()
+        {
+            Dialogue dialogue = new Dialogue(new UndoEngine(), Configurations()) { Id = "DLG3" };
+            Conversation conversation = dialogue.AddNewConversation();
+            conversation.IsRandom = true;
+            ILine first = conversation.AddNewLine();
+            conversation.AddNewLine();
+            conversation.GenerateFilenames();
+
+            first.AddProjection(AltProjection);
+            conversation.GenerateFilenames();
+
+            Assert.Equal(new[] { "DLG3_AAAA_01", "DLG3_AAAB_01", "DLG3_AAAA_02" },
+                conversation.Lines.SelectMany(l => l.Projections).Select(p => p.AudioFilepath));
+        }
+
         [Theory]
         [InlineData("FIND l FROM lines WHERE l.Speaker == \"Franklin\"", "DLG1_AAAA_01")]
         [InlineData("FIND l FROM lines WHERE l.Dialogue CONTAINS \"ate\"", "DLG1_ABAA_01")]

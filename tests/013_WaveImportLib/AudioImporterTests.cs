@@ -42,7 +42,7 @@ namespace Tests.WaveImportLib
             importedAudioCL.Refresh();
             if (imported.Count == 0)
             {
-                DeleteChangelistAndWaiveBug(importedAudioCL, changeListNumber, BugId, "No new waves to import. ");
+                DeleteChangelistAndWaiveBug(importedAudioCL, changeListNumber, BugId);
                 return;
             }
             UpdatePendingWavesXml(importedAudioCL);
