@@ -1734,8 +1734,8 @@ namespace LORVIVIO.Text.Model
             private void CreateAudioFilePathCode(ProjectionSet set, string conversationIndex)
             {
                 // Tries type codes "AA", "AB" and so on until Dialogue.Id + "_" + conversation
-                // code + type code is neither in the used set nor the code of a name in it. With Id "DLG1" and conversation code
-                // "AB", the first try is "DLG1_ABAA".
+                // code + type code is neither in the used set nor the code of a name in it. With
+                // Id "DLG1" and conversation code "AB", the first try is "DLG1_ABAA".
                 for (int typeIndex = 0; !AttemptToSetAudioFilePathCodeWithIndex(set, conversationIndex, typeIndex); typeIndex++)
                 {
                 }

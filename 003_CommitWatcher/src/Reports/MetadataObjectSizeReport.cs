@@ -334,10 +334,13 @@ namespace CommitWatcher.Reports
                             }
                             else
                             {
-                                // Empty cells are stored too, so each value keeps its row; the
-                                // empty cell after a row's trailing comma has no column.
-                                if (column <= folderNames.Count)
+                                // Empty cells of the header's columns are stored too, so each
+                                // value keeps its row; the empty cell after a row's trailing comma
+                                // is skipped.
+                                if (!string.IsNullOrEmpty(token) || column <= folderNames.Count)
                                 {
+                                    // Assumes no data row has more columns than the header; an
+                                    // extra token would index past folderNames and throw.
                                     string folder = folderNames[column - 1];
                                     folderSizes[folder].Add(token);
                                 }
