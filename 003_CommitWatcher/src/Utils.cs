@@ -10,9 +10,9 @@ namespace CommitWatcher
     public class Utils
     {
         /// <summary>
-        /// Runs a process and throws on a non-zero exit code. Standard output is read to the end
-        /// before standard error, and with a chatty stderr both pipes can fill and block. Returns
-        /// null when needOutput is false.
+        /// Runs a process and throws on a non-zero exit code. Standard error is read
+        /// asynchronously while standard output is read, so neither pipe can fill and block.
+        /// Returns null when needOutput is false.
         /// </summary>
         public static string RunCommand(string command, string args, bool needOutput = true)
         {
@@ -34,6 +34,9 @@ namespace CommitWatcher
 
             process.Start();
 
+            // Stderr is always redirected so the failure message can include it.
+            var errorReader = process.StandardError.ReadToEndAsync();
+
             string output = null;
 
             if (needOutput)
@@ -41,14 +44,15 @@ namespace CommitWatcher
                 output = process.StandardOutput.ReadToEnd();
             }
 
-            // Stderr is always redirected so the failure message can include it.
-            string error = process.StandardError.ReadToEnd();
+            string error = errorReader.Result;
 
             process.WaitForExit();
+            int exitCode = process.ExitCode;
+            process.Dispose();
 
-            if (process.ExitCode != 0)
+            if (exitCode != 0)
             {
-                throw new Exception("Command failed with exit code " + process.ExitCode.ToString() + ": " + error);
+                throw new Exception("Command failed with exit code " + exitCode.ToString() + ": " + error);
             }
 
             return output;
@@ -312,11 +316,12 @@ namespace CommitWatcher
             upperPath = upperPath.Replace('/', '\\');
 
             // Returns the segment after the first "SFX", e.g. "x\\SFX\\PACK\\b.awc" gives "PACK".
-            // The +4 assumes a separator follows "SFX", and IndexOf -1 makes Substring throw when
-            // there is no later backslash.
+            // The +4 assumes a separator follows "SFX". A file directly in the SFX folder has no
+            // pack, and gives null.
             string packName = upperPath.Substring(upperPath.IndexOf("SFX") + 4);
 
-            return packName.Substring(0, packName.IndexOf('\\'));
+            int packNameLength = packName.IndexOf('\\');
+            return packNameLength < 0 ? null : packName.Substring(0, packNameLength);
         }
     }
 }

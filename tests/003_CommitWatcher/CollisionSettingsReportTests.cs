@@ -59,6 +59,27 @@ namespace Tests.CommitWatcher
         }
 
         [Fact]
+        public void ListOpenedInAnotherChangeListIsMailedAsFailure()
+        {
+            using (var host = Host())
+            {
+                host.Submit("Collisions", "audio/data/ModelAudioCollisionList.csv", "Game Name,RAVE Name\n");
+                var change = host.Submit("More", "audio/assets/Objects/Game/props.xml", "<Objects><ModelAudioCollisionSettings name=\"Barrel\"/></Objects>");
+                // An edit of the list left open in the watcher's own workspace.
+                host.P4("-u commitwatcher -c commitwatcher sync");
+                host.P4("-u commitwatcher -c commitwatcher edit " + List);
+                host.StartProgram();
+
+                host.RunChange(change);
+
+                var mail = host.Mail.Next(60);
+                Assert.True(mail != null, host.Output);
+                Assert.Contains("Subject: Audio Collision Settings Failure", mail);
+                Assert.Contains("Failed to checkout CSV output file", mail);
+            }
+        }
+
+        [Fact]
         public void ObjectWithoutNameIsMailedAsFailure()
         {
             using (var host = Host())

@@ -1,3 +1,4 @@
+using System.IO;
 using Xunit;
 
 namespace Tests.CommitWatcher
@@ -63,6 +64,27 @@ namespace Tests.CommitWatcher
                 Assert.Contains("Added SimpleSound object <strong>CAR</strong>", mail);
                 Assert.Contains("Deleted SimpleSound object <strong>OLD</strong>", mail);
                 Assert.Null(host.Mail.Next(1));
+            }
+        }
+
+        [Fact]
+        public void BankDirectlyInTheSfxFolderIsMailedAsAWaveBuild()
+        {
+            using (var host = new CommitWatcherHost())
+            {
+                host.UseSettings(
+                    "<BankSizePath>" + Path.Combine(host.Root, "banks_{platform}.csv") + "</BankSizePath>",
+                    "<RuntimeSfxPath>//depot/audio/build/{platform}/SFX/</RuntimeSfxPath>",
+                    "<WaveBankGroups><Group name=\"ALL\"><Pattern>.*</Pattern></Group></WaveBankGroups>",
+                    "<Watch><To>audio@localhost</To><DepotPath>^//depot/audio/</DepotPath><Report>CommitReport</Report></Watch>");
+                var change = host.Submit("Loose bank", "audio/build/PC/SFX/LOOSE.awc", "bank");
+                host.StartProgram();
+
+                host.RunChange(change);
+
+                var mail = host.Mail.Next(60);
+                Assert.True(mail != null, host.Output);
+                Assert.Contains("Subject: [Audio] Wave build commited by alice", mail);
             }
         }
     }

@@ -71,7 +71,7 @@ namespace Tests.CommitWatcher
                 Assert.True(mail != null, host.Output);
                 Assert.Contains("To: lipsync@localhost", mail);
                 Assert.Contains("Subject: Custom Lipsync Alert - WAV file or files have changed.", mail);
-                Assert.Contains("\n" + Path.Combine(host.Root, "ws") + "/anim/custom/SCRIPTED_SPEECH/DA/DA_1/DA_LINE_01.ANIM\n</body>", mail);
+                Assert.Contains("\n" + Path.Combine(host.Root, "ws") + "/anim/custom/SCRIPTED_SPEECH/DA/DA_1/DA_LINE_01.ANIM<br />\n</body>", mail);
                 Assert.Equal(new[] { "AMBIENT_SPEECH/GUARD\r\nSCRIPTED_SPEECH/DA\r\n" }, RegenFiles(host));
                 Assert.Contains("by commitwatcher@commitwatcher 'Updating Lipsync Regen File", host.P4("changes -m 1"));
             }

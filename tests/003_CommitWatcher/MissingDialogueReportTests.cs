@@ -34,7 +34,8 @@ namespace Tests.CommitWatcher
                     "<Wave name=\"HI.WAV\" builtName=\"HELLO_05.wav\"/><Wave name=\"BYE_01.WAV\"/><Wave name=\"BYE_02.WAV\"/></Bank>" +
                     "<Bank name=\"COP_BANK\"><Tag name=\"voice\" value=\"COP\"/><Wave name=\"STOP_02.WAV\"/></Bank>" +
                     "<Bank name=\"COP_BANK2\"><Tag name=\"voice\" value=\"COP\"/><Wave name=\"STOP_04.WAV\"/></Bank>" +
-                    "<Bank name=\"SFX_BANK\"><Wave name=\"CLANG_03.WAV\"/></Bank></Pack>");
+                    "<Bank name=\"SFX_BANK\"><Wave name=\"CLANG_03.WAV\"/></Bank>" +
+                    "<WaveFolder name=\"LOOSE\"><Tag name=\"voice\" value=\"NPC\"/><Wave name=\"SHOUT_02.WAV\"/></WaveFolder></Pack>");
                 host.StartProgram();
 
                 host.RunChange(change);
@@ -45,8 +46,9 @@ namespace Tests.CommitWatcher
                 Assert.Contains("Subject: [Audio] Missing Dialogue Report - PC (" + PackList + ")", mail);
                 var body = Encoding.UTF8.GetString(Convert.FromBase64String(mail.Substring(mail.IndexOf("\n\n") + 2)));
                 Assert.Contains("Missing Dialogue Report for " + PackList + "\n", body);
-                Assert.Contains("------\n" + Row("HELLO", 1, 5, "2,4", " DIALOGUE", "GUARD_BANK") + Row("STOP", 2, 4, "1,3", " DIALOGUE", "In 2 banks") + "\t------", body);
-                Assert.Contains("Total missing : 4\n", body);
+                Assert.Contains("------\n" + Row("HELLO", 1, 5, "2,4", " DIALOGUE", "GUARD_BANK") + Row("STOP", 2, 4, "1,3", " DIALOGUE", "In 2 banks") +
+                    Row("SHOUT", 2, 2, "1", " DIALOGUE", "???") + "\t------", body);
+                Assert.Contains("Total missing : 5\n", body);
                 Assert.StartsWith("<pre>", body);
                 Assert.Null(host.Mail.Next(1));
             }

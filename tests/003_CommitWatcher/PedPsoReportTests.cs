@@ -22,7 +22,8 @@ namespace Tests.CommitWatcher
             {
                 host.UseSettings(Watch);
                 host.Submit("Peds", "game/peds/guard.pso.meta", Ped("GUARD"));
-                var change = host.Submit("Peds again", "game/peds/guard.pso.meta", Ped("GUARD_LOUD"), "game/peds/cop.pso.meta", Ped("COP"));
+                // The new audio ID is as long as the old one, so the file keeps its size.
+                var change = host.Submit("Peds again", "game/peds/guard.pso.meta", Ped("GUART"), "game/peds/cop.pso.meta", Ped("COP"));
                 host.StartProgram();
 
                 host.RunChange(change);
@@ -31,21 +32,19 @@ namespace Tests.CommitWatcher
                 Assert.NotNull(mail);
                 Assert.Contains("To: peds@localhost", mail);
                 Assert.Contains("Subject: Ped Pso changes", mail);
-                Assert.Contains("//depot/game/peds/guard.pso.meta: Value of a pedXml_audioID entry changed. &lt;pedXml_audioID&gt;GUARD_LOUD&lt;/pedXml_audioID&gt;", mail);
+                Assert.Contains("//depot/game/peds/guard.pso.meta: Value of a pedXml_audioID entry changed. &lt;pedXml_audioID&gt;GUART&lt;/pedXml_audioID&gt;", mail);
                 Assert.Contains("//depot/game/peds/cop.pso.meta: File has been added to perforce.", mail);
             }
         }
 
         [Fact]
-        public void EditThatKeepsTheSizeOrTouchesNoAudioIdIsNotMailed()
+        public void EditThatTouchesNoAudioIdIsNotMailed()
         {
             using (var host = new CommitWatcherHost())
             {
                 host.UseSettings(Watch);
-                host.Submit("Peds", "game/peds/guard.pso.meta", Ped("GUARD"), "game/peds/cop.pso.meta", Ped("COP"));
-                var change = host.Submit("Peds again",
-                    "game/peds/guard.pso.meta", Ped("GUART"),
-                    "game/peds/cop.pso.meta", Ped("COP") + "<Other>longer</Other>\n");
+                host.Submit("Peds", "game/peds/cop.pso.meta", Ped("COP"));
+                var change = host.Submit("Peds again", "game/peds/cop.pso.meta", Ped("COP") + "<Other>longer</Other>\n");
                 host.StartProgram();
 
                 host.RunChange(change);

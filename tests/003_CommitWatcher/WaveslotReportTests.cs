@@ -138,5 +138,30 @@ namespace Tests.CommitWatcher
                 Cleanup(project);
             }
         }
+
+        [Fact]
+        public void NameTableThatCannotBeCheckedOutDropsTheBuildsChangeList()
+        {
+            var project = "WS" + Guid.NewGuid().ToString("N");
+            try
+            {
+                using (var host = Host(project))
+                {
+                    // A name table beside the built audio config that the depot does not hold.
+                    File.WriteAllText(Path.Combine(host.Root, "ws", "audio/build/PC/config/audioconfig.dat7.nametable"), "names");
+                    var change = host.Submit("Bigger music", Slots, SlotObjects("<Slot name=\"MUSIC_01\"><Size>200000</Size></Slot>"));
+                    host.StartProgram();
+
+                    host.RunChange(change);
+                    Assert.Contains("Failed to checkout audio config nametable file", host.Output);
+                    Assert.Equal(string.Empty, host.P4("changes -s pending"));
+                    Assert.Null(host.Mail.Next(1));
+                }
+            }
+            finally
+            {
+                Cleanup(project);
+            }
+        }
     }
 }

@@ -97,17 +97,21 @@ namespace CommitWatcher.CommitWatcher
             missingDialogueReport = new MissingDialogueReport(settings, assetManager);
             deliveredDialogueReport = new DeliveredDialogueReport(settings, assetManager);
             InitP4EnvVars();
-            // This handles change files that arrived while the service was not running. Files that
-            // arrive later are handled by the watchers set up in InitSettings.
+            // The watchers set up in InitSettings raise events only from here on, once the asset
+            // manager and the reports exist.
+            foreach (var fileSystemWatcher in fileSystemWatchers)
+                fileSystemWatcher.EnableRaisingEvents = true;
+            // This handles change files that arrived while the service was not running or was
+            // still starting. Files that arrive later are handled by the watchers.
             ProcessPendingFiles();
             #endregion // Initialization
         }
 
         protected override void OnStart(string[] args)
         {
-            // Run is called synchronously, so the service does not finish starting until settings,
-            // the Perforce connection and the whole startup scan are done.
-            Run();
+            // Run goes on in its own thread, so the service has started before settings, the
+            // Perforce connection and the startup scan are done.
+            new Thread(Run).Start();
         }
 
         protected override void OnStop()
@@ -116,7 +120,7 @@ namespace CommitWatcher.CommitWatcher
 
         private static void FileSystemWatcherError(object sender, ErrorEventArgs e)
         {
-            throw new Exception("Commit Watch Error! " + e.GetException().Message);
+            logger.Error("Commit Watch Error! " + e.GetException().Message);
         }
 
         private bool InitSettings()
@@ -157,7 +161,6 @@ namespace CommitWatcher.CommitWatcher
 					var fileSystemWatcher = new TimeOutFileSystemWatcher(1000);
 					fileSystemWatcher.BeginInit();
 					fileSystemWatcher.Path = filePath;
-					fileSystemWatcher.EnableRaisingEvents = true;
 					fileSystemWatcher.Created += FileSystemWatcher_FileCreated;
 					fileSystemWatcher.Error += FileSystemWatcherError;
 					fileSystemWatcher.EndInit();

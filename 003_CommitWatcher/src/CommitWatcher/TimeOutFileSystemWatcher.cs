@@ -24,6 +24,14 @@ namespace CommitWatcher.CommitWatcher
             timeOutTimer.Elapsed += new ElapsedEventHandler(timeOutTimer_Elapsed);            
             timeOutTimer.Start();
         }
+
+        protected override void Dispose(bool disposing)
+        {
+            // Polling ends with the watcher.
+            if (disposing)
+                timeOutTimer.Dispose();
+            base.Dispose(disposing);
+        }
        
 
         private void timeOutTimer_Elapsed(object sender, ElapsedEventArgs e)

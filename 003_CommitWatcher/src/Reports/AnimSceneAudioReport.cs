@@ -42,7 +42,7 @@ namespace CommitWatcher.Reports
                 foreach (var asset in assets)
                 {
                     assetManager.GetRevision($"{asset.DepotPath}", (uint) asset.Revision.Value, true);
-                    var localPath = Uri.UnescapeDataString(assetManager.GetLocalPath(changeList.Files[0].File));
+                    var localPath = Uri.UnescapeDataString(assetManager.GetLocalPath(asset.DepotPath));
                     // Only .ias files are checked. Any other extension skips the rest of the loop
                     // body for this asset.
                     if (Path.GetExtension(localPath) != ".ias")
@@ -81,7 +81,7 @@ namespace CommitWatcher.Reports
                         if (!pedItems.Contains(eventName)) continue;
                         var idCheck = name.Descendants("entity").Descendants("entityId").FirstOrDefault();
                         if (idCheck == null)
-                            break;
+                            continue;
                         if (string.IsNullOrEmpty(idCheck.Value))
                             errorList.Add("An event exists that does not have an entityId");
 
@@ -92,11 +92,10 @@ namespace CommitWatcher.Reports
                                 $"An event with an entityId {idCheck.Value} exists that is not related to any entity");
 
                         if (!name.Descendants("PlaySoundType").Any(c => c.Value == "FromEntity"))
-                            break;
+                            continue;
 
                         if (xmlEntities.Attributes("key").All(x => x.Value != idCheck.Value))
                             errorList.Add("An event requires a specific entity to play sound from but it does not exist.");
-                        break;
                     }
 
                     // Only ids that occur more than once are kept. For example, ids "a", "a", "b"
@@ -141,9 +140,9 @@ namespace CommitWatcher.Reports
                     }
 
                     // This call syncs the previous revision into the same local path and loads
-                    // that file as a separate document.
+                    // that file as a separate document, so events are compared by their content.
                     var prevRevisionItems = getPrevElements(asset, changeList, true);
-                    var result = events.Except(prevRevisionItems).ToList();
+                    var result = events.Except<XElement>(prevRevisionItems, XNode.EqualityComparer).ToList();
                     if (result.Any())
                     {
                         errorList.Add($"The Events have been changed since the previous version: {string.Join("\n ", result)}");
@@ -152,7 +151,7 @@ namespace CommitWatcher.Reports
                     var prevPreloadRever = getPrevElements(asset, changeList, false);
                     
 
-                    var changedPreloadTime = times.Except(prevPreloadRever).ToList();
+                    var changedPreloadTime = times.Except<XElement>(prevPreloadRever, XNode.EqualityComparer).ToList();
                     // Empty preloadTime elements alone do not trigger this message.
                     if (changedPreloadTime.Any(d => !d.IsEmpty))
                     {
@@ -207,9 +206,7 @@ namespace CommitWatcher.Reports
         public List<XElement> getPrevElements(IAsset asset, ChangeList changeList, bool getEvents)
         {
             assetManager.GetPrevious(asset.DepotPath, false);
-            // The local path comes from the change list's first file, not from the asset passed
-            // in.
-            var localPath = Uri.UnescapeDataString(assetManager.GetLocalPath(changeList.Files[0].File));
+            var localPath = Uri.UnescapeDataString(assetManager.GetLocalPath(asset.DepotPath));
             var file = new FileInfo(localPath);
             var xmlDocument = XDocument.Load(file.FullName);
             if (getEvents)

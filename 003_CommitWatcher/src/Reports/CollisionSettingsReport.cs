@@ -88,9 +88,9 @@ namespace CommitWatcher.Reports
             // Write to CSV file
             try
             {
-                // WriteToCsv reports most failures by returning false after logging, and that
-                // result is not checked here, so those failures send no email.
-                WriteToCsv(outputPath, gameObjects);
+                // WriteToCsv reports most failures by returning false after logging them.
+                if (!WriteToCsv(outputPath, gameObjects))
+                    EmailError(mailAddresses);
             }
             catch (Exception e)
             {
@@ -156,6 +156,7 @@ namespace CommitWatcher.Reports
                     if (changeList.CheckoutAsset(localPath, true) == null)
                     {
                         LogError("Failed to checkout CSV output file: " + localPath);
+                        changeList.Revert(true);
                         return false;
                     }
                 }
@@ -165,6 +166,7 @@ namespace CommitWatcher.Reports
                 if (!isNew && !changeList.Assets.Any())
                 {
                     LogError("Failed to checkout CSV output file into change list - is it already checked out in another change list?");
+                    changeList.Delete();
                     return false;
                 }
             

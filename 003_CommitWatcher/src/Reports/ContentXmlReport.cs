@@ -72,13 +72,13 @@ namespace CommitWatcher.Reports
 
                     assetManager.RequestHandler.ActionRequest(requestBaseLine);
 
-                    // The diff only runs when both fstat calls worked and the reported file sizes
-                    // differ. An edit that leaves the size unchanged is not reported. A failed
+                    // The diff only runs when both fstat calls worked and the reported file digests
+                    // differ. An edit that leaves the content unchanged is not reported. A failed
                     // fstat skips the file without logging.
                     if (requestHead.Status != RequestStatus.Failed && requestBaseLine.Status != RequestStatus.Failed &&
                         requestHead.RecordSet.Records.Length > 0 && requestBaseLine.RecordSet.Records.Length > 0 &&
-                        requestHead.RecordSet.Records[0].Fields["fileSize"] !=
-                        requestBaseLine.RecordSet.Records[0].Fields["fileSize"])
+                        requestHead.RecordSet.Records[0].Fields["digest"] !=
+                        requestBaseLine.RecordSet.Records[0].Fields["digest"])
                     {
                         //execute p4 diff2 to check what has changed
                         ProcessStartInfo p4DiffProcessInfo = new ProcessStartInfo("p4");
@@ -100,6 +100,7 @@ namespace CommitWatcher.Reports
                         // once the redirected output buffer fills.
                         string output = p4Diff.StandardOutput.ReadToEnd();
                         p4Diff.WaitForExit();
+                        p4Diff.Dispose();
                         // Splits only on CRLF. Output with bare LF line endings stays one element,
                         // and the whole output is then tested as a single line.
                         string[] lines = Regex.Split(output, "\r\n");

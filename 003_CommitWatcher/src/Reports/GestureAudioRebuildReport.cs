@@ -61,9 +61,8 @@ namespace CommitWatcher.Reports
             List<string> changelistValidGestures = new List<string>();
             foreach (global::CommitWatcher.Data.P4ChangeList.ChangeListFile file in clFiles)
             {
-                // This is a substring match on the upper-cased path, so "a.gesture.bak" also
-                // passes, unlike the EndsWith test used by the full directory scan.
-                if (file.File.ToUpper().Contains(".GESTURE"))
+                // The same extension test as the full directory scan, on the upper-cased path.
+                if (file.File.ToUpper().EndsWith(".GESTURE"))
                 {
                     changelistValidGestures.Add(file.File);
                 }

@@ -122,9 +122,8 @@ namespace CommitWatcher.Reports
                     mailBody.AppendLine("<p>");
                     mailBody.AppendLine("The following wave files with custom lipsync have changed and may need adjusting:");
                     mailBody.AppendLine("</p>");
-                    // Anim paths are appended as raw lines without <br>, so the HTML body shows
-                    // them run together.
-                    foreach (string alteredCustomAnimFile in alteredCustomAnimFiles) mailBody.AppendLine(alteredCustomAnimFile);
+                    // One anim path a line of the HTML body.
+                    foreach (string alteredCustomAnimFile in alteredCustomAnimFiles) mailBody.AppendLine(alteredCustomAnimFile + "<br />");
                     mailBody.AppendLine("</body>");
                     mailBody.AppendLine("</html>");
                     message.Body = mailBody.ToString();

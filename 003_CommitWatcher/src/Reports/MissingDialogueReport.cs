@@ -330,9 +330,11 @@ namespace CommitWatcher.Reports
                                 .Replace("_PACK_FILE", "");
                             sbPackFile.Append(' ' + sPackFileShort);
                         }
-                        // "???" is shown when no bank was recorded for the base name.
+                        // "???" is shown when no bank was recorded for the base name, as for
+                        // waves outside any Bank element.
                         string bankReference = "???";
-                        var banks = banksContainingWaveBuiltNames[sBaseWave];
+                        var banks = banksContainingWaveBuiltNames.ContainsKey(sBaseWave)
+                            ? banksContainingWaveBuiltNames[sBaseWave] : new List<string>();
                         // When a base name spans several banks, only their count is shown, which
                         // keeps the column short.
                         if (banks.Count > 1)

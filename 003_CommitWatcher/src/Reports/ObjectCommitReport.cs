@@ -197,13 +197,13 @@ namespace CommitWatcher.Reports
                         newDoc.LoadXml(newFile);
 
                         var oldNodes = new Hashtable();
-                        foreach (XmlNode node in oldDoc.DocumentElement.ChildNodes)
+                        foreach (XmlNode node in oldDoc.DocumentElement.SelectNodes("*[@name]"))
                         {
                             oldNodes.Add(node.Attributes["name"].Value, node);
                         }
 
                         var newNodes = new Hashtable();
-                        foreach (XmlNode node in newDoc.DocumentElement.ChildNodes)
+                        foreach (XmlNode node in newDoc.DocumentElement.SelectNodes("*[@name]"))
                         {
                             newNodes.Add(node.Attributes["name"].Value, node);
                         }
@@ -464,7 +464,7 @@ namespace CommitWatcher.Reports
 
             if(compositeFieldDef == null)
             {
-                var result = GetFormattedValue(fieldNode.InnerText, fieldDef);
+                var result = GetFormattedValue(System.Web.HttpUtility.HtmlEncode(fieldNode.InnerText), fieldDef);
 
                 if(includeFieldName)
                     result = $"{fieldDef.Name}: {result}";

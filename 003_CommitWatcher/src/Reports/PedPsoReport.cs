@@ -61,14 +61,14 @@ namespace CommitWatcher.Reports
 
                     assetManager.RequestHandler.ActionRequest(requestBaseLine);
 
-                    // Both fstat calls must work and the file sizes must differ. An edit that
-                    // keeps the size produces no report.
+                    // Both fstat calls must work and the file digests must differ. An edit that
+                    // keeps the content produces no report.
                     if (requestHead.Status != RequestStatus.Failed &&
                         requestBaseLine.Status != RequestStatus.Failed &&
                         requestHead.RecordSet.Records.Length > 0 &&
                         requestBaseLine.RecordSet.Records.Length > 0 &&
-                        requestHead.RecordSet.Records[0].Fields["fileSize"] !=
-                        requestBaseLine.RecordSet.Records[0].Fields["fileSize"])
+                        requestHead.RecordSet.Records[0].Fields["digest"] !=
+                        requestBaseLine.RecordSet.Records[0].Fields["digest"])
                     {
                         //execute p4 diff2 to check what has changed
                         ProcessStartInfo p4DiffProcessInfo = new ProcessStartInfo("p4");
@@ -88,6 +88,7 @@ namespace CommitWatcher.Reports
                         // the pipe buffer fills.
                         string output = p4Diff.StandardOutput.ReadToEnd();
                         p4Diff.WaitForExit();
+                        p4Diff.Dispose();
                         string[] lines = Regex.Split(output, "\r\n");
 
                         foreach (string line in lines)

@@ -264,7 +264,8 @@ namespace CommitWatcher.Reports
                     }
                     else
                     {
-                        currentBank.CurrentSize = Utils.GetFileSize(bank.FilePath).Value;
+                        // A size that cannot be read keeps the bank's last known size.
+                        currentBank.CurrentSize = Utils.GetFileSize(bank.FilePath) ?? currentBank.CurrentSize;
                     }
                 }
 
@@ -310,7 +311,7 @@ namespace CommitWatcher.Reports
         private List<Data.BankDetails> LoadBankDetails(string platform)
         {
             List<Data.BankDetails> bankFileData = new List<Data.BankDetails>();
-            string path = Regex.Replace(settings.BankSizePath, "{platform}", platform);
+            string path = Regex.Replace(settings.BankSizePath, "{platform}", platform, RegexOptions.IgnoreCase);
 
             if (!File.Exists(path))
             {
@@ -459,7 +460,7 @@ namespace CommitWatcher.Reports
                 {
                     string name = Path.GetFileNameWithoutExtension(file);
                     string packName = Utils.GetPackNameFromAwcPath(file);
-                    int bankSize = Utils.GetFileSize(file).Value;
+                    int bankSize = Utils.GetFileSize(file) ?? 0;
 
                     Data.BankDetails details = new Data.BankDetails
                     {
@@ -483,7 +484,7 @@ namespace CommitWatcher.Reports
         /// <param name="bankDetails"></param>
         private void SaveBankSizes(IEnumerable<Data.BankDetails> bankDetails, string platform)
         {
-            string path = Regex.Replace(settings.BankSizePath, "{platform}", platform);
+            string path = Regex.Replace(settings.BankSizePath, "{platform}", platform, RegexOptions.IgnoreCase);
             string dir = Path.GetDirectoryName(path);
 
             if (!Directory.Exists(dir))

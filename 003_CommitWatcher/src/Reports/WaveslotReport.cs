@@ -543,6 +543,7 @@ namespace CommitWatcher.Reports
                 if (generatedMetadataCl.CheckoutAsset(newDocPath, true) == null)
                 {
                     logger.Error("Failed to checkout audio config file: " + newDocPath);
+                    generatedMetadataCl.Revert(true, false);
                     return false;
                 }
             }
@@ -556,6 +557,7 @@ namespace CommitWatcher.Reports
                 if (generatedMetadataCl.CheckoutAsset(nameTablePath, true) == null)
                 {
                     logger.Error("Failed to checkout audio config nametable file: " + nameTablePath);
+                    generatedMetadataCl.Revert(true, false);
                     return false;
                 }
             }
@@ -883,7 +885,7 @@ namespace CommitWatcher.Reports
                 msg.To.Add(address);
             }
 
-            var htmlErrors = Regex.Replace(errors, "\n", Environment.NewLine);
+            var htmlErrors = Regex.Replace(errors, "\n", "<br />");
 
             msg.Body = htmlErrors;
 

@@ -431,7 +431,8 @@ namespace P4Stub
                     any = true;
                     var record = Rec("depotFile", file, "clientFile", DepotToLocal(file), "headAction", rev?.Action, "headTime", rev?.Time, "headRev", rev?.Rev,
                         "haveRev", client != null && HaveRev(file) > 0 ? HaveRev(file) : (int?)null, "action", open?.Action, "workRev", open?.WorkRev,
-                        "fileSize", opts.Has("Ol") && rev != null && rev.Action != "delete" ? rev.Size : (long?)null);
+                        "fileSize", opts.Has("Ol") && rev != null && rev.Action != "delete" ? rev.Size : (long?)null,
+                        "digest", opts.Has("Ol") && rev != null && rev.Action != "delete" ? rev.Digest : null);
                     foreach (var kv in record)
                         Info("... " + kv.Key + " " + kv.Value);
                     Info("", record);
