@@ -235,7 +235,7 @@ namespace rage.ToolLib
                         // removed items.
                         var backup = _sortedSet.ToList();
                         _sortedSet.Clear();
-                        OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, new List<T>(), backup));
+                        OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, backup));
                         OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
                         OnPropertyChanged("Count");                    
                     }
@@ -278,7 +278,7 @@ namespace rage.ToolLib
                     if (sRet)
                     {                    
                         var removedItems = new List<T>{item};
-                        OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, new List<T>(), removedItems));
+                        OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, removedItems));
                         OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
                         OnPropertyChanged("Count");
                     }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using rage.ToolLib;
 using rage.ToolLib.Extensions;
@@ -40,11 +41,14 @@ namespace Tests.rageToolLib
                             mirror.Insert(e.NewStartingIndex, item);
                         }
                         break;
-                    case NotifyCollectionChangedAction.Replace:
+                    case NotifyCollectionChangedAction.Remove:
                         foreach (int item in e.OldItems)
                         {
                             mirror.Remove(item);
                         }
+                        break;
+                    case NotifyCollectionChangedAction.Replace:
+                        mirror[mirror.IndexOf((int)e.OldItems[0])] = (int)e.NewItems[0];
                         break;
                     case NotifyCollectionChangedAction.Reset:
                         mirror = set.ToList();
@@ -111,6 +115,25 @@ namespace Tests.rageToolLib
                 Thread.Sleep(200);
                 Assert.Equal(1, errors);
             }
+        }
+
+        [Fact]
+        public void Disposed_IsNoLongerHeldByItsTimer()
+        {
+            var watcher = CreateAndDispose(Path.GetTempPath());
+            Thread.Sleep(100);
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            GC.Collect();
+            Assert.False(watcher.IsAlive);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static WeakReference CreateAndDispose(string folder)
+        {
+            var watcher = new TimeOutFileSystemWatcher(20) { Path = folder };
+            watcher.Dispose();
+            return new WeakReference(watcher);
         }
     }
 

@@ -18,10 +18,9 @@ namespace rage.ToolLib.FileSystem
             // stripped to keep path1 as the base.
             if (System.IO.Path.IsPathRooted(path2))
             {
-                path2 = path2.TrimStart(System.IO.Path.DirectorySeparatorChar);
-                // Only separators of one kind are removed per pass, so a mixed run such as a slash
-                // then a backslash leaves a rooted remainder.
-                path2 = path2.TrimStart(System.IO.Path.AltDirectorySeparatorChar);
+                // Separators of both kinds are removed in one pass, so a mixed run such as a slash
+                // then a backslash leaves no rooted remainder.
+                path2 = path2.TrimStart(System.IO.Path.DirectorySeparatorChar, System.IO.Path.AltDirectorySeparatorChar);
             }
             return System.IO.Path.Combine(path1, path2);
         }

@@ -27,6 +27,15 @@ namespace rage.ToolLib.FileSystem
         }
 
         /// <summary>
+        /// The timer is disposed with the watcher, so no check runs and no error is raised afterwards.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            timeOutTimer.Dispose();
+            base.Dispose(disposing);
+        }
+
+        /// <summary>
         /// After the <see cref="TimeOutFileSystemWatcher.timeOutTimer"/> has elapsed, check if files can still be accessed.
         /// Raise an error event if files can't be access anymore.
         /// </summary>
