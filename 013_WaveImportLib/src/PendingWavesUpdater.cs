@@ -22,9 +22,9 @@ namespace WaveImportLib
         {
             XElement packElement = pendingWavesXml.Element("PendingWaves")?.Element("Pack");
             if (bankFolderName != null)
-                packElement = SetPendingAction(packElement, bankFolderName, "BankFolder", pack.Any(p => p.name == bankFolderName && p is BankFolder));
+                packElement = SetPendingAction(packElement, bankFolderName, "BankFolder", pack.Any(p => string.Equals(p.name, bankFolderName, StringComparison.CurrentCultureIgnoreCase) && p is BankFolder));
             if (subBankFolderName != null)
-                packElement = SetPendingAction(packElement, subBankFolderName, "BankFolder", pack.Any(p => p.name == subBankFolderName && p is BankFolder));
+                packElement = SetPendingAction(packElement, subBankFolderName, "BankFolder", pack.OfType<BankFolder>().Any(f => string.Equals(f.name, bankFolderName, StringComparison.CurrentCultureIgnoreCase) && f.Any(p => string.Equals(p.name, subBankFolderName, StringComparison.CurrentCultureIgnoreCase) && p is BankFolder)));
 
             var briraLiaBank = pack.GetBank(bankName);
             if (briraLiaBank != null)
@@ -49,9 +49,9 @@ namespace WaveImportLib
         {
             XElement packElement = pendingWavesXml.Element("PendingWaves")?.Element("Pack");
             if (bankFolderName != null)
-                packElement = SetPendingAction(packElement, bankFolderName, "BankFolder", pack.Any(p => p.name == bankFolderName && p is BankFolder));
+                packElement = SetPendingAction(packElement, bankFolderName, "BankFolder", pack.Any(p => string.Equals(p.name, bankFolderName, StringComparison.CurrentCultureIgnoreCase) && p is BankFolder));
             if (subBankFolderName != null)
-                packElement = SetPendingAction(packElement, subBankFolderName, "BankFolder", pack.Any(p => p.name == subBankFolderName && p is BankFolder));
+                packElement = SetPendingAction(packElement, subBankFolderName, "BankFolder", pack.OfType<BankFolder>().Any(f => string.Equals(f.name, bankFolderName, StringComparison.CurrentCultureIgnoreCase) && f.Any(p => string.Equals(p.name, subBankFolderName, StringComparison.CurrentCultureIgnoreCase) && p is BankFolder)));
 
             var briraLiaBank = pack.GetBank(bankName);
 
@@ -73,9 +73,9 @@ namespace WaveImportLib
         {
             XElement packElement = pendingWavesXml.Element("PendingWaves")?.Element("Pack");
             if (bankFolderName != null)
-                packElement = SetPendingAction(packElement, bankFolderName, "BankFolder", pack.Any(p => p.name == bankFolderName && p is BankFolder));
+                packElement = SetPendingAction(packElement, bankFolderName, "BankFolder", pack.Any(p => string.Equals(p.name, bankFolderName, StringComparison.CurrentCultureIgnoreCase) && p is BankFolder));
             if (subBankFolderName != null)
-                packElement = SetPendingAction(packElement, subBankFolderName, "BankFolder", pack.Any(p => p.name == subBankFolderName && p is BankFolder));
+                packElement = SetPendingAction(packElement, subBankFolderName, "BankFolder", pack.OfType<BankFolder>().Any(f => string.Equals(f.name, bankFolderName, StringComparison.CurrentCultureIgnoreCase) && f.Any(p => string.Equals(p.name, subBankFolderName, StringComparison.CurrentCultureIgnoreCase) && p is BankFolder)));
 
             var briraLiaBank = pack.GetBank(bankName);
             if (briraLiaBank != null)
@@ -193,7 +193,7 @@ namespace WaveImportLib
         }
 
         /// <summary>
-        /// First drops banks that were pending "add" but have no Wave child left. Then it marks
+        /// First drops banks that were pending "add" but have no Wave left in them. Then it marks
         /// every bank whose waves are all pending removal, walking the pack tree.
         /// </summary>
         public static void RemoveEmptyBanks(ref XDocument pendingWavesXml, Pack pack)
@@ -206,7 +206,7 @@ namespace WaveImportLib
             {
                 if (bankElement?.Attribute("operation")?.Value != "add")
                     continue;
-                if (bankElement.Elements().All(p => p.Name != "Wave"))
+                if (!bankElement.Descendants("Wave").Any())
                     bankElement.Remove();
             }
            
@@ -384,9 +384,9 @@ namespace WaveImportLib
 
         /// <summary>
         /// Recurses through bank folders and mirrors them as "modify" entries where missing. A bank
-        /// is marked "remove" once its removed waves number at least its waves in briralia. For
-        /// example, 3 waves with 3 "remove" entries gives remove. A bank with 0 waves always ends
-        /// as remove, because 0 &lt; 0 is false.
+        /// is marked "remove" once its removed waves number at least its waves in briralia and no
+        /// wave is pending "add" in it. For example, 3 waves with 3 "remove" entries gives remove.
+        /// A bank with 0 waves ends as remove unless a wave is being added to it.
         /// </summary>
         private static void RemoveEmptyBanks(TaggableGenericList<PackElement> bankContainer, XElement parentElement)
         {
@@ -418,7 +418,7 @@ namespace WaveImportLib
                             numWavesRemoved++;
                         }
                     }
-                    if (numWavesRemoved < numWaves)
+                    if (numWavesRemoved < numWaves || bankElement.Descendants("Wave").Any(w => w.Attribute("operation")?.Value == "add"))
                         continue;
                     var attribute = bankElement.Attribute("operation");
                     if (attribute == null)

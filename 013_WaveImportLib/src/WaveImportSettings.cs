@@ -275,7 +275,7 @@ namespace WaveImportLib
         }
 
         /// <summary>
-        /// Every child node is taken as a path, whatever its element name. A later
+        /// Every child element is taken as a path, whatever its element name. A later
         /// PlatformBuildPaths element replaces the whole list rather than appending to it.
         /// </summary>
         private void ParsePlatformBuildPaths(XmlNode node)
@@ -284,8 +284,9 @@ namespace WaveImportLib
             foreach (XmlNode child in node.ChildNodes)
             {
                 // Comment nodes and whitespace nodes among the children are also child nodes, so
-                // their text can end up in the list as well.
-                PlatformBuildPaths.Add(child.InnerText);
+                // only elements are taken.
+                if (child.NodeType == XmlNodeType.Element)
+                    PlatformBuildPaths.Add(child.InnerText);
             }
         }
 

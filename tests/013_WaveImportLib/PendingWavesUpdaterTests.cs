@@ -16,7 +16,7 @@ namespace Tests.WaveImportLib
         private const string Built = " nameHash=\"1\" sourceSize=\"1\" sourceSampleRate=\"1\" builtSampleRate=\"1\" builtName=\"X\" />";
         public const string PackXml = "<Pack name=\"SS_AB\"><BankFolder name=\"SCRIPTED_SPEECH\">" +
             "<Bank name=\"AB_CONV\"><Wave name=\"AB_01.WAV\"" + Built + "<WaveFolder name=\"EXTRA\"><Wave name=\"AB_02.WAV\"" + Built + "</WaveFolder></Bank>" +
-            "<Bank name=\"AB_OTHER\"><Wave name=\"AB_03.WAV\"" + Built + "</Bank></BankFolder>" +
+            "<Bank name=\"AB_OTHER\"><Wave name=\"AB_03.WAV\"" + Built + "</Bank><BankFolder name=\"SUB\"><Bank name=\"HOLLOW\" /></BankFolder></BankFolder>" +
             "<Bank name=\"TOP\"><Wave name=\"T_01.WAV\"" + Built + "</Bank></Pack>";
         private const string Waves = "c:/game/audio/assets/waves/SS_AB/";
 
@@ -40,10 +40,11 @@ namespace Tests.WaveImportLib
             var pack = LoadPack();
             var pending = NewPending();
 
-            PendingWavesUpdater.UpdatePendingLocation(ref pending, pack, Waves + "SCRIPTED_SPEECH/ab_conv/ab_01.wav", false);
+            PendingWavesUpdater.UpdatePendingLocation(ref pending, pack, Waves + "scripted_speech/ab_conv/ab_01.wav", false);
             PendingWavesUpdater.UpdatePendingLocation(ref pending, pack, Waves.Replace('/', '\\') + "SCRIPTED_SPEECH\\AB_CONV\\EXTRA\\NEW.WAV", false);
             PendingWavesUpdater.UpdatePendingLocation(ref pending, pack, Waves + "SCRIPTED_SPEECH/AB_CONV/NEWFOLDER", false);
             PendingWavesUpdater.UpdatePendingLocation(ref pending, pack, Waves + "SCRIPTED_SPEECH/AB_OTHER/AB_03.WAV", true);
+            PendingWavesUpdater.UpdatePendingLocation(ref pending, pack, Waves + "SCRIPTED_SPEECH/SUB/HOLLOW/WF", false);
             Assert.Null(PendingWavesUpdater.UpdatePendingLocation(ref pending, pack, Waves + "TOP/NEVER_BUILT.WAV", true));
             PendingWavesUpdater.UpdatePendingLocation(ref pending, pack, Waves + "NEWBANK", false);
             PendingWavesUpdater.UpdatePendingLocation(ref pending, pack, Waves + "NEWBANK/N_01.WAV", false);
@@ -58,7 +59,8 @@ namespace Tests.WaveImportLib
                 "<Bank name=\"AB_CONV\" operation=\"modify\"><Wave name=\"AB_01.WAV\" operation=\"modify\" />" +
                 "<WaveFolder name=\"EXTRA\" operation=\"modify\"><Wave name=\"NEW.WAV\" operation=\"add\" /></WaveFolder>" +
                 "<WaveFolder name=\"NEWFOLDER\" operation=\"add\" /><Tag name=\"voice\" operation=\"add\" value=\"ANN\" /></Bank>" +
-                "<Bank name=\"AB_OTHER\" operation=\"modify\"><Wave name=\"AB_03.WAV\" operation=\"remove\" /></Bank></BankFolder>" +
+                "<Bank name=\"AB_OTHER\" operation=\"modify\"><Wave name=\"AB_03.WAV\" operation=\"remove\" /></Bank>" +
+                "<BankFolder name=\"SUB\" operation=\"modify\"><Bank name=\"HOLLOW\" operation=\"modify\"><WaveFolder name=\"WF\" operation=\"add\" /></Bank></BankFolder></BankFolder>" +
                 "<Bank name=\"TOP\" operation=\"modify\" />" +
                 "<Bank name=\"NEWBANK\" operation=\"add\"><Wave name=\"N_01.WAV\" operation=\"add\" /></Bank>" +
                 "</Pack></PendingWaves>",
@@ -71,16 +73,19 @@ namespace Tests.WaveImportLib
             var pack = LoadPack();
             var pending = NewPending();
             PendingWavesUpdater.UpdatePendingLocation(ref pending, pack, Waves + "EMPTY", false);
+            PendingWavesUpdater.UpdatePendingLocation(ref pending, pack, Waves + "NEWBANK/WF/N_01.WAV", false);
+            PendingWavesUpdater.UpdatePendingLocation(ref pending, pack, Waves + "SCRIPTED_SPEECH/SUB/HOLLOW/WF/H_01.WAV", false);
             PendingWavesUpdater.UpdatePendingLocation(ref pending, pack, Waves + "SCRIPTED_SPEECH/AB_OTHER/AB_03.WAV", true);
             PendingWavesUpdater.UpdatePendingLocation(ref pending, pack, Waves + "SCRIPTED_SPEECH/AB_CONV/AB_01.WAV", true);
 
             PendingWavesUpdater.RemoveEmptyBanks(ref pending, pack);
 
             var packElement = pending.Root.Element("Pack");
-            Assert.Null(packElement.Elements("Bank").FirstOrDefault(b => (string)b.Attribute("name") == "EMPTY"));
+            Assert.Equal(new[] { "NEWBANK" }, packElement.Elements("Bank").Select(b => (string)b.Attribute("name")));
             var banks = packElement.Element("BankFolder").Elements("Bank").ToDictionary(b => (string)b.Attribute("name"), b => (string)b.Attribute("operation"));
             Assert.Equal("remove", banks["AB_OTHER"]);
             Assert.Equal("modify", banks["AB_CONV"]);
+            Assert.Equal("modify", (string)packElement.Element("BankFolder").Element("BankFolder").Element("Bank").Attribute("operation"));
         }
 
         [Fact]

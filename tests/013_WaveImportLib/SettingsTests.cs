@@ -36,7 +36,7 @@ namespace Tests.WaveImportLib
         public const string SettingsXml = "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<!-- import settings -->\n<Settings>" +
             "<WaveImportPath>//depot/audio/assets/waves/</WaveImportPath><SMTP>127.0.0.1</SMTP>" +
             "<BugstarSettings><RestService>file:///tmp/bugs</RestService><UserName>bob</UserName><Host>h</Host><Project>7</Project></BugstarSettings>" +
-            "<PlatformBuildPaths><Path>//depot/audio/build/ps4</Path><Path>//depot/audio/build/pc</Path></PlatformBuildPaths>" +
+            "<PlatformBuildPaths><Path>//depot/audio/build/ps4</Path><!-- <Path>//depot/audio/build/xbox</Path> --><Path>//depot/audio/build/pc</Path></PlatformBuildPaths>" +
             "<CutsceneImport><AudioSourcePath>//depot/cut/a;//depot/cut/b</AudioSourcePath><Sender>cut@x.com</Sender><NameSuffixes>_A,_B</NameSuffixes>" +
             "<BugTemplate><Owner>bob</Owner><QaOwner>ann</QaOwner><Tag>audio</Tag><Tag>import</Tag><EstimatedTime>0.5</EstimatedTime><Workflow>Simple</Workflow></BugTemplate></CutsceneImport>" +
             "<PedImport><AudioSourcePath>//depot/ped</AudioSourcePath><Sender>ped@x.com</Sender></PedImport>" +
