@@ -15,7 +15,7 @@ namespace rage
 
             // Creates the folder up front so a later Save can write the file.
             string directory = Path.GetDirectoryName( filename );
-            if( !Directory.Exists( directory ) )
+            if( !string.IsNullOrEmpty( directory ) && !Directory.Exists( directory ) )
             {
                 Directory.CreateDirectory( directory );
             }

@@ -10,16 +10,18 @@ namespace rage
 		{
 			// A missing key leaves AssetManagerType at zero and RegistryRead false, so callers
 			// should check RegistryRead first.
-			RegistryKey key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Solvitra Games\\RAGE Audio\\Build Manager");
-			if (key != null)
+			using (RegistryKey key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Solvitra Games\\RAGE Audio\\Build Manager"))
 			{
-				// The cast throws if the value is absent or not a DWORD.
-				AssetManagerType = (int)key.GetValue("AssetManagerType");
-				RegistryRead = true;
-			}
-			else
-			{
-				RegistryRead = false;
+				if (key != null)
+				{
+					// The cast throws if the value is absent or not a DWORD.
+					AssetManagerType = (int)key.GetValue("AssetManagerType");
+					RegistryRead = true;
+				}
+				else
+				{
+					RegistryRead = false;
+				}
 			}
 		}
 	}

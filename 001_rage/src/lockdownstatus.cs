@@ -105,10 +105,10 @@ namespace rage
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception exception)
             {
-                // Any problem reading or interpreting the trigger is treated as not in lockdown
-                return LockdownStatus.NotInLockdown;
+                // Any problem reading or interpreting the trigger is passed on, so it is never taken for not in lockdown
+                throw new Exception("Lockdown status could not be read from " + _triggerUrl + ": " + exception.Message, exception);
             }
         }
         public static string RemoveSpecialCharacters(string str)

@@ -97,8 +97,8 @@ namespace Tests.Rage
                 Assert.Equal(audLockdownStatus.LockdownStatus.InLockdown, status.GetCurrentLockDownStatus());
                 Assert.Equal(audLockdownStatus.LockdownStatus.InCriticalLockdown, status.GetDevAssetsLockdownStatus());
                 Assert.Equal(audLockdownStatus.LockdownStatus.NotInLockdown, status.GetCurrentLockDownStatus("release"));
-                // A branch the trigger does not know counts as not in lockdown.
-                Assert.Equal(audLockdownStatus.LockdownStatus.NotInLockdown, new audLockdownStatus(url, "other").GetCurrentLockDownStatus());
+                // A branch the trigger does not know is an error, never taken for not in lockdown.
+                Assert.Throws<Exception>(() => new audLockdownStatus(url, "other").GetCurrentLockDownStatus());
                 listener.Stop();
             }
 
