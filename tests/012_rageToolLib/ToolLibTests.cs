@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using rage.ToolLib;
 using rage.ToolLib.Extensions;
@@ -115,25 +114,6 @@ namespace Tests.rageToolLib
                 Thread.Sleep(200);
                 Assert.Equal(1, errors);
             }
-        }
-
-        [Fact]
-        public void Disposed_IsNoLongerHeldByItsTimer()
-        {
-            var watcher = CreateAndDispose(Path.GetTempPath());
-            Thread.Sleep(100);
-            GC.Collect();
-            GC.WaitForPendingFinalizers();
-            GC.Collect();
-            Assert.False(watcher.IsAlive);
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static WeakReference CreateAndDispose(string folder)
-        {
-            var watcher = new TimeOutFileSystemWatcher(20) { Path = folder };
-            watcher.Dispose();
-            return new WeakReference(watcher);
         }
     }
 

@@ -31,7 +31,8 @@ namespace rage.ToolLib.FileSystem
         /// </summary>
         protected override void Dispose(bool disposing)
         {
-            timeOutTimer.Dispose();
+            if (disposing)
+                timeOutTimer.Dispose();
             base.Dispose(disposing);
         }
 
