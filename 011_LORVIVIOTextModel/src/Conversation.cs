@@ -1204,9 +1204,10 @@ namespace LORVIVIO.Text.Model
                 }
                 else if (string.Equals("Focus", reader.Name))
                 {
+                    // As for Interruptible, the reset keeps the default of true.
                     if (!bool.TryParse(reader.GetAttribute("value"), out this._focus))
                     {
-                        this._focus = false;
+                        this._focus = true;
                     }
                 }
                 else if (string.Equals("dontAbortForPedDeathOrInjury", reader.Name))

@@ -101,11 +101,11 @@ namespace LORVIVIO.Text.Model
                 // Only the Headset bit changes. Other flags are kept.
                 if (value)
                 {
-                    _flags |= DialogueSpecialFlags.Headset;
+                    Flags = _flags | DialogueSpecialFlags.Headset;
                 }
                 else
                 {
-                    _flags &= ~DialogueSpecialFlags.Headset;
+                    Flags = _flags & ~DialogueSpecialFlags.Headset;
                 }
             }
         }
@@ -123,11 +123,11 @@ namespace LORVIVIO.Text.Model
                 // Only the PadSpeaker bit changes. Other flags are kept.
                 if (value)
                 {
-                    _flags |= DialogueSpecialFlags.PadSpeaker;
+                    Flags = _flags | DialogueSpecialFlags.PadSpeaker;
                 }
                 else
                 {
-                    _flags &= ~DialogueSpecialFlags.PadSpeaker;
+                    Flags = _flags & ~DialogueSpecialFlags.PadSpeaker;
                 }
             }
         }

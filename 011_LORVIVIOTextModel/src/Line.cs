@@ -1520,10 +1520,12 @@ namespace LORVIVIO.Text.Model
                 // one is disposed.
                 if (_suspendModifiedTimeUpdaterCount <= 0)
                 {
-                    // This assignment goes back through SetProperty. The new time is always a
-                    // different value, so the call recurses once, and the nested call stamps the
-                    // time again before returning.
-                    this.LastModifiedTime = DateTime.Now.ToUniversalTime();
+                    // This assignment goes back through SetProperty. The suspender keeps the
+                    // nested call from stamping the time again.
+                    using (new ModifiedTimeSuspender(this))
+                    {
+                        this.LastModifiedTime = DateTime.Now.ToUniversalTime();
+                    }
                 }
             }
 
@@ -1570,10 +1572,11 @@ namespace LORVIVIO.Text.Model
         private void Deserialise(XmlReader reader)
         {
             // An empty element such as <Line/> has no children. It is skipped, every field keeps
-            // its constructor default, and no projection is added here.
+            // its constructor default, and the line gets the default projection.
             if (reader.IsEmptyElement)
             {
                 reader.Skip();
+                this.AddDefaultProjection();
                 return;
             }
 

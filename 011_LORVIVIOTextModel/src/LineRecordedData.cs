@@ -258,9 +258,9 @@ namespace LORVIVIO.Text.Model
                 return 1;
             }
 
-            // Records are ordered by clip name, then start time, then end time. A time is only
-            // compared when both sides parsed.
-            int name = this.ClipName.CompareTo(other.ClipName);
+            // Records are ordered by clip name, a missing one first, then start time, then end
+            // time. A time is only compared when both sides parsed.
+            int name = string.Compare(this.ClipName, other.ClipName);
             if (name != 0)
             {
                 return name;
@@ -319,9 +319,9 @@ namespace LORVIVIO.Text.Model
         private static uint GetMillisecondsFromValidMinuteString(string s)
         {
             int firstColon = s.IndexOf(':');
-            // The seconds and fraction are joined by removing the dot. For example, "1:02.500"
-            // gives 1*60000 + 2500 = 62500.
-            return (uint.Parse(s.Substring(0, firstColon)) * 60000) + (uint.Parse(s.Substring(firstColon + 1).Replace(".", "")));
+            // The fraction is padded to three digits and joined to the seconds by removing the
+            // dot. For example, "1:02.5" gives 1*60000 + 2500 = 62500.
+            return (uint.Parse(s.Substring(0, firstColon)) * 60000) + (uint.Parse(s.Substring(firstColon + 1).PadRight(6, '0').Replace(".", "")));
         }
 
         /// <summary>

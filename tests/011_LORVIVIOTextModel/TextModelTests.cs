@@ -96,6 +96,52 @@ namespace Tests.LORVIVIOTextModel
         }
 
         [Fact]
+        public void ALineStoredAsAnEmptyElementGetsTheDefaultProjection()
+        {
+            ILine line = Load("<Dialogue><Conversations><Item><Lines><Item /></Lines></Item></Conversations></Dialogue>").Conversations[0].Lines.Single();
+
+            Assert.Equal(MainProjection, line.Projections.Single().ProjectionType);
+            Assert.Equal(string.Empty, line.AudioFilepath);
+        }
+
+        [Fact]
+        public void CharactersAndVoicesReadBackWhatSerialiseWrote()
+        {
+            Assert.Equal(Franklin, ReadBack(new DialogueCharacter(Franklin, "Franklin").Serialise, r => new DialogueCharacter(r)).Id);
+            Assert.Equal(FranklinVoice, ReadBack(new DialogueVoice(FranklinVoice, "Franklin").Serialise, r => new DialogueVoice(r)).Id);
+            Assert.Equal(FranklinVoice, ReadBack(new DialoguePlaceholderVoice(FranklinVoice, "Franklin").Serialise, r => new DialoguePlaceholderVoice(r)).Id);
+        }
+
+        // Writes the entry into an Item element, without whitespace, and reads it back.
+        private static T ReadBack<T>(Action<XmlWriter> serialise, Func<XmlReader, T> read)
+        {
+            StringBuilder text = new StringBuilder();
+            using (XmlWriter writer = XmlWriter.Create(text, new XmlWriterSettings { OmitXmlDeclaration = true }))
+            {
+                writer.WriteStartElement("Item");
+                serialise(writer);
+                writer.WriteEndElement();
+            }
+
+            using (XmlReader reader = XmlReader.Create(new StringReader(text.ToString())))
+            {
+                return read(reader);
+            }
+        }
+
+        [Fact]
+        public void AnEditStampsTheLinesModifiedTimeOnce()
+        {
+            ILine line = new Dialogue(new UndoEngine(), Configurations()).AddNewConversation().AddNewLine();
+            List<string> changes = new List<string>();
+            line.PropertyChanged += (sender, e) => changes.Add(e.PropertyName);
+
+            line.Cut = true;
+
+            Assert.Equal(new[] { "Cut", "LastModifiedTime" }, changes);
+        }
+
+        [Fact]
         public void ConversationsAndLinesAreAddedClonedMovedAndRemoved()
         {
             Dialogue dialogue = new Dialogue(new UndoEngine(), Configurations()) { Id = "DLG2" };
@@ -263,7 +309,7 @@ namespace Tests.LORVIVIOTextModel
                 "CHANNEL \tEVENT \tCLIP NAME \tSTART TIME \tEND TIME \tDURATION \tSTATE",
                 "1\t1\tDLG1_AAAA_01\t00:00:01.000\t00:00:02.500\t00:00:01.500\tUnmuted",
                 "",
-                "1\t2\tDLG1_AAAB_01\t0:03.250\t0:04.000\t0:00.750\tMuted",
+                "1\t2\tDLG1_AAAB_01\t0:03.250\t0:04.5\t0:00.750\tMuted",
                 "TRACK NAME:\tLamar",
                 "CHANNEL \tEVENT \tCLIP NAME",
                 "1\t1\tDLG1_ABAA_01",
@@ -281,9 +327,14 @@ namespace Tests.LORVIVIOTextModel
                 Assert.Equal(12, franklin.UserDelaySamples);
                 Assert.Equal(new[] { "DLG1_AAAA_01", "DLG1_AAAB_01" }, franklin.RecordedData.Select(c => c.ClipName));
                 Assert.Equal(new uint?[] { 1000, 3250 }, franklin.RecordedData.Select(c => c.StartTimeMilliseconds));
-                Assert.Equal(2500u, franklin.RecordedData[0].EndTimeMilliseconds);
+                Assert.Equal(new uint?[] { 2500, 4500 }, franklin.RecordedData.Select(c => c.EndTimeMilliseconds));
                 Assert.Equal("Muted", franklin.RecordedData[1].State);
                 Assert.Equal(new[] { "DLG1_ABAA_01" }, listings.Tracks[1].RecordedData.Select(c => c.ClipName));
+
+                // A record without a clip name sorts first.
+                List<LineRecordedData> clips = new[] { new LineRecordedData() }.Concat(franklin.RecordedData.Reverse()).ToList();
+                clips.Sort();
+                Assert.Equal(new[] { null, "DLG1_AAAA_01", "DLG1_AAAB_01" }, clips.Select(c => c.ClipName));
             }
             finally
             {
