@@ -144,9 +144,8 @@ namespace CutsceneImportAutomation
                         channelExt = chan;
                     }
                 }
-                // This strips the last dot segment whether or not it matched a channel. Directory
-                // parts were already dropped above.
-                name = Path.GetFileNameWithoutExtension(name);
+                // Only a matched channel is stripped, so a dotted base name keeps its last segment.
+                name = name.Substring(0, name.Length - channelExt.Length);
             }
 
             return name;

@@ -18,7 +18,8 @@ namespace DstarRecordedCheckboxAutomation
 
         /// <summary>
         /// Recipients are copied, so later changes to recipientsList do not affect this instance.
-        /// An invalid from address throws FormatException here.
+        /// An invalid from address throws FormatException here; without one, mail goes from the
+        /// address the program's configuration gives (system.net/mailSettings/smtp from).
         /// </summary>
         public Emailer(List<MailAddress> recipientsList, string from, string smtpHost)
         {
@@ -26,7 +27,7 @@ namespace DstarRecordedCheckboxAutomation
             {
                 recipients.Add(recipient);
             }
-            sender = new MailAddress(from);
+            sender = from != null ? new MailAddress(from) : null;
             this._smtpHost = smtpHost;
         }
 
@@ -52,7 +53,7 @@ namespace DstarRecordedCheckboxAutomation
         /// </summary>
         private void Send(MailMessage email)
         {
-            email.From = sender;
+            if (sender != null) email.From = sender;
             foreach (var recipient in recipients)
             {
                 email.To.Add(recipient);

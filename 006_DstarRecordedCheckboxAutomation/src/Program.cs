@@ -63,7 +63,7 @@ namespace DstarRecordedCheckboxAutomation
             {
                 recipients.AddRange(settings.DialogueRecordedReportWatches[recordedWatchKeys]);
             }
-            Emailer emailer = new Emailer(recipients, settings.From.ToString(), settings.SmtpHost);
+            Emailer emailer = new Emailer(recipients, settings.From?.ToString(), settings.SmtpHost);
 
             try
             {

@@ -123,10 +123,10 @@ namespace ObjectDiffLib
                 foreach (XmlAttribute oldNodeAttribute in oldNodeAttributes)
                 {
                     var attrName = oldNodeAttribute.LocalName;
-                    // Attributes are looked up by local name, so the same name under different
-                    // prefixes counts as one attribute. Text and comment nodes have no attribute
-                    // collection, which the null-conditional lookup absorbs.
-                    var newNodeAttribute = newNode.Attributes?[attrName];
+                    // Attributes are looked up by local name and namespace, so the same attribute
+                    // under different prefixes counts as one. Text and comment nodes have no
+                    // attribute collection, which the null-conditional lookup absorbs.
+                    var newNodeAttribute = newNode.Attributes?[attrName, oldNodeAttribute.NamespaceURI];
                     if (newNodeAttribute != null)
                     {
                         if (newNodeAttribute.Value != oldNodeAttribute.Value)
@@ -161,7 +161,7 @@ namespace ObjectDiffLib
                     var attrName = newAttribute.LocalName;
                     // Attributes present on both sides were already compared in the first loop, so
                     // skipping them here keeps each one from being counted twice.
-                    if (oldNode.Attributes?[attrName] != null) //Skip attributes already present in the old node
+                    if (oldNode.Attributes?[attrName, newAttribute.NamespaceURI] != null) //Skip attributes already present in the old node
                         continue;
                     // Added attribute rows, like added element rows, show "Not Available" as the
                     // old value.

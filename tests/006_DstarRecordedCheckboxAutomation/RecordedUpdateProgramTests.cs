@@ -63,7 +63,7 @@ namespace Tests.DstarRecordedCheckboxAutomation
 
             using (SmtpSink sink = new SmtpSink())
             {
-                string output = RunProgram(sink.Port, "-P4Port", depot, "-P4Client", "ws", "-UserName", "alice", "-P4DepotRoot", "//depot");
+                string output = RunProgram(sink.Port, true, "-P4Port", depot, "-P4Client", "ws", "-UserName", "alice", "-P4DepotRoot", "//depot");
                 string mail = sink.Mails.Single();
 
                 DialogueStarParser parser = new DialogueStarParser(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DialogueConfigurations.xml"));
@@ -78,6 +78,7 @@ namespace Tests.DstarRecordedCheckboxAutomation
                     Run(p4, "files", new[] { "//depot/..." }).Records.Where(r => r["change"] == submitted.Records[0]["change"]).Select(r => r["depotFile"]).OrderBy(f => f));
 
                 Assert.Contains("Subject: Processed Mastered Dialogue Files", mail);
+                Assert.Contains("From: recorded-update@localhost", mail);
                 Assert.Contains("To: audio@localhost\n", mail);
                 foreach (string wave in new[] { "DLG1/DLG1_AAAB_01.wav", "DLG1/DLG1_ABAA_01.wav", "DLG2/DLG2_AAAB_01.wav" })
                 {
@@ -94,11 +95,23 @@ namespace Tests.DstarRecordedCheckboxAutomation
         {
             using (SmtpSink sink = new SmtpSink())
             {
-                string output = RunProgram(sink.Port, "-P4Port");
+                string output = RunProgram(sink.Port, true, "-P4Port");
 
                 Assert.Contains("Missing value for option: -P4Port", output);
                 Assert.Contains("-P4DepotRoot <value>\tPerforce Depot Root", output);
                 Assert.Empty(sink.Mails);
+            }
+        }
+
+        [Fact]
+        public void WithoutASenderSettingTheMailGoesFromTheConfiguredAddress()
+        {
+            Directory.CreateDirectory(Path.Combine(folder, "depot"));
+            using (SmtpSink sink = new SmtpSink())
+            {
+                RunProgram(sink.Port, false, "-P4Port", Path.Combine(folder, "depot"), "-P4Client", "ws", "-UserName", "alice", "-P4DepotRoot", "//depot");
+
+                Assert.Contains("From: config@localhost", sink.Mails.Single());
             }
         }
 
@@ -111,9 +124,10 @@ namespace Tests.DstarRecordedCheckboxAutomation
 
         /// <summary>
         /// Runs the program from a copy of the test's output folder whose .exe.config points the
-        /// mail at the sink, in a working folder holding settings.xml.
+        /// mail at the sink and gives a sender, in a working folder holding settings.xml (with or
+        /// without its Sender).
         /// </summary>
-        private string RunProgram(int smtpPort, params string[] args)
+        private string RunProgram(int smtpPort, bool sender, params string[] args)
         {
             string bin = Path.Combine(folder, "bin");
             Directory.CreateDirectory(bin);
@@ -124,9 +138,14 @@ namespace Tests.DstarRecordedCheckboxAutomation
             }
 
             File.WriteAllText(Path.Combine(bin, "DstarRecordedCheckboxAutomation.exe.config"),
-                "<configuration><system.net><mailSettings><smtp><network host=\"127.0.0.1\" port=\"" + smtpPort + "\" /></smtp></mailSettings></system.net></configuration>");
+                "<configuration><system.net><mailSettings><smtp from=\"config@localhost\"><network host=\"127.0.0.1\" port=\"" + smtpPort + "\" /></smtp></mailSettings></system.net></configuration>");
             string settings = File.ReadAllText(Path.Combine(source, "settings.xml"))
                 .Replace("<DStarConfigPath>DialogueConfigurations.xml", "<DStarConfigPath>" + Path.Combine(source, "DialogueConfigurations.xml"));
+            if (!sender)
+            {
+                settings = settings.Replace("<Sender>recorded-update@localhost</Sender>", string.Empty);
+            }
+
             File.WriteAllText(Path.Combine(folder, "settings.xml"), settings);
 
             ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(bin, "DstarRecordedCheckboxAutomation.exe") + "\" " + string.Join(" ", args.Select(a => "\"" + a + "\"")))

@@ -53,6 +53,16 @@ namespace Tests.ObjectDiffLib
         }
 
         [Fact]
+        public void CompareAttributes_PrefixedAttributeOnBothSides_IsOneChangedRow()
+        {
+            var sb = new StringBuilder();
+            var rows = MetadataDiff.CompareAttributes(Load("<S xmlns:x=\"urn:x\" x:a=\"1\"/>"), Load("<S xmlns:x=\"urn:x\" x:a=\"2\"/>"), sb);
+
+            Assert.Equal("<tr><td>a</td><td>1</td><td>2</td></tr>", sb.ToString());
+            Assert.Equal(1, rows);
+        }
+
+        [Fact]
         public void GetChangedValues_ListsLatestValuesAndTheLastChangedParent()
         {
             XmlNode parent = null;

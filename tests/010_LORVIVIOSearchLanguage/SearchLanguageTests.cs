@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -90,9 +91,18 @@ namespace Tests.LORVIVIOSearchLanguage
         [InlineData("NOT NOT Line.Take == FALSE", OperatorType.Equals, true, false)]
         public void Parse_Comparison_SetsOperatorAndTypedLiteral(string condition, OperatorType op, bool invert, object value)
         {
-            // The parser reads numbers in the current culture.
-            System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
-            BooleanTerm term = ParseTerm(condition);
+            // Numbers read the same under a culture whose decimal separator is a comma.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            BooleanTerm term;
+            try
+            {
+                term = ParseTerm(condition);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
 
             Assert.Equal(op, term.Operation);
             Assert.Equal(invert, term.Invert);

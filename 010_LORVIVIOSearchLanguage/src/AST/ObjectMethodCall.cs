@@ -42,9 +42,9 @@ namespace LORVIVIO.SearchLanguage.AST
 
         public override string ToString()
         {
-            // Parameters are joined with "." and use each literal's ToString. A null Object or
+            // Parameters are joined with ", " and use each literal's ToString. A null Object or
             // Method throws NullReferenceException here.
-            return String.Format("{0}.{1}({2})", Object.Name, Method.Name, String.Join(".", Parameters));
+            return String.Format("{0}.{1}({2})", Object.Name, Method.Name, String.Join(", ", Parameters));
         }
         #endregion // Properties
     }

@@ -244,7 +244,7 @@ literal_value returns [ILiteralValue l]
       {
         IPosition p = new AntlrPosition($literal);
         float v = 0.0f;
-        if (Single.TryParse($literal.text, out v)) {
+        if (Single.TryParse($literal.text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out v)) {
             $l = new LiteralValue<float>(p, v);
         } else {
             NotifyErrorListeners($literal, "Float literal not recognised.", null);

@@ -1008,7 +1008,7 @@ public class SearchLanguageParser : Parser
                 _localctx.literal = Match(FloatLiteral);
                 IPosition p = new AntlrPosition(_localctx.literal);
                 float v = 0.0f;
-                if (Single.TryParse(_localctx.literal != null ? _localctx.literal.Text : null, out v)) {
+                if (Single.TryParse(_localctx.literal != null ? _localctx.literal.Text : null, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out v)) {
                     _localctx.l = new LiteralValue<float>(p, v);
                 } else {
                     NotifyErrorListeners(_localctx.literal, "Float literal not recognised.", null);
