@@ -27,10 +27,10 @@ namespace rage
                         MetadataFiles.Add(new audMetadataFile(childNode,Name));
                         break;
                     case "References":
-                        foreach (XmlNode childNode2 in childNode.ChildNodes)
+                        foreach (XmlNode referenceNode in childNode.ChildNodes)
                         {
-                            if (childNode2.Name == "Reference")
-                                AllowedReferences.Add(childNode2.InnerText);
+                            if (referenceNode.Name == "Reference")
+                                AllowedReferences.Add(referenceNode.InnerText);
                         }
                         break;
                 }

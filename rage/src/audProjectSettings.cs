@@ -792,20 +792,20 @@ namespace rage
 			this.m_builderList = new ArrayList();
 			this.m_postBuilderList = new ArrayList();
 
-			foreach ( XmlNode node2 in node.ChildNodes )
+			foreach ( XmlNode child in node.ChildNodes )
 			{
-				switch ( node2.Name )
+				switch ( child.Name )
 				{
 					case "PreBuilder":
-						this.m_preBuilderList.Add( new audBuildComponent( node2 ) );
+						this.m_preBuilderList.Add( new audBuildComponent( child ) );
 						break;
 
 					case "Builder":
-						this.m_builderList.Add( new audBuildComponent( node2 ) );
+						this.m_builderList.Add( new audBuildComponent( child ) );
 						break;
 
 					case "PostBuilder":
-						this.m_postBuilderList.Add( new audBuildComponent( node2 ) );
+						this.m_postBuilderList.Add( new audBuildComponent( child ) );
 						break;
 
 					default:
@@ -816,40 +816,40 @@ namespace rage
 
 		private void ParseBuildServer( XmlNode node )
 		{
-			foreach ( XmlNode node2 in node.ChildNodes )
+			foreach ( XmlNode child in node.ChildNodes )
 			{
-				switch ( node2.Name )
+				switch ( child.Name )
 				{
 					case "Path":
-						this.m_buildPath = node2.InnerText;
+						this.m_buildPath = child.InnerText;
 						break;
 
 					case "BuildToolsPath":
-						m_buildToolsPath = node2.InnerText;
+						m_buildToolsPath = child.InnerText;
 						break;
 
 					case "ServerHost":
-						this.m_serverHost = node2.InnerText;
+						this.m_serverHost = child.InnerText;
 						break;
 
 					case "ServerPort":
-						this.m_serverPort = Int32.Parse( node2.InnerText );
+						this.m_serverPort = Int32.Parse( child.InnerText );
 						break;
 
 					case "AssetUser":
-						this.m_buildAssetUser = node2.InnerText;
+						this.m_buildAssetUser = child.InnerText;
 						break;
 
 					case "AssetPassword":
-						this.m_buildAssetPassword = node2.InnerText;
+						this.m_buildAssetPassword = child.InnerText;
 						break;
 
 					case "AssetClient":
-						this.m_buildAssetClient = node2.InnerText;
+						this.m_buildAssetClient = child.InnerText;
 						break;
 
 					case "EnableEncryption":
-						this.m_shouldEncrypt = ParseBoolValue( node2 );
+						this.m_shouldEncrypt = ParseBoolValue( child );
 						break;
 
 					default:
@@ -867,31 +867,31 @@ namespace rage
 			Dictionary< String, List< String > > releaseIgnoreMap = new Dictionary< String, List< String > >();
 			List< String > ignoreExceptionList = new List< String >();
 
-			foreach ( XmlNode node2 in node.ChildNodes )
+			foreach ( XmlNode child in node.ChildNodes )
 			{
-				switch ( node2.Name )
+				switch ( child.Name )
 				{
 					case "P4IntegrateExe":
-						p4IntegrateExePath = node2.InnerText;
+						p4IntegrateExePath = child.InnerText;
 						break;
 
 					case "P4IntegrateWorkingPath":
-						packPath = node2.InnerText;
+						packPath = child.InnerText;
 						break;
 
 					case "RpfRootPath":
-						rpfRootPath = node2.InnerText;
+						rpfRootPath = child.InnerText;
 						break;
 
 					case "DevIgnorePackList":
-						foreach ( XmlNode packNode in node2.ChildNodes )
+						foreach ( XmlNode packNode in child.ChildNodes )
 						{
 							devIgnoreList.Add( packNode.InnerText );
 						}
 						break;
 
 					case "ReleaseIgnorePackList":
-						foreach ( XmlNode packNode in node2.ChildNodes )
+						foreach ( XmlNode packNode in child.ChildNodes )
 						{
 							if ( packNode.Attributes[ "platform" ] != null )
 							{
@@ -906,7 +906,7 @@ namespace rage
 						break;
 
 					case "IgnoreExceptionPackList":
-						foreach ( XmlNode packNode in node2.ChildNodes )
+						foreach ( XmlNode packNode in child.ChildNodes )
 						{
 							ignoreExceptionList.Add( packNode.InnerText );
 						}
@@ -939,28 +939,28 @@ namespace rage
 			List< audMetadataFile > metadataFiles = new List< audMetadataFile >();
 			List< audMetadataType > metadataTypes = new List< audMetadataType >();
 
-			foreach ( XmlNode node2 in node.ChildNodes )
+			foreach ( XmlNode child in node.ChildNodes )
 			{
-				switch ( node2.Name )
+				switch ( child.Name )
 				{
 					case "MetadataFile":
-						metadataFiles.Add( new audMetadataFile( node2 ) );
+						metadataFiles.Add( new audMetadataFile( child ) );
 						break;
 
 					case "MetadataType":
-						metadataTypes.Add( new audMetadataType( node2 ) );
+						metadataTypes.Add( new audMetadataType( child ) );
 						break;
 
 					case "MetadataCompilerPath":
-						this.m_metadataCompilerPath = node2.InnerText;
+						this.m_metadataCompilerPath = child.InnerText;
 						break;
 
 					case "BackupWorkingPath":
-						m_backupWorkingPath = node2.InnerText;
+						m_backupWorkingPath = child.InnerText;
 						break;
 
 					case "MetadataCompilerJitPaths":
-						ParseMetadataCompilerJitPaths(node2);
+						ParseMetadataCompilerJitPaths(child);
 						break;
 
 					default:
@@ -981,9 +981,9 @@ namespace rage
 				this.m_pedVoiceSettings = new List<audPedVoiceSettings>();
 			}
 
-			foreach ( XmlNode node2 in node.ChildNodes )
+			foreach ( XmlNode child in node.ChildNodes )
 			{
-				this.m_pedVoiceSettings.Add( new audPedVoiceSettings( node2 ) );
+				this.m_pedVoiceSettings.Add( new audPedVoiceSettings( child ) );
 			}
 		}
 
@@ -1056,31 +1056,31 @@ namespace rage
 			// Entries are appended to the existing list and never cleared, so a second
 			// PlaceholderSpeechGenerationSettings element, or a second LoadSettings call, adds to
 			// the earlier results.
-			foreach ( XmlNode node2 in node.ChildNodes )
+			foreach ( XmlNode speechGenerationNode in node.ChildNodes )
 			{
 				string enabled = null;
-				if ( node2.Name.Equals( "SpeechGeneration" ) )
+				if ( speechGenerationNode.Name.Equals( "SpeechGeneration" ) )
 				{
 					// The enabled attribute is required on every SpeechGeneration element; without
 					// it this throws NullReferenceException. Only the exact, case-sensitive value
 					// "True" enables it.
-					enabled = node2.Attributes["enabled"].Value;
+					enabled = speechGenerationNode.Attributes["enabled"].Value;
 					if ( enabled != null && enabled.Equals( "True" ) )
 					{
-						String speechGenerationName = node2.Attributes[ "name" ].Value;
+						String speechGenerationName = speechGenerationNode.Attributes[ "name" ].Value;
 						bool isExclusion = false;
-						if ( node2.Attributes[ "excludePlaceholderConversation" ] != null )
+						if ( speechGenerationNode.Attributes[ "excludePlaceholderConversation" ] != null )
 						{
 							// Unlike enabled, this attribute is compared ignoring case, so "true"
 							// and "TRUE" both count as an exclusion.
-							isExclusion = node2.Attributes[ "excludePlaceholderConversation" ].Value.Equals( "True", StringComparison.InvariantCultureIgnoreCase );
+							isExclusion = speechGenerationNode.Attributes[ "excludePlaceholderConversation" ].Value.Equals( "True", StringComparison.InvariantCultureIgnoreCase );
 						}
 
 						string dialogueDir = "";
 						string characterVoiceConfig = "";
 						List<audPlaceholderSpeechPack> speechPacks = new List<audPlaceholderSpeechPack>();
 
-						foreach ( XmlNode child in node2.ChildNodes )
+						foreach ( XmlNode child in speechGenerationNode.ChildNodes )
 						{
 							switch ( child.Name )
 							{
@@ -1117,7 +1117,7 @@ namespace rage
 					// DialoguePath values are collected from every SpeechGeneration element,
 					// enabled or not, so DialoguePaths can hold directories with no matching entry
 					// in PlaceholderSpeechGenerationSettings.
-					foreach ( XmlNode child in node2.ChildNodes )
+					foreach ( XmlNode child in speechGenerationNode.ChildNodes )
 					{
 						if ( child.Name.Equals( "DialoguePath", StringComparison.InvariantCultureIgnoreCase ) )
 						{
@@ -1132,11 +1132,11 @@ namespace rage
 		{
 			this.m_platformSettings = new ArrayList();
 
-			foreach ( XmlNode node2 in node )
+			foreach ( XmlNode child in node )
 			{
-				if ( node2.Name == "Platform" )
+				if ( child.Name == "Platform" )
 				{
-					PlatformSetting setting = ParsePlatformSetting( node2 );
+					PlatformSetting setting = ParsePlatformSetting( child );
 					this.m_platformSettings.Add( setting );
 				}
 			}
