@@ -861,7 +861,7 @@ namespace rage
 		private void ParseRpfGenerator( XmlNode node )
 		{
 			String p4IntegrateExePath = null;
-			String packPath = null;
+			String p4IntegrateWorkingPath = null;
 			String rpfRootPath = null;
 			List< String > devIgnoreList = new List< String >();
 			Dictionary< String, List< String > > releaseIgnoreMap = new Dictionary< String, List< String > >();
@@ -876,7 +876,7 @@ namespace rage
 						break;
 
 					case "P4IntegrateWorkingPath":
-						packPath = child.InnerText;
+						p4IntegrateWorkingPath = child.InnerText;
 						break;
 
 					case "RpfRootPath":
@@ -919,7 +919,7 @@ namespace rage
 
 			// The settings object is built even when elements are missing, so its paths can be
 			// null and its lists empty.
-			RpfGeneratorSettings = new audRpfGeneratorSettings( p4IntegrateExePath, packPath, rpfRootPath, devIgnoreList, releaseIgnoreMap, ignoreExceptionList );
+			RpfGeneratorSettings = new audRpfGeneratorSettings( p4IntegrateExePath, p4IntegrateWorkingPath, rpfRootPath, devIgnoreList, releaseIgnoreMap, ignoreExceptionList );
 		}
 
 		private void ParseMetadataCompilerJitPaths( XmlNode node )
