@@ -1136,8 +1136,7 @@ namespace rage
 			{
 				if ( child.Name == "Platform" )
 				{
-					PlatformSetting setting = ParsePlatformSetting( child );
-					this.m_platformSettings.Add( setting );
+					this.m_platformSettings.Add( ParsePlatformSetting( child ) );
 				}
 			}
 
