@@ -30,8 +30,7 @@ namespace GalvoTra
             {
                 XmlSerializer Serializer = XmlSerializerLookup.GetByTypeName(element.Name.ToString());
                 // The cast throws when a child's type does not fit T.
-                T v = (T)Serializer.Deserialize(element.CreateReader());
-                this.Add(v);
+                this.Add((T)Serializer.Deserialize(element.CreateReader()));
             }
         }
 
