@@ -9,13 +9,13 @@ namespace LORVIVIO.SearchLanguage.AST
     {
         #region Constructor(s)
         public StringLiteralExpression(IPosition position,
-            LiteralValue<string> a, LogicalOperatorType op, IAstNode b)
+            LiteralValue<string> literal, LogicalOperatorType op, IAstNode expression)
             : base(position)
         {
             // None of the parts are checked for null.
-            this.Literal = a;
+            this.Literal = literal;
             this.Operator = op;
-            this.Expression = b;
+            this.Expression = expression;
         }
         #endregion // Constructor(s)
 
