@@ -12,22 +12,22 @@ namespace LORVIVIO.SearchLanguage.Model
         /// Compares with the overload for the literal's type: a string literal (CONTAINS, ==) or a
         /// regular expression (MATCHES). Any other literal gives false.
         /// </summary>
-        public static bool Evaluate(this string lhs, LORVIVIO.Base.Language.ILiteralValue rhs, OperatorType o)
+        public static bool Evaluate(this string lhs, LORVIVIO.Base.Language.ILiteralValue rhs, OperatorType op)
         {
-            LiteralValue<string> text = rhs as LiteralValue<string>;
-            return text != null ? lhs.Evaluate(text, o) : lhs.Evaluate(rhs as LiteralValue<System.Text.RegularExpressions.Regex>, o);
+            LiteralValue<string> stringLiteral = rhs as LiteralValue<string>;
+            return stringLiteral != null ? lhs.Evaluate(stringLiteral, op) : lhs.Evaluate(rhs as LiteralValue<System.Text.RegularExpressions.Regex>, op);
         }
 
         /// <summary>
         /// Returns false for any null operand and for every operator other than StringContains and
         /// Equals. The comparison is ordinal and case-sensitive, so "Abc" does not contain "a".
         /// </summary>
-        public static bool Evaluate(this string lhs, LiteralValue<string> rhs, OperatorType o)
+        public static bool Evaluate(this string lhs, LiteralValue<string> rhs, OperatorType op)
         {
             if (null == lhs || null == rhs)
                 return false;
             
-            switch (o)
+            switch (op)
             {
                 case OperatorType.Equals:
                     return lhs.Equals(rhs.Value);
@@ -42,12 +42,12 @@ namespace LORVIVIO.SearchLanguage.Model
         /// <summary>
         /// Returns false for a null operand or for any operator other than Matches.
         /// </summary>
-        public static bool Evaluate(this string lhs, LiteralValue<System.Text.RegularExpressions.Regex> rhs, OperatorType o)
+        public static bool Evaluate(this string lhs, LiteralValue<System.Text.RegularExpressions.Regex> rhs, OperatorType op)
         {
             if (null == lhs || null == rhs)
                 return false;
             
-            switch (o)
+            switch (op)
             {
                 case OperatorType.Matches:
                     // A null rhs.Value throws NullReferenceException here.
@@ -61,12 +61,12 @@ namespace LORVIVIO.SearchLanguage.Model
         /// lhs is a value type, so only rhs needs the null check. Only Equals is supported; any
         /// other operator gives false.
         /// </summary>
-        public static bool Evaluate(this Boolean lhs, LiteralValue<Boolean> rhs, OperatorType o)
+        public static bool Evaluate(this Boolean lhs, LiteralValue<Boolean> rhs, OperatorType op)
         {
             if (null == rhs)
                 return false;
 
-            switch (o)
+            switch (op)
             {
                 case OperatorType.Equals:
                     return lhs.Equals(rhs.Value);
