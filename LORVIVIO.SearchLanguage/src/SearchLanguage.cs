@@ -21,8 +21,7 @@ namespace LORVIVIO.SearchLanguage
         {
             // A null handler leaves the parser's default error listeners in place, so errors still
             // reach the ANTLR console listener.
-            AntlrInputStream stream = new AntlrInputStream(expression);
-            return Parse(stream, null);
+            return Parse(new AntlrInputStream(expression), null);
         }
 
         /// <summary>
@@ -32,8 +31,7 @@ namespace LORVIVIO.SearchLanguage
         {
             // The log is wrapped as a handler so that all the string overloads share one parsing
             // path.
-            LogErrorHandler handler = new LogErrorHandler(log);
-            return Parse(expression, handler);
+            return Parse(expression, new LogErrorHandler(log));
         }
 
         /// <summary>
@@ -41,8 +39,7 @@ namespace LORVIVIO.SearchLanguage
         /// </summary>
         public SearchParserResult Parse(string expression, IErrorHandler handler)
         {
-            AntlrInputStream stream = new AntlrInputStream(expression);
-            return Parse(stream, handler);
+            return Parse(new AntlrInputStream(expression), handler);
         }
 
         /// <summary>
@@ -50,8 +47,7 @@ namespace LORVIVIO.SearchLanguage
         /// </summary>
         public SearchParserResult Parse(Stream stream)
         {
-            AntlrInputStream inputStream = new AntlrInputStream(stream);
-            return Parse(inputStream, null);
+            return Parse(new AntlrInputStream(stream), null);
         }
 
         /// <summary>
@@ -71,8 +67,7 @@ namespace LORVIVIO.SearchLanguage
         /// </summary>
         public SearchParserResult Parse(Stream stream, IErrorHandler handler)
         {
-            AntlrInputStream inputStream = new AntlrInputStream(stream);
-            return Parse(inputStream, handler);
+            return Parse(new AntlrInputStream(stream), handler);
         }
 
         /// <summary>
@@ -92,8 +87,7 @@ namespace LORVIVIO.SearchLanguage
                 // A supplied handler replaces the default listeners rather than adding to them, so
                 // errors are not printed to the console as well.
                 parser.RemoveErrorListeners();
-                AntlrErrorHandlerWrapper wrapper = new AntlrErrorHandlerWrapper(handler);
-                parser.AddErrorListener(wrapper);
+                parser.AddErrorListener(new AntlrErrorHandlerWrapper(handler));
             }
 
             // This listener is added after the optional handler in every case, so the result
