@@ -10,25 +10,25 @@ namespace rage.ToolLib
     {
         public static ushort getHash(String value)
         {
-            uint num = 0;
-            uint num2;
+            uint hash = 0;
+            uint highBits;
             String upperCasevalue = value.ToUpper();
             for (var j = 0; j < upperCasevalue.Length; j++)
             {
                 char c = upperCasevalue[j];
-                num = (num << 4) + c;
+                hash = (hash << 4) + c;
                 // When the top four bits fill up, they are folded back into the low bits and
-                // cleared, which keeps num from overflowing.
-                if ((num2 = (num & 0xF0000000)) != 0)
+                // cleared, which keeps hash from overflowing.
+                if ((highBits = (hash & 0xF0000000)) != 0)
                 {
-                    num ^= num2 >> 24;
-                    num ^= num2;
+                    hash ^= highBits >> 24;
+                    hash ^= highBits;
                 }
             }
             uint maxStepSource = 65167;
             // The id always falls in 368..65534, since the remainder is 0..65166 and 65535 - 65167
             // adds 368.
-            ushort hashId = (ushort)(num % maxStepSource + (65535 - maxStepSource));
+            ushort hashId = (ushort)(hash % maxStepSource + (65535 - maxStepSource));
             return hashId;
         }
     }
