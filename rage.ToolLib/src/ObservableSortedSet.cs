@@ -298,23 +298,23 @@ namespace rage.ToolLib
         {
             // Enumeration runs over a copy, so the set can change during a foreach without
             // invalidating it. If the lock times out, the caller gets an empty sequence.
-            var enumerator = new List<T>();
+            var snapshot = new List<T>();
 
             if (Monitor.TryEnter(_locker, 100))
             {
                 try
                 {
-                    enumerator = _sortedSet.ToList();
+                    snapshot = _sortedSet.ToList();
                 }
                 finally
                 {
                     Monitor.Exit(_locker);
                 }
 
-                return enumerator.GetEnumerator();
+                return snapshot.GetEnumerator();
             }
 
-            return enumerator.GetEnumerator();
+            return snapshot.GetEnumerator();
         }
 
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
@@ -391,7 +391,7 @@ namespace rage.ToolLib
                             // delivered synchronously through Dispatcher.Invoke. The caller waits,
                             // still holding the lock, until the UI thread has handled the event.
                             if (nh.Target is DispatcherObject d && !d.CheckAccess())
-                                d.Dispatcher.Invoke(DispatcherPriority.DataBind, (NotifyCollectionChangedEventHandler)nh, this, e);
+                                d.Dispatcher.Invoke(DispatcherPriority.DataBind, nh, this, e);
                             else
                                 nh(this, e);
                         }
