@@ -117,13 +117,13 @@ namespace WaveImportLib
 		protected string GetBankNameIfItExists(string packName, string waveName, string voiceName, string bankName)
 		{
 			//Check if it already exists in a different built pack
-			var allBanksForWaveToBeImported = GalvoTra.Loader.GetPack(builtWavePacksPerPlatform[settings.PlatformBuildPaths.Last()].FirstOrDefault(p => p.ToUpper().Contains(packName.ToUpper()))).GetBankContainingWave(waveName);
+			var existingBank = GalvoTra.Loader.GetPack(builtWavePacksPerPlatform[settings.PlatformBuildPaths.Last()].FirstOrDefault(p => p.ToUpper().Contains(packName.ToUpper()))).GetBankContainingWave(waveName);
 
 			// An existing bank is reused only when its voice tag matches the voice name ignoring
 			// case; otherwise the given bank name is kept.
-			if (allBanksForWaveToBeImported != null && string.Equals(allBanksForWaveToBeImported.GetTagValue<BankElement>("voice", allBanksForWaveToBeImported), voiceName, StringComparison.CurrentCultureIgnoreCase))
+			if (existingBank != null && string.Equals(existingBank.GetTagValue<BankElement>("voice", existingBank), voiceName, StringComparison.CurrentCultureIgnoreCase))
 			{
-				return allBanksForWaveToBeImported.name;
+				return existingBank.name;
 			}
 
 			return bankName;
@@ -265,8 +265,7 @@ namespace WaveImportLib
 			// Pack lists are the XML files directly inside the platform's BriraLia folder;
 			// subfolders are not searched.
 			var packDirectory = new DirectoryInfo(assetManager.GetLocalPath(platformPath + @"\BriraLia\"));
-			var packLocations = packDirectory.GetFiles("*.xml").Select(file => file.FullName);
-			return packLocations;
+			return packDirectory.GetFiles("*.xml").Select(file => file.FullName);
 		}
 
 		protected void RevertWavesWithTooManyChannelsOrBitsPerSample(IChangeList importedAudioCL, List<string> listAffectedByRevertedWaves)
