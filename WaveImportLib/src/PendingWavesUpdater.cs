@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -160,9 +159,9 @@ namespace WaveImportLib
                 // as the first when the pack or the pending list already knows segment 1 as a bank
                 // folder.
                 case 4:
-                    var waveBank = pack.FirstOrDefault(element => element is BankFolder && element.name.Equals(uriSplit[1], StringComparison.CurrentCultureIgnoreCase));
-                    var waveElement = pendingWavesXml?.Descendants().FirstOrDefault(node => IsNode(node, uriSplit[1], "BankFolder"));
-                    if (waveBank != null || waveElement != null)  
+                    var bankFolder = pack.FirstOrDefault(element => element is BankFolder && element.name.Equals(uriSplit[1], StringComparison.CurrentCultureIgnoreCase));
+                    var bankFolderElement = pendingWavesXml?.Descendants().FirstOrDefault(node => IsNode(node, uriSplit[1], "BankFolder"));
+                    if (bankFolder != null || bankFolderElement != null)  
                         return UpdatePendingWave(ref pendingWavesXml, pack, uriSplit[2], uriSplit[3], uriSplit[1], null, null, delete);
 
 
@@ -330,26 +329,26 @@ namespace WaveImportLib
         /// </summary>
         public static XElement SetPendingAction(XElement parentElement, string elementName, string elementType, bool existsInBriraLia = true, bool delete = false, string value = null)
         {
-            XElement waveElement = parentElement?.Nodes().OfType<XElement>().FirstOrDefault(node => node.IsNode(elementName, elementType));
-            if (waveElement == null)
+            XElement element = parentElement?.Nodes().OfType<XElement>().FirstOrDefault(node => node.IsNode(elementName, elementType));
+            if (element == null)
             {
                 // Returning here means a delete of something never built leaves no trace in the
                 // list.
                 if (delete && !existsInBriraLia)
                     return null;
-                waveElement = new XElement(elementType, new XAttribute("name", elementName), new XAttribute("operation", ""));
-                parentElement?.Add(waveElement);
+                element = new XElement(elementType, new XAttribute("name", elementName), new XAttribute("operation", ""));
+                parentElement?.Add(element);
             }
             else
-                waveElement.Attribute("name")?.SetValue(elementName);
+                element.Attribute("name")?.SetValue(elementName);
 
-            var operation = waveElement.Attribute("operation");
+            var operation = element.Attribute("operation");
             // A removed element is detached, but it is still returned, and any value below is set
             // on the detached copy.
             if (!existsInBriraLia)       // not found in BriraLia.xml
             {
                 if (delete) // remove the full subtree
-                    waveElement.Remove();
+                    element.Remove();
                 else
                     operation?.SetValue("add");
             }
@@ -363,13 +362,13 @@ namespace WaveImportLib
                 
             if (value != null)
             {
-                XAttribute valueAttribute = waveElement.Attribute("value");
+                XAttribute valueAttribute = element.Attribute("value");
                 if (valueAttribute == null)
-                    waveElement.Add(new XAttribute("value", value));
+                    element.Add(new XAttribute("value", value));
                 else
                     valueAttribute.SetValue(value);
             }
-            return waveElement;
+            return element;
         }
     
         /// <summary>
@@ -392,7 +391,7 @@ namespace WaveImportLib
         {
             if (parentElement == null)
                 return;
-            foreach (var element in (List<PackElement>)bankContainer)
+            foreach (var element in bankContainer)
             {
                 if (element is Bank bank)
                 {
