@@ -93,7 +93,6 @@ namespace DstarRecordedCheckboxAutomation
         public void FindAndUpdateRecordedDialogue(List<IAsset> assets, Emailer emailer)
         {
             DialogueStarParser dialogueStarParser = new DialogueStarParser(settings.DStarConfigPath);
-            Dictionary<string, Dialogue> d;
             Dictionary<string, Dialogue> allDialogue = new Dictionary<string, Dialogue>();
 
             // Keys of the parsed dictionary are used both as depot paths for CheckoutAsset and as
@@ -101,8 +100,7 @@ namespace DstarRecordedCheckboxAutomation
             foreach (var watch in settings.DialogueRecordedReportWatches.Keys)
             {
                 assetManager.GetLatest(watch, true);
-                d = dialogueStarParser.ParseToDictionary(assetManager.GetLocalPath(watch));
-                allDialogue.AddRange(d);
+                allDialogue.AddRange(dialogueStarParser.ParseToDictionary(assetManager.GetLocalPath(watch)));
             }
 
             // Created before any matching so all edits land in it. If nothing changes, it is
