@@ -154,8 +154,8 @@ namespace DstarRecordedCheckboxAutomation
             // was found in another file.
             foreach (var dialogue in dialogues)
             {
-                List<string> dialogueString = dialogue.Key.Split('/').ToList();
-                if (Path.GetFileNameWithoutExtension(dialogueString[dialogueString.Count - 1]) == waveFolderName)
+                List<string> dialoguePathParts = dialogue.Key.Split('/').ToList();
+                if (Path.GetFileNameWithoutExtension(dialoguePathParts[dialoguePathParts.Count - 1]) == waveFolderName)
                 {
                     dialogueMatched = true;
                     lineProjectionFound = FindLineProjectionAndUpdateRecordedProperty(dialogue, waveName, dialogueStarParser, updatedDstarCL);
@@ -206,11 +206,11 @@ namespace DstarRecordedCheckboxAutomation
             bool dialoguePropertyUpdated = false;
             bool projectionFound = false;
 
-            foreach (Conversation _conversations in dialogue.Value.Conversations)
+            foreach (Conversation _conversation in dialogue.Value.Conversations)
             {
-                foreach (var _lines in _conversations.Lines)
+                foreach (var _line in _conversation.Lines)
                 {
-                    foreach (LineProjection _lineProjection in _lines.Projections)
+                    foreach (LineProjection _lineProjection in _line.Projections)
                     {
                         if (_lineProjection.AudioFilepath == waveName)
                         {

@@ -59,9 +59,9 @@ namespace DstarRecordedCheckboxAutomation
             List<MailAddress> recipients = new List<MailAddress>();
             // Every address of every watch receives the report, whichever watch the waves belong
             // to.
-            foreach (var recordedWatchKeys in settings.DialogueRecordedReportWatches.Keys)
+            foreach (var watchDepotPath in settings.DialogueRecordedReportWatches.Keys)
             {
-                recipients.AddRange(settings.DialogueRecordedReportWatches[recordedWatchKeys]);
+                recipients.AddRange(settings.DialogueRecordedReportWatches[watchDepotPath]);
             }
             Emailer emailer = new Emailer(recipients, settings.From?.ToString(), settings.SmtpHost);
 
