@@ -122,7 +122,6 @@ namespace Solvitra.AssetManager.P4API.ReconcileExtensions
                     List<FileSpec> fileList = new List<FileSpec>();
                     foreach (TaggedObject obj in results.TaggedOutput)
                     {
-                        FileSpec file = null;
                         int rev = -1;
                         string resultPath;
                         DepotPath depotPath = null;
@@ -171,8 +170,7 @@ namespace Solvitra.AssetManager.P4API.ReconcileExtensions
                             localPath = new LocalPath(obj["path"]);
                         }
 
-                        file = new FileSpec(depotPath, clientPath, localPath, new Revision(rev));
-                        fileList.Add(file);
+                        fileList.Add(new FileSpec(depotPath, clientPath, localPath, new Revision(rev)));
                     }
                     return fileList;
                 }
