@@ -8,7 +8,7 @@ using Solvitra.AssetManager.P4API.ReconcileExtensions;
 using Tests.WaveImportLib;
 using Xunit;
 
-namespace Tests.SolvitraAssetManagerP4APIReconci
+namespace Tests.SolvitraAssetManagerP4APIReconcileExtensions
 {
     public class ReconcileCommandTests : IDisposable
     {
