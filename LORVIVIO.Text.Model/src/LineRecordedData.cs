@@ -260,20 +260,20 @@ namespace LORVIVIO.Text.Model
 
             // Records are ordered by clip name, a missing one first, then start time, then end
             // time. A time is only compared when both sides parsed.
-            int name = string.Compare(this.ClipName, other.ClipName);
-            if (name != 0)
+            int result = string.Compare(this.ClipName, other.ClipName);
+            if (result != 0)
             {
-                return name;
+                return result;
             }
 
             if (this.StartTimeMilliseconds != null && other.StartTimeMilliseconds != null)
             {
-                name = ((uint)this.StartTimeMilliseconds).CompareTo((uint)other.StartTimeMilliseconds);
+                result = ((uint)this.StartTimeMilliseconds).CompareTo((uint)other.StartTimeMilliseconds);
             }
 
-            if (name != 0)
+            if (result != 0)
             {
-                return name;
+                return result;
             }
 
             if (this.EndTimeMilliseconds != null && other.EndTimeMilliseconds != null)
@@ -281,7 +281,7 @@ namespace LORVIVIO.Text.Model
                 return ((uint)this.EndTimeMilliseconds).CompareTo((uint)other.EndTimeMilliseconds);
             }
 
-            return name;
+            return result;
         }
 
         /// <summary>
