@@ -854,26 +854,26 @@ namespace LORVIVIO.Text.Model
             {
                 // The literal is a string (CONTAINS, ==) or a regular expression (MATCHES), and
                 // Evaluate compares by its type.
-                LORVIVIO.Base.Language.ILiteralValue regex = booleanTerm.Literal;
-                return EvaluateExtensions.Evaluate(this.BaseURI, regex, operation);
+                LORVIVIO.Base.Language.ILiteralValue literal = booleanTerm.Literal;
+                return EvaluateExtensions.Evaluate(this.BaseURI, literal, operation);
             }
 
             if (String.Equals(property, "MissionId", StringComparison.OrdinalIgnoreCase))
             {
-                LORVIVIO.Base.Language.ILiteralValue regex = booleanTerm.Literal;
-                return EvaluateExtensions.Evaluate(this.Id, regex, operation);
+                LORVIVIO.Base.Language.ILiteralValue literal = booleanTerm.Literal;
+                return EvaluateExtensions.Evaluate(this.Id, literal, operation);
             }
 
             if (String.Equals(property, "SubtitleId", StringComparison.OrdinalIgnoreCase))
             {
-                LORVIVIO.Base.Language.ILiteralValue regex = booleanTerm.Literal;
-                return EvaluateExtensions.Evaluate(this.SubtitleId, regex, operation);
+                LORVIVIO.Base.Language.ILiteralValue literal = booleanTerm.Literal;
+                return EvaluateExtensions.Evaluate(this.SubtitleId, literal, operation);
             }
 
             if (String.Equals(property, "MissionName", StringComparison.OrdinalIgnoreCase))
             {
-                LORVIVIO.Base.Language.ILiteralValue regex = booleanTerm.Literal;
-                return EvaluateExtensions.Evaluate(this.Name, regex, operation);
+                LORVIVIO.Base.Language.ILiteralValue literal = booleanTerm.Literal;
+                return EvaluateExtensions.Evaluate(this.Name, literal, operation);
             }
 
             // An unrecognised property never matches, so an inverted term on such a property
