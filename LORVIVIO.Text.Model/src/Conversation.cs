@@ -666,21 +666,21 @@ namespace LORVIVIO.Text.Model
         /// </returns>
         public bool Evaluate(IAstNode astNode, IBooleanTermEvaluator evaluator)
         {
-            if (astNode as ExpressionComposite is ExpressionComposite expressionComposite)
+            if (astNode is ExpressionComposite expressionComposite)
             {
                 IAstNode left = expressionComposite.LeftHandExpression;
                 IAstNode right = expressionComposite.RightHandExpression;
                 return this.Evaluate(left, right, expressionComposite.Operator, evaluator);
             }
 
-            if (astNode as BooleanCompositeExpression is BooleanCompositeExpression booleanComposite)
+            if (astNode is BooleanCompositeExpression booleanComposite)
             {
                 IAstNode left = booleanComposite.Term;
                 IAstNode right = booleanComposite.Expression;
                 return this.Evaluate(left, right, booleanComposite.Operator, evaluator);
             }
 
-            if (astNode as BooleanTerm is BooleanTerm booleanTerm)
+            if (astNode is BooleanTerm booleanTerm)
             {
                 bool result = evaluator.EvaluateTerm(booleanTerm);
                 // Equal to result XOR Invert: an inverted term matches when the evaluator returns
