@@ -508,14 +508,14 @@ namespace LORVIVIO.Text.Model
             {
                 // Same rule over every projection of every line: none gives false and mixed values
                 // give null.
-                List<bool> distinctCutValues =
+                List<bool> distinctRecordedValues =
                     this._lines.SelectMany(l => l.Projections).Select(p => p.Recorded).Distinct().ToList();
-                if (distinctCutValues.Count == 1)
+                if (distinctRecordedValues.Count == 1)
                 {
-                    return distinctCutValues[0];
+                    return distinctRecordedValues[0];
                 }
 
-                if (distinctCutValues.Count == 0)
+                if (distinctRecordedValues.Count == 0)
                 {
                     return false;
                 }
