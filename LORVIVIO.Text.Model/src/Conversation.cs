@@ -809,14 +809,14 @@ namespace LORVIVIO.Text.Model
             {
                 // True when no projection is unrecorded, which includes a conversation with no
                 // lines or no projections.
-                bool unrecordedLinesExist =
+                bool allProjectionsRecorded =
                     !this.Lines.SelectMany(l => l.Projections, (l, p) => new { l, p })
                     .Where(c => c.p.Recorded == false)
                     .Select(c => c.p)
                     .Any();
 
                 LiteralValue<bool> literal = booleanTerm.Literal as LiteralValue<bool>;
-                return unrecordedLinesExist.Evaluate(literal, operation);
+                return allProjectionsRecorded.Evaluate(literal, operation);
             }
 
             return false;
