@@ -1725,19 +1725,19 @@ namespace LORVIVIO.Text.Model
 
             private void SetAudioFilePathCode(List<ProjectionSet> sets)
             {
-                string conversationIndex = GetConversationAudioPathCode();
+                string conversationCode = GetConversationAudioPathCode();
                 foreach (ProjectionSet set in sets)
                 {
-                    CreateAudioFilePathCode(set, conversationIndex);
+                    CreateAudioFilePathCode(set, conversationCode);
                 }
             }
 
-            private void CreateAudioFilePathCode(ProjectionSet set, string conversationIndex)
+            private void CreateAudioFilePathCode(ProjectionSet set, string conversationCode)
             {
                 // Tries type codes "AA", "AB" and so on until Dialogue.Id + "_" + conversation
                 // code + type code is neither in the used set nor the code of a name in it. With
                 // Id "DLG1" and conversation code "AB", the first try is "DLG1_ABAA".
-                for (int typeIndex = 0; !AttemptToSetAudioFilePathCodeWithIndex(set, conversationIndex, typeIndex); typeIndex++)
+                for (int typeIndex = 0; !AttemptToSetAudioFilePathCodeWithIndex(set, conversationCode, typeIndex); typeIndex++)
                 {
                 }
 
@@ -1745,9 +1745,9 @@ namespace LORVIVIO.Text.Model
                 _allAudioFilePaths.Add(set.AudioFilePathCode);
             }
 
-            private bool AttemptToSetAudioFilePathCodeWithIndex(ProjectionSet set, string conversationIndex, int index)
+            private bool AttemptToSetAudioFilePathCodeWithIndex(ProjectionSet set, string conversationCode, int index)
             {
-                string fixedString = _conversation.Dialogue.Id + "_" + conversationIndex + "{0}";
+                string fixedString = _conversation.Dialogue.Id + "_" + conversationCode + "{0}";
                 string inGameName = AudioFilenameHelper.CodeFromIndex(index);
                 set.AudioFilePathCode = string.Format(fixedString, inGameName);
                 return !_allAudioFilePaths.Any(p => p == set.AudioFilePathCode || p.StartsWith(set.AudioFilePathCode + "_"));
@@ -1775,8 +1775,8 @@ namespace LORVIVIO.Text.Model
                 // Names take the form Dialogue.Id + "_" + conversation code + variant code +
                 // "_01". With Id "DLG1" and conversation index 1, the first candidate is
                 // "DLG1_ABAA_01".
-                string conversationPathStringIncident = GetConversationAudioPathCode();
-                string fixedPath = _conversation.Dialogue.Id + "_" + conversationPathStringIncident;
+                string conversationCode = GetConversationAudioPathCode();
+                string fixedPath = _conversation.Dialogue.Id + "_" + conversationCode;
                 HashSet<string> owningDialogueFilenames = _conversation.Dialogue.AllAudioFilepaths;
 
                 foreach (LineProjection lineProjection in Projections)
