@@ -1822,9 +1822,9 @@ namespace LORVIVIO.Text.Model
             /// </summary>
             private static int IndexFromCode(string code)
             {
-                int i1 = code[0] - A;
-                int i2 = code[1] - A;
-                return (AlphabetCount * i1) + i2;
+                int firstLetter = code[0] - A;
+                int secondLetter = code[1] - A;
+                return (AlphabetCount * firstLetter) + secondLetter;
             }
 
             public static int ConversationIndexFromPath(string path)
