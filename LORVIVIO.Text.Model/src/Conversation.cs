@@ -1419,8 +1419,7 @@ namespace LORVIVIO.Text.Model
                     firstLetter++;
                 }
 
-                string str = (string.Empty + ((char)('A' + firstLetter))) + ((char)('A' + secondLetter));
-                return str;
+                return (string.Empty + ((char)('A' + firstLetter))) + ((char)('A' + secondLetter));
             }
 
             /// <summary>
@@ -1873,8 +1872,7 @@ namespace LORVIVIO.Text.Model
 
             private static string GetCodeLetter(int index)
             {
-                string str = new string((char)(A + index), 1);
-                return str;
+                return new string((char)(A + index), 1);
             }
 
             private static string FilenamePattern()
