@@ -692,8 +692,7 @@ namespace LORVIVIO.Text.Model
             {
                 // A character configured for manual filenames forces this to true whatever the
                 // stored flag says. The setter only changes the stored flag.
-                Guid characterId = _characterId;
-                DialogueCharacter character = this.Configurations.GetCharacter(characterId);
+                DialogueCharacter character = this.Configurations.GetCharacter(_characterId);
                 if (character != null && character.UsesManualFilenames)
                 {
                     return true;
