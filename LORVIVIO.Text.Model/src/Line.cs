@@ -1543,7 +1543,7 @@ namespace LORVIVIO.Text.Model
             // The initial projection is built from the line-level fields. After deserialisation
             // those hold whatever was read, so older data that stores only line-level values is
             // carried into the projection.
-            LineProjection p = new LineProjection(Configurations.DefaultProjectionType, this)
+            LineProjection projection = new LineProjection(Configurations.DefaultProjectionType, this)
                 {
                     AudioFilepath = _audioFilepath,
                     AudioType = _audioType,
@@ -1556,10 +1556,10 @@ namespace LORVIVIO.Text.Model
             // after others would keep Export at its default.
             if (_projections.Count == 0)
             {
-                p.Export = true;
+                projection.Export = true;
             }
 
-            _projections.Add(p);
+            _projections.Add(projection);
         }
 
         /// <summary>
