@@ -8,7 +8,7 @@ namespace Tests.CommitWatcher
     /// <summary>
     /// WaveslotReport through the program: a change to the wave slot settings runs the metadata
     /// compiler stand-in on the watcher's workspace, submits the audio config it builds, turns it
-    /// into wave slot data (part 014), mails the slots over their limits and the slot changes
+    /// into wave slot data (WaveSlotDataLib), mails the slots over their limits and the slot changes
     /// against the last build.
     /// </summary>
     public class WaveslotReportTests
