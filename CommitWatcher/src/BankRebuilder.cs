@@ -22,7 +22,7 @@ namespace CommitWatcher
         public static void MarkBanksForRebuildAndSubmit(List<string> banksToRebuild, IEnumerable<string> platforms,
             IAssetManager assetManager, Settings settings)
         {
-            var tempDict = new Dictionary<string, List<List<string>>>();
+            var bankPathsByPack = new Dictionary<string, List<List<string>>>();
 
             // group changes by pack
             foreach (var bankName in banksToRebuild)
@@ -37,14 +37,14 @@ namespace CommitWatcher
                 // file, so the pack segment must not be part of it.
                 splitPath.RemoveAt(0);
 
-                if (!tempDict.ContainsKey(packName))
-                    tempDict[packName] = new List<List<string>>();
+                if (!bankPathsByPack.ContainsKey(packName))
+                    bankPathsByPack[packName] = new List<List<string>>();
 
-                tempDict[packName].Add(splitPath);
+                bankPathsByPack[packName].Add(splitPath);
             }
 
             // make one change per pack
-            foreach (var kvp in tempDict)
+            foreach (var kvp in bankPathsByPack)
             {
                 string packName = kvp.Key;
                 List<List<string>> bankPaths = kvp.Value;
