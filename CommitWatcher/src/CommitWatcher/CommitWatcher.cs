@@ -290,8 +290,7 @@ namespace CommitWatcher.CommitWatcher
 				}
 				catch(Exception exc)
 				{
-					String strError = "Failed to retrieve change list: " + exc.Message;
-					logger.Error(strError);
+					logger.Error("Failed to retrieve change list: " + exc.Message);
 					return;
 				}
 
