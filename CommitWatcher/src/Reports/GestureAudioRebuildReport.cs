@@ -38,13 +38,13 @@ namespace CommitWatcher.Reports
             assetManager.GetLatest(localWavesBaseDir, false);
             Dictionary<string, LipsyncAudioRebuildReport.AudioRebuildInfo> buildInfoLookupTable = new Dictionary<string, LipsyncAudioRebuildReport.AudioRebuildInfo>();
 
-            Stopwatch s = new Stopwatch();
-            s.Start();
+            Stopwatch stopwatch = new Stopwatch();
+            stopwatch.Start();
             // One cacher is shared across the whole scan so briralia data can be reused between
             // files.
             CreateBuildInfoLookupTableForAllFiles(localWavesBaseDir, buildInfoLookupTable, new LipsyncAudioRebuildReport.BriraLiaXmlCacher(assetManager,projectSettings));
-            s.Stop();
-            logger.Info(s.Elapsed.ToString() + " needed to generate buildInfoLookupTable");
+            stopwatch.Stop();
+            logger.Info(stopwatch.Elapsed.ToString() + " needed to generate buildInfoLookupTable");
 
             BuildOutdatedAWCs(buildInfoLookupTable);
         }
@@ -74,15 +74,15 @@ namespace CommitWatcher.Reports
 
             Dictionary<string, LipsyncAudioRebuildReport.AudioRebuildInfo> buildInfoLookupTable = new Dictionary<string, LipsyncAudioRebuildReport.AudioRebuildInfo>();
 
-            Stopwatch s = new Stopwatch();
-            s.Start();
+            Stopwatch stopwatch = new Stopwatch();
+            stopwatch.Start();
             LipsyncAudioRebuildReport.BriraLiaXmlCacher briraLiaXmlCacher = new LipsyncAudioRebuildReport.BriraLiaXmlCacher(assetManager, projectSettings);
             foreach (string gestureFile in changelistValidGestures)
             {
                 AddBuildInfoLookupTableEntryforFile(assetManager.GetLocalPath(gestureFile), buildInfoLookupTable, briraLiaXmlCacher);
             }
-            s.Stop();
-            logger.Info(s.Elapsed.ToString() + " needed to generate buildInfoLookupTable");
+            stopwatch.Stop();
+            logger.Info(stopwatch.Elapsed.ToString() + " needed to generate buildInfoLookupTable");
 
             BuildOutdatedAWCs(buildInfoLookupTable);
         }
@@ -142,8 +142,8 @@ namespace CommitWatcher.Reports
 
         public void BuildOutdatedAWCs(Dictionary<string, LipsyncAudioRebuildReport.AudioRebuildInfo> buildInfoLookupTable)
         {
-            Stopwatch s = new Stopwatch();
-            s.Start();
+            Stopwatch stopwatch = new Stopwatch();
+            stopwatch.Start();
             HashSet<string> bankRebuildList = new HashSet<string>();
 
             foreach (KeyValuePair<string, LipsyncAudioRebuildReport.AudioRebuildInfo> entry in buildInfoLookupTable)
@@ -174,8 +174,8 @@ namespace CommitWatcher.Reports
                 }
             }
 
-            s.Stop();
-            logger.Info(s.Elapsed.ToString() + " needed to find banks to rebuild");
+            stopwatch.Stop();
+            logger.Info(stopwatch.Elapsed.ToString() + " needed to find banks to rebuild");
 
             List<string> platforms = new List<string>();
             foreach (PlatformSetting setting in projectSettings.GetPlatformSettings())
