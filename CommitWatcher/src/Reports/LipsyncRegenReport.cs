@@ -520,8 +520,8 @@ namespace CommitWatcher.Reports
         {
             foreach (var clFile in clFiles)
             {
-                string file = Path.GetExtension(clFile.File);
-                if (String.IsNullOrEmpty(file) || file.ToUpper() != ".ANIM")
+                string extension = Path.GetExtension(clFile.File);
+                if (String.IsNullOrEmpty(extension) || extension.ToUpper() != ".ANIM")
                 {
                     continue;
                 }
