@@ -153,11 +153,11 @@ namespace CommitWatcher.Reports
 
         private bool UpdateData(string datFilePath, string platform, string schemaPath, string assetPath, string changeListNumber)
         {
-            var p = settings.ProjectSettings;
+            var projectSettings = settings.ProjectSettings;
             // The platform is set before reading endianness, because IsBigEndian reports on the
             // current platform, which changes per file.
-            p.SetCurrentPlatformByTag(platform);
-            var bigEndian = p.IsBigEndian();
+            projectSettings.SetCurrentPlatformByTag(platform);
+            var bigEndian = projectSettings.IsBigEndian();
 
             // Retrieve files that are needed to create metadata file
             if (!assetManager.GetLatest(datFilePath, true, changeListNumber) ||
