@@ -237,7 +237,7 @@ namespace CommitWatcher.Reports
                 // Sizes roll up bottom-up: the recursive call fills the children first, then their
                 // sizes are summed. The sum is uint arithmetic, so a total above uint.MaxValue
                 // wraps around instead of failing.
-                uint size = node.Children.Aggregate(0U, (current, childNode) => (uint)(current + childNode.Data.Size));
+                uint size = node.Children.Aggregate(0U, (current, childNode) => current + childNode.Data.Size);
                 var info = new ObjectSizeInfo { Name = name, Size = size };
                 node.Data = info;
             }
@@ -250,7 +250,7 @@ namespace CommitWatcher.Reports
                 parent.Children.Add(node);
                 AddObjects(file, node, metadataFile);
 
-                uint size = node.Children.Aggregate(0U, (current, childNode) => (uint)(current + childNode.Data.Size));
+                uint size = node.Children.Aggregate(0U, (current, childNode) => current + childNode.Data.Size);
                 var info = new ObjectSizeInfo { Name = name, Size = size };
                 node.Data = info;
             }
