@@ -260,14 +260,14 @@ namespace CommitWatcher.Reports
                 }
 
                 // Create report information for each datum/wavename
-                foreach (var item2 in waveWithIndices)
+                foreach (var waveIndices in waveWithIndices)
                 {
                     // Calculate indices into wav names and produce ranges
 
                     Int32 iMin = Int32.MaxValue;
                     Int32 iMax = Int32.MinValue;
-                    String sBaseWave = item2.Key;
-                    IEnumerable<Int32> iIndices = item2.Value;
+                    String sBaseWave = waveIndices.Key;
+                    IEnumerable<Int32> iIndices = waveIndices.Value;
                     bool[] presentWaves = new bool[100];
 
                     for (int i = 0; i < 100; i++)
