@@ -356,11 +356,11 @@ namespace CommitWatcher.Reports
 
                 string fieldType = fieldBase + oldField.Name;
                 XmlNode newField = null;
-                foreach (XmlNode childNode2 in newNode.ChildNodes)
+                foreach (XmlNode newChildNode in newNode.ChildNodes)
                 {
-                    if (childNode2.Name == oldField.Name && !modifiedNewNodes.Contains(childNode2))
+                    if (newChildNode.Name == oldField.Name && !modifiedNewNodes.Contains(newChildNode))
                     {
-                        newField = childNode2;
+                        newField = newChildNode;
                         break;
                     }
                 }
