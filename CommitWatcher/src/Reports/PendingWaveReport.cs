@@ -145,17 +145,17 @@ public class PendingWaveReport
                         if (request2.RecordSet.Records[0].Fields["headAction"] != "delete" && request1.RecordSet.Records[0].Fields["headAction"] != "delete")
                         {
                             // Log if file size dropped
-                            int sizePrevFile = request1.RecordSet.Records[0].Fields["fileSize"] != String.Empty ? int.Parse(request1.RecordSet.Records[0].Fields["fileSize"]) : 0;
+                            int sizeCurFile = request1.RecordSet.Records[0].Fields["fileSize"] != String.Empty ? int.Parse(request1.RecordSet.Records[0].Fields["fileSize"]) : 0;
                             // An empty fileSize field counts as 0. int.Parse throws on any other
                             // non-numeric text, and nothing in this loop catches that exception.
-                            int sizeCurFile = request2.RecordSet.Records[0].Fields["fileSize"] != String.Empty ? int.Parse(request2.RecordSet.Records[0].Fields["fileSize"]) : 0;
+                            int sizePrevFile = request2.RecordSet.Records[0].Fields["fileSize"] != String.Empty ? int.Parse(request2.RecordSet.Records[0].Fields["fileSize"]) : 0;
 
-                            // sizePrevFile is read from the committed revision and sizeCurFile
+                            // sizeCurFile is read from the committed revision and sizePrevFile
                             // from the one before it, so the test flags a list that got smaller in
                             // this commit. For example, 900 bytes now against 1200 before is
                             // reported. A committed size of 0, or an empty fileSize field, never
                             // flags.
-                            if (sizePrevFile != 0 && sizePrevFile < sizeCurFile)
+                            if (sizeCurFile != 0 && sizeCurFile < sizePrevFile)
                             {
                                 shrinkingWaveList.Add(clFile.File);
                             }
