@@ -298,14 +298,14 @@ public class PendingWaveReport
                                 {
                                     bool relevant = true;
 
-                                    foreach (ChangeListFile clFile3 in clFiles)
+                                    foreach (ChangeListFile changeListFile in clFiles)
                                     {
                                         // The check is a substring test against every path in the
                                         // changelist, with ".WAV" stripped from the name. For
                                         // example, a wave named "DOOR.WAV" is treated as covered
                                         // by any changelist path containing "DOOR", including a
                                         // gesture file or an unrelated longer name.
-                                        if (clFile3.File.ToUpper().Contains(match.Groups[1].Value.ToUpper().Replace(".WAV", "")))
+                                        if (changeListFile.File.ToUpper().Contains(match.Groups[1].Value.ToUpper().Replace(".WAV", "")))
                                         {
                                             relevant = false;
                                         }
@@ -331,9 +331,9 @@ public class PendingWaveReport
                                 {
                                     bool relevant = true;
 
-                                    foreach (ChangeListFile clFile3 in clFiles)
+                                    foreach (ChangeListFile changeListFile in clFiles)
                                     {
-                                        if (clFile3.File.ToUpper().Contains(match.Groups[1].Value.ToUpper().Replace(".WAV", "")))
+                                        if (changeListFile.File.ToUpper().Contains(match.Groups[1].Value.ToUpper().Replace(".WAV", "")))
                                         {
                                             relevant = false;
                                         }
