@@ -400,16 +400,16 @@ namespace CommitWatcher.Reports
         /// <summary>
         /// Finds a wave bank group that a bank pack name belongs to
         /// </summary>
-        /// <param name="bankName"></param>
+        /// <param name="packName"></param>
         /// <returns></returns>
-        private string GetBankGroup(string bankName)
+        private string GetBankGroup(string packName)
         {
             foreach (KeyValuePair<string, IList<string>> pair in settings.WaveBankGroups)
             {
                 string groupName = pair.Key;
                 // Groups are tried in the order settings gives them, and the first group with any
                 // matching pattern wins.
-                if (pair.Value.Any(pattern => Regex.IsMatch(bankName, pattern, RegexOptions.IgnoreCase)))
+                if (pair.Value.Any(pattern => Regex.IsMatch(packName, pattern, RegexOptions.IgnoreCase)))
                 {
                     return groupName;
                 }
