@@ -517,8 +517,7 @@ namespace CommitWatcher.Reports
             var expandedConfigPath = assetManager.GetLocalPath(runtimeConfigPath);
 
             // Append the audioconfing filename along with the version
-            var path = Path.Combine(expandedConfigPath, "audioconfig.dat" + version);
-            return path;
+            return Path.Combine(expandedConfigPath, "audioconfig.dat" + version);
         }
 
         /// <summary>
@@ -611,10 +610,8 @@ namespace CommitWatcher.Reports
                 projectSettingsPath = projectSettingsPath.Substring(settings.WorkingPath.Length);
             }
 
-            var cl = changeListNumber;
-
             string arguments =
-                string.Format("-project {0} -metadata AUDIOCONFIG -platform {1} -workingpath {2} -logformat XML -cl {3} -runtimemode dev", projectSettingsPath, platform, settings.WorkingPath, cl);
+                string.Format("-project {0} -metadata AUDIOCONFIG -platform {1} -workingpath {2} -logformat XML -cl {3} -runtimemode dev", projectSettingsPath, platform, settings.WorkingPath, changeListNumber);
 
             try
             {
@@ -852,8 +849,7 @@ namespace CommitWatcher.Reports
 
                     if (size > item.Value)
                     {
-                        var e = "WARNING! Slot size has been exceeded. Slot: " + nameValue + " Limit: " + item.Value + " Size: " + size + Environment.NewLine;
-                        errors += e;
+                        errors += "WARNING! Slot size has been exceeded. Slot: " + nameValue + " Limit: " + item.Value + " Size: " + size + Environment.NewLine;
                     }
 
                     // Only the first limit whose key matches the fileset name is applied.
