@@ -204,7 +204,7 @@ namespace CommitWatcher.Reports
 
         private static IEnumerable<WaveslotChange> ComputeWaveslotChanges(IEnumerable<WaveslotInfo> oldSlots, IEnumerable<WaveslotInfo> newSlots)
         {
-            var newWaveSlots = new List<WaveslotChange>();
+            var slotChanges = new List<WaveslotChange>();
 
             // Find the changed and deleted slots
             foreach (var oldSlot in oldSlots)
@@ -225,7 +225,7 @@ namespace CommitWatcher.Reports
                         State = WaveslotChange.ChangeState.Deleted
                     };
 
-                    newWaveSlots.Add(changeSlot);
+                    slotChanges.Add(changeSlot);
                 }
                 else
                 {
@@ -243,7 +243,7 @@ namespace CommitWatcher.Reports
                             SizeBytes = foundSlot.SizeBytes
                         };
 
-                        newWaveSlots.Add(changeSlot);
+                        slotChanges.Add(changeSlot);
                     }
                 }
             }
@@ -264,11 +264,11 @@ namespace CommitWatcher.Reports
                         State = WaveslotChange.ChangeState.New
                     };
 
-                    newWaveSlots.Add(changeSlot);
+                    slotChanges.Add(changeSlot);
                 }
             }
 
-            return newWaveSlots;
+            return slotChanges;
         }
 
         /// <summary>
