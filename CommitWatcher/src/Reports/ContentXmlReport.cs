@@ -6,7 +6,7 @@ using System.Linq;
 using System.Net.Mail;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Web;
+using System.Net;
 using NLog;
 using CommitWatcher.Data;
 using Solvitra.AssetManager.Infrastructure.Enums;
@@ -116,7 +116,7 @@ namespace CommitWatcher.Reports
                                 if (!diffResult.ContainsKey(clFile.File))
                                     diffResult.Add(clFile.File, new List<string>());
 
-                                diffResult[clFile.File].Add(HttpUtility.HtmlEncode(line));
+                                diffResult[clFile.File].Add(WebUtility.HtmlEncode(line));
                             }
                         }
                     }
@@ -188,7 +188,7 @@ namespace CommitWatcher.Reports
                     foreach (KeyValuePair<string, List<string>> change in diffResult)
                     {
                         stringBuilder.AppendLine("<p>");
-                        stringBuilder.AppendLine(HttpUtility.HtmlEncode(change.Key) + ": <br>");
+                        stringBuilder.AppendLine(WebUtility.HtmlEncode(change.Key) + ": <br>");
                         foreach (string diff in change.Value)
                         {
                             // Diff lines were HTML-encoded when collected, so they are appended as

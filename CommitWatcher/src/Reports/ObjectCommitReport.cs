@@ -464,7 +464,7 @@ namespace CommitWatcher.Reports
 
             if(compositeFieldDef == null)
             {
-                var result = GetFormattedValue(System.Web.HttpUtility.HtmlEncode(fieldNode.InnerText), fieldDef);
+                var result = GetFormattedValue(System.Net.WebUtility.HtmlEncode(fieldNode.InnerText), fieldDef);
 
                 if(includeFieldName)
                     result = $"{fieldDef.Name}: {result}";

@@ -6,7 +6,7 @@ using System.Linq;
 using System.Net.Mail;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Web;
+using System.Net;
 using CommitWatcher.Data;
 using NLog;
 using Solvitra.AssetManager.Infrastructure.Enums;
@@ -180,7 +180,7 @@ namespace CommitWatcher.Reports
                     // Entries are written without line breaks or paragraphs, so all files run
                     // together in one block of the mail.
                     foreach (KeyValuePair<string, string> change in diffResult)
-                        stringBuilder.AppendLine(HttpUtility.HtmlEncode(change.Key) + ": " + HttpUtility.HtmlEncode(change.Value));
+                        stringBuilder.AppendLine(WebUtility.HtmlEncode(change.Key) + ": " + WebUtility.HtmlEncode(change.Value));
 
                     stringBuilder.AppendLine("</body>");
                     stringBuilder.AppendLine("</html>");
